@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace RichTextBlock
+{
+    public partial class MainPage : UserControl
+    {
+        /// <summary>
+        /// The constructor is empty and never calls InitializeComponent, so the XAML content is not
+        /// loaded.
+        /// </summary>
+        public MainPage()
+        {
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace syterex
+{
+    public partial class LoadFailureIndicatorControl : UserControl
+    {
+        public Action RefreshAction { get; set; }
+
+        public LoadFailureIndicatorControl()
+        {
+            InitializeComponent();
+        }
+
+        async void NetworkRetry_Tap(object sender, GestureEventArgs e)
+        {
+          // With no RefreshAction set, a tap does nothing; otherwise the action runs on the UI
+          // thread and is awaited.
+          if (RefreshAction != null)
+            await this.Dispatcher.InvokeAsync(() => RefreshAction());
+        }
+
+        public void ShowButton(bool aBool)
+        {
+            // Collapsed also frees the button's layout space.
+            buttonTryAgain.Visibility = aBool ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+        }
+
+        public void SetErrorText(String text)
+        {
+            textErrorMessage.Text = text;
+        }
+    }
+}

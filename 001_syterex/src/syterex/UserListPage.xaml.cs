@@ -1,0 +1,261 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Navigation;
+using Microsoft.Phone.Controls;
+using syterex.View_Models;
+using syterex_core.Models;
+using syterex_core.Utilities;
+using syterex_util;
+using syterex_util.Resources;
+
+namespace syterex
+{
+    public partial class UserListPage : PhoneApplicationPage
+    {
+        private bool _processingClick = false;
+
+        private int _pagesLoaded = 1;
+        private string _id = null;
+        private string _type = null;
+        private bool _maxItemsLoaded = false;
+
+        // Constructor
+        public UserListPage()
+        {
+            InitializeComponent();
+
+            DataContext = new UserListViewModel();
+        }
+
+        protected override async void OnNavigatedTo(NavigationEventArgs e)
+        {
+            _id = NavigationContext.QueryString[VineConstants.KEY_ID];
+            _type = NavigationContext.QueryString[VineConstants.KEY_TYPE];
+
+            // Set before the first fetch so that the indicator's retry runs the same page-1 load.
+            NetworkFailureIndicator.RefreshAction = new Action(RefreshPage);
+
+            base.OnNavigatedTo(e);
+            await FetchData(false);
+        }
+
+        private async void RefreshPage()
+        {
+            await FetchData(false);
+        }
+
+        /// <summary>
+        /// Always reloads page 1 for the kind of list named in _type, whether called on navigation,
+        /// from the failure indicator or from pull-to-refresh. The list is disabled while the
+        /// request runs so it cannot raise DataRequested or taps against stale data.
+        /// </summary>
+        private async Task FetchData(bool pullToRefresh)
+        {
+            bool dataSet = false;
+
+            UserListViewModel viewModel = DataContext as UserListViewModel;
+            VineBaseServerResponse<VineUserListData> response = null;
+
+            ListOfUsers.IsEnabled = false;
+            viewModel.IsBusy = true;
+
+            if (_type.Equals(VineConstants.KEY_POSTLIKERS))
+            {
+                viewModel.TitleText = AppResources.LikesTitle;
+                response = await VineNetworkController.GetPostLikers(_id, 1, true);
+            }
+            else if (_type.Equals(VineConstants.KEY_POSTREVINERS))
+            {
+                viewModel.TitleText = AppResources.RevinesTitle;
+                response = await VineNetworkController.GetPostReviners(_id, 1, true);
+            }
+            else if (_type.Equals(VineConstants.KEY_FOLLOWERS))
+            {
+                viewModel.TitleText = AppResources.FollowersTitle;
+                response = await VineNetworkController.GetFollowers(_id, 1, true);
+            }
+            else if (_type.Equals(VineConstants.KEY_FOLLOWING))
+            {
+                viewModel.TitleText = AppResources.FollowingTitle;
+                response = await VineNetworkController.GetFollowing(_id, 1, true);
+            }
+
+            // A null response, seen when _type matches none of the four kinds, is handled the same
+            // way as a failed request and shows the failure indicator.
+            if (response?.Success == true)
+            {
+                ListOfUsers.DataContext = response.Data;
+                dataSet = true;
+            }
+
+            viewModel.IsBusy = false;
+            // Called on every path, including a normal load, so a pull-to-refresh spinner is
+            // always closed.
+            ListOfUsers.StopPullToRefreshLoading(true);
+            ListOfUsers.IsEnabled = true;
+
+            if (dataSet)
+            {
+                NetworkFailureIndicator.Visibility = Visibility.Collapsed;
+            }
+            else
+            {
+                NetworkFailureIndicator.Visibility = Visibility.Visible;
+            }
+
+        }
+
+        /// <summary>
+        /// _processingClick drops taps that arrive while a follow or unfollow request is still
+        /// awaiting, so one user cannot get two overlapping requests.
+        /// </summary>
+        private async void Tap_FollowClicked(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            if (!_processingClick)
+            {
+                _processingClick = true;
+
+                VineBaseServerResponse<VineAuthData> response = null;
+                int currentFollowingValue = 0;
+                VineUser user = (sender as FrameworkElement).DataContext as VineUser;
+                bool shouldFollowOrUnfollow = false;
+
+                if (user != null)
+                {
+                    // Kept so that a failed request can put the old Following value back.
+                    currentFollowingValue = user.Following;
+
+                    // While a follow request is pending the tap does nothing and no request is
+                    // sent.
+                    if (!user.IsFollowingRequested)
+                    {
+                        if (!user.IsFollowing)
+                        {
+                            // A private account gets a pending request rather than a follow, so
+                            // FollowRequested is set as well as Following.
+                            if (user.UserData.IsPrivate)
+                            {
+                                user.FollowRequested = 1;
+                            }
+                            user.Following = 1;
+                            shouldFollowOrUnfollow = true;
+
+                            response = await VineNetworkController.FollowUser(user.UserId.ToString());
+                        }
+                        else
+                        {
+                            user.Following = 0;
+                            user.FollowRequested = 0;
+                            shouldFollowOrUnfollow = true;
+
+                            response = await VineNetworkController.UnfollowUser(user.UserId.ToString());
+                        }
+                    }
+                }
+
+                //check for error and roll back follow/following value
+                if (response?.Success == true || shouldFollowOrUnfollow == false)
+                {
+                    _processingClick = false;
+                }
+                else
+                {
+                    // Only Following is restored here; FollowRequested keeps the value set before
+                    // the request.
+                    user.Following = currentFollowingValue;
+                    MessageBox.Show(AppResources.NetworkError, VineConstants.APP_NAME, MessageBoxButton.OK);
+                }
+                _processingClick = false;
+            }
+        }
+
+        private void Tap_UserClicked(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            VineUser user = (sender as FrameworkElement).DataContext as VineUser;
+            NavigationService.Navigate(new Uri(VineConstants.URL_PROFILE_PAGE + "?" + VineConstants.KEY_USER_ID + "=" + user.UserId.ToString(), UriKind.Relative));
+        }
+
+        private async void ListOfUsers_DataRequested(object sender, EventArgs e)
+        {
+            UserListViewModel viewModel = DataContext as UserListViewModel;
+            viewModel.IsBusy = true;
+
+            VineUserListData data = ListOfUsers.DataContext as VineUserListData;
+
+            // Three stops on paging: no NextPage from the server, the page cap set by
+            // VINE_USERS_MAX_PAGES, or an earlier page that came back short. _pagesLoaded starts
+            // at 1 because FetchData always loads page 1.
+            if (data.NextPage.HasValue && _pagesLoaded < VineConstants.VINE_USERS_MAX_PAGES && !_maxItemsLoaded)
+            {
+                // The counter moves before the request and is not rolled back on failure, so a
+                // failed page is skipped and the next scroll asks for the one after it.
+                ++_pagesLoaded;
+
+                VineBaseServerResponse<VineUserListData> response = null;
+
+                if (_type.Equals(VineConstants.KEY_POSTLIKERS))
+                {
+                    response = await VineNetworkController.GetPostLikers(_id, _pagesLoaded, true);
+                }
+                else if (_type.Equals(VineConstants.KEY_POSTREVINERS))
+                {
+                    response = await VineNetworkController.GetPostReviners(_id, _pagesLoaded, true);
+                }
+                else if (_type.Equals(VineConstants.KEY_FOLLOWERS))
+                {
+                    response = await VineNetworkController.GetFollowers(_id, _pagesLoaded, true);
+                }
+                else if (_type.Equals(VineConstants.KEY_FOLLOWING))
+                {
+                    response = await VineNetworkController.GetFollowing(_id, _pagesLoaded, true);
+                }
+
+                if (response?.Success == true && response?.Data != null)
+                {
+                    addFetchedUserRecords(data, response);
+                }
+                ListOfUsers.InvalidateArrange();
+            }
+
+            viewModel.IsBusy = false;
+        }
+
+        private void addFetchedUserRecords(VineUserListData data, VineBaseServerResponse<VineUserListData> response)
+        {
+            // A page with fewer than 20 records is taken as the last one; for example, 13 records
+            // set _maxItemsLoaded and further DataRequested events then fetch nothing.
+            if (response.Data.UserRecords.Count < 20)
+            {
+                _maxItemsLoaded = true;
+            }
+
+            foreach (VineUser item in response.Data.UserRecords)
+            {
+                data.UserRecords.Add(item);
+            }
+        }
+
+        private void addFetchedFollowRecords(VineUserListData data, VineBaseServerResponse<VineUserListData> response)
+        {
+            if (response.Data.UserRecords.Count < 20)
+            {
+                _maxItemsLoaded = true;
+            }
+
+            foreach (VineUser item in response.Data.UserRecords)
+            {
+                data.UserRecords.Add(item);
+            }
+        }
+
+        private async void ListOfUsers_RefreshRequested(object sender, EventArgs e)
+        {
+            await FetchData(true);
+        }
+
+    }
+}
