@@ -71,7 +71,7 @@ namespace valritec
                     VineBaseServerResponse<T> parsedResponse = null;
                     try
                     {
-                        parsedResponse = await JsonConvert.DeserializeObjectAsync<VineBaseServerResponse<T>>(response);
+                        parsedResponse = await Task.Factory.StartNew(() => JsonConvert.DeserializeObject<VineBaseServerResponse<T>>(response));
                         if (parsedResponse != null)
                         {
                             // Code 103 raises the invalid-session event and returns null instead
@@ -136,7 +136,7 @@ namespace valritec
             {
                 try
                 {
-                    var request = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+                    var request = WebRequest.Create(ApiUri(url)) as HttpWebRequest;
                     request.Method = "DELETE";
 
                     request.Headers[KEY_VINE_CLIENT_ID] = VALUE_VINE_CLIENT_ID;
@@ -150,7 +150,7 @@ namespace valritec
                     {
                         var responseStream = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8);
                         string response = await responseStream.ReadToEndAsync();
-                        result = await JsonConvert.DeserializeObjectAsync<VineBaseServerResponse<T>>(response);
+                        result = await Task.Factory.StartNew(() => JsonConvert.DeserializeObject<VineBaseServerResponse<T>>(response));
                     }
                     finally
                     {
@@ -176,11 +176,11 @@ namespace valritec
             return result;
         }
 
-        protected static async Task<VineBaseServerResponse<T>> IssueGetRequest<T>(Uri url, Boolean useCache, Boolean refresh)
+        protected static async Task<VineBaseServerResponse<T>> IssueGetRequest<T>(Uri url, Boolean useCache = false, Boolean forceRefresh = false)
         {
             // A refresh skips the read but still lets a fresh result overwrite the cached entry
             // below.
-            if (useCache && !refresh && _cache.ContainsKey(url))
+            if (useCache && !forceRefresh && _cache.ContainsKey(url))
             {
                 // If the entry was cached under a different T, the "as" cast yields null instead
                 // of throwing.
@@ -220,7 +220,7 @@ namespace valritec
 
                         if (response != null)
                         {
-                            result = await   JsonConvert.DeserializeObjectAsync<VineBaseServerResponse<T>>(response); 
+                            result = await   Task.Factory.StartNew(() => JsonConvert.DeserializeObject<VineBaseServerResponse<T>>(response)); 
                         }
 
                         // Only replies that carry Data are cached, so error replies are fetched
@@ -274,7 +274,7 @@ namespace valritec
             {
                 try
                 {
-                    var request = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+                    var request = WebRequest.Create(ApiUri(url)) as HttpWebRequest;
                     request.Method = method;
 
                     if (!string.IsNullOrEmpty(contentType))
@@ -319,7 +319,7 @@ namespace valritec
                         // parsedResponse is always null at this point in the try block.
                         if (parsedResponse == null)
                         {
-                            parsedResponse = await JsonConvert.DeserializeObjectAsync<VineBaseServerResponse<T>>(responseString);
+                            parsedResponse = await Task.Factory.StartNew(() => JsonConvert.DeserializeObject<VineBaseServerResponse<T>>(responseString));
                         }
                         DateTimeOffset offset;
                         if (!String.IsNullOrEmpty(webResponse.Headers["Date"]) &&
@@ -367,7 +367,7 @@ namespace valritec
         /// <param name="contentType">Content type of the file to be uploaded.</param>
         /// <param name="cancellationToken">Optional token that aborts the request when cancelled.</param>
         /// <returns>The upload key returned by the server, or null if the upload failed.</returns>
-        protected static async Task<String> UploadMediaFromStream(String urlSegment, String filename, Stream dataStream, String contentType, CancellationToken? cancellationToken = default(CancellationToken?))
+        protected static async Task<String> UploadMediaFromStream(String urlSegment, String filename, Stream dataStream, String contentType = "application/octet-stream", CancellationToken? cancellationToken = default(CancellationToken?))
         {
             // urlSegment and filename are joined without a separator, so urlSegment must end with
             // "/" itself when one is needed.
@@ -441,6 +441,14 @@ namespace valritec
 
         #region Private Methods
 
+        /// <summary>
+        /// A path without a host is one of the API's.
+        /// </summary>
+        private static Uri ApiUri(String url)
+        {
+            return new Uri(url.StartsWith("/") ? BASE_URL + url : url);
+        }
+
         private static Task<HttpWebResponse> ExecuteRequestWithTimeout(HttpWebRequest request, TimeSpan timeout)
         {
             var tcs = new TaskCompletionSource<HttpWebResponse>();
@@ -455,10 +463,8 @@ namespace valritec
                 }, null, timeout, new TimeSpan(-1));
                 try
                 {
-                    // The response is disposed as soon as this block exits, which may be before
-                    // the caller reads its stream from the task result.
-                    using (var webResponse = (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false))
-                        tcs.TrySetResult(webResponse);
+                    // The caller reads the response and disposes it.
+                    tcs.TrySetResult((HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false));
                 }
                 catch (Exception ex)
                 {

@@ -242,7 +242,7 @@ namespace syterex
 
         private void createTwitterPlatform()
         {
-            _platform = PlatformFactory.CreatePlatform(SocialMediaPlatform.Twitter, this.LayoutRoot, SyraLioApp.API_KEY, SyraLioApp.API_SECRET);
+            _platform = PlatformFactory.CreatePlatform(SocialMediaPlatform.Twitter, this.LayoutRoot, TwitterVineApp.API_KEY, TwitterVineApp.API_SECRET);
             _platform.UserAuthorized += platform_UserAuthorized;
             _platform.InvalidLogin += platform_InvalidLogin;
             _platform.GetUserEvent += platform_GetUserEvent;

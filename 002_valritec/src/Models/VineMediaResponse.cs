@@ -20,5 +20,12 @@ namespace valritec.Models
             get;
             set;
         }
+
+        [JsonProperty("avatarUrl")]
+        public string AvatarUrl
+        {
+            get;
+            set;
+        }
     }
 }

@@ -41,7 +41,11 @@ namespace valritec.Models
         mention,
         user,
         tag,
-        post
+        post,
+        User = user,
+        VerifiedUser = mention,
+        Tag = tag,
+        Video = post
     }
     #endregion
     #region deprecated_stuff

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using valritec.Services;
 using valritec.Utilities;
 using jallevo;
 using Newtonsoft.Json;

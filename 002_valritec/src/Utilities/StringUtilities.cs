@@ -1,8 +1,8 @@
 namespace valritec.Utilities
 {
-    public class StringUtilities
+    public static class StringUtilities
     {
-        public static string FormatNumberForDisplay(long? value)
+        public static string FormatNumberForDisplay(this long? value)
         {
             // Null gives an empty string, not "0".
             if (value == null)

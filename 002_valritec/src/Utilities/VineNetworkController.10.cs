@@ -50,7 +50,7 @@ namespace valritec.Utilities
 
             // A null result skips the request, and the method then returns null instead of a
             // server response.
-            var userPostData = await JsonConvert.SerializeObjectAsync(createRequest);
+            var userPostData = await Task.Factory.StartNew(() => JsonConvert.SerializeObject(createRequest));
 
             if (userPostData != null)
             {
@@ -89,7 +89,7 @@ namespace valritec.Utilities
                 createRequest.ChannelId = string.Format("{0}", channelId);
                 createRequest.Description = description;
 
-                var userPostData = await JsonConvert.SerializeObjectAsync(createRequest);
+                var userPostData = await Task.Factory.StartNew(() => JsonConvert.SerializeObject(createRequest));
 
                 if (userPostData != null)
                 {

@@ -8,8 +8,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Tasks;
 using valritec.Models;
-using jallevo.Model;
-using jallevo.Utilities;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using System.Net.NetworkInformation;

@@ -17,7 +17,7 @@ namespace valritec.Utilities
 {
     // The VineNetworkController contains static class methods for interacting
     // with the Vine API.
-    public class VineNetworkController : VineNetworkControllerBase
+    public partial class VineNetworkController : VineNetworkControllerBase
     {
         // ================= ACCOUNT STUFF =================
 
@@ -32,7 +32,7 @@ namespace valritec.Utilities
             // A cached profile answers without a network call and is reported as a success; only
             // forceRefresh set to true bypasses it.
             if (VineImplicitCache.profileData != null && forceRefresh == false)
-                return new VineBaseServerResponse<VineProfileData> { success = true, data = VineImplicitCache.profileData };
+                return new VineBaseServerResponse<VineProfileData> { Success = true, Data = VineImplicitCache.profileData };
 
             var parameters = new
             {
@@ -43,8 +43,8 @@ namespace valritec.Utilities
             var dataResponse = await GetFromVineServer<VineProfileData>(templatedUrl, parameters);
             // Only a successful fetch replaces the cache, so a failed refresh leaves the earlier
             // profile in place while still returning the failed response to the caller.
-            if (dataResponse.success == true)
-                VineImplicitCache.profileData = dataResponse.data;
+            if (dataResponse.Success == true)
+                VineImplicitCache.profileData = dataResponse.Data;
 
             return dataResponse;
         }
@@ -433,7 +433,7 @@ namespace valritec.Utilities
             // The avatar endpoint is templated with the cached current user id, not with an id
             // passed by the caller.
             string requestUrl = String.Format(VineApi.POST_AVATAR, VineImplicitCache.userId);
-            var postData = new VineMediaResponse { avatarUrl = avatarUrl };
+            var postData = new VineMediaResponse { AvatarUrl = avatarUrl };
 
             var response = await VineNetworkController.VineApiPostRequestSendsAndReceivesJson<VineMediaResponse>(requestUrl, postData);
             return response;
@@ -448,14 +448,6 @@ namespace valritec.Utilities
             return await VineNetworkController.UploadMediaFromFile("videos", "application/octet-stream", videoFilename, fileName, cancellationToken);
         }
 
-
-        // Uploads a thumbnail _for_ VINE processing.
-        public static async Task<string> UploadThumbnail(string thumbnailFilename, System.Threading.CancellationToken? cancellationToken = null)
-        {
-            // Same naming as for videos: "thumb.jpg" becomes "upload.jpg".
-            string fileName = String.Format("upload{0}", Path.GetExtension(thumbnailFilename));
-            return await VineNetworkController.UploadMediaFromFile("thumbnails", "application/octet-stream", thumbnailFilename, fileName, cancellationToken);
-        }
 
         // Once we've uploaded a video and a set of thumbnails we'll need to
         // submit the resulting data to Vine so that they can create the post.

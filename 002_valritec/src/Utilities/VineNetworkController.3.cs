@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using valritec.Models;
 using valritec.Utilities;
-using jallevo.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
@@ -242,58 +241,6 @@ namespace valritec.Utilities
 
             // return the typed result
             return serverResponse;
-        }
-
-        /// <summary>
-        /// The path is USERS_URL, then a "/", then the id, then FOLLOWERS_URL, for example
-        /// "/users/7/followers". USERS_URL has no trailing slash, so the "/" must be added here.
-        /// This call and the ones below pass true as the third argument, which the sign-in calls
-        /// never do.
-        /// </summary>
-        public async static Task<VineBaseServerResponse<VineAuthData>> FollowUser(string userId)
-        {
-            // From here on, every exception is caught and turned into a null result. Callers must
-            // check for null as well as for an error inside a non-null response.
-            try
-            {
-                // construct request
-                Uri requestUri = new Uri(BASE_URL + USERS_URL + "/" + userId + FOLLOWERS_URL);
-
-                // do the actual request
-                var serverResponse = await IssuePostRequest<VineAuthData>(BASE_URL + USERS_URL + "/" + userId + FOLLOWERS_URL, null, true);
-
-                // return the typed result
-                return serverResponse;
-            }
-            catch
-            {
-                // do nothing special for now just return null
-                return null;
-            }
-        }
-
-        /// <summary>
-        /// This uses the same path as FollowUser. Only the HTTP verb (DELETE instead of POST) tells
-        /// the server to undo the follow.
-        /// </summary>
-        public async static Task<VineBaseServerResponse<VineAuthData>> UnfollowUser(string userId)
-        {
-            try
-            {
-                // construct request
-                Uri requestUri = new Uri(BASE_URL + USERS_URL + "/" + userId + FOLLOWERS_URL);
-
-                // do the actual request
-                var serverResponse = await IssueDeleteRequest<VineAuthData>(BASE_URL + USERS_URL + "/" + userId + FOLLOWERS_URL, null, true);
-
-                // return the typed result
-                return serverResponse;
-            }
-            catch
-            {
-                // do nothing special for now just return null
-                return null;
-            }
         }
 
         /// <summary>

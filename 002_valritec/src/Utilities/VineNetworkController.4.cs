@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using valritec.Models;
 using System.Collections.Generic;
 using GalaSoft.MvvmLight.Messaging;
-using valritec.Messages;
 using jallevo;
 using Windows.Storage;
 using System.Windows;
@@ -93,11 +92,6 @@ namespace valritec.Utilities
 
             FormUrlEncodedContent postContent = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>());
             return await IssuePostRequest<VineResponseData>(BASE_URL + POSTS_URL + postId + LIKES_URL, postContent, null, null);
-        }
-        public async static Task<VineBaseServerResponse<VineResponseData>> Unlike(string postId)
-        {
-            // Unlike uses the same URL as Like, differing only by the DELETE verb.
-            return await IssueDeleteRequest(BASE_URL + POSTS_URL + postId + LIKES_URL);
         }
         #endregion
     }

@@ -43,68 +43,6 @@ namespace valritec.Utilities
         #endregion
 
         #region Timeline requests
-        /// <summary>
-        /// Likes on a user's profile
-        /// </summary>
-        public static async Task<VineBaseServerResponse<VineTimelineData>> GetUserLikes(string userId, int pageNumber, bool forceRefresh = false)
-        {
-
-            if (String.IsNullOrEmpty(userId))
-            {
-                // An empty or null id yields null rather than a response object, so callers must
-                // check for null as well as for server errors.
-                return null;
-            }
-
-            // The likes feed goes through the user-timeline route with LIKES_URL appended to the
-            // id, so it shares that route's paging and page size.
-            return await GetUserTimeline<VineTimelineData>(userId + LIKES_URL, pageNumber, forceRefresh);
-        }
-
-        /// <summary>
-        /// Post series on a user's profile
-        /// </summary>
-        public static async Task<VineBaseServerResponse<T>> GetUserTimeline<T>(string userId, int pageNumber, bool forceRefresh = false)
-        {
-            // Page size is fixed at VineConstants.GLOBAL_SIZE; use the overload taking maxsize
-            // when a caller needs a different count.
-            VineBaseServerResponse<T> res = await IssueTimelineRequest<T>(new Uri(BASE_URL + USER_TIMELINE_URL + userId + "?" + PARAM_PAGE + "=" + pageNumber.ToString() + "&" + PARAM_SIZE + "=" + VineConstants.GLOBAL_SIZE.ToString()), forceRefresh);
-
-            return res;
-        }
-
-        /// <summary>
-        /// Post series on a user's profile
-        /// </summary>
-        public static async Task<VineBaseServerResponse<T>> GetUserTimeline<T>(string userId, int pageNumber, int maxsize, bool forceRefresh = false)
-        {
-            // Same route as the other overload, but the caller picks the page size, e.g. page 2
-            // with maxsize 10 sends page=2&size=10 via PARAM_PAGE and PARAM_SIZE.
-            VineBaseServerResponse<T> res = await IssueTimelineRequest<T>(new Uri(BASE_URL + USER_TIMELINE_URL + userId + "?" + PARAM_PAGE + "=" + pageNumber.ToString() + "&" + PARAM_SIZE + "=" + maxsize.ToString()), forceRefresh);
-
-            return res;
-        }
-
-        /// <summary>
-        /// Gets a channel's timeline data
-        /// </summary>
-        public static async Task<VineBaseServerResponse<T>> GetChannelTimeline<T>(string channel, bool doPopular, int pageNumber, bool forceRefresh = false)
-        {
-            VineBaseServerResponse<T> res;
-
-            // True asks for the channel's "/popular" list and false for "/recent"; both use the
-            // same paging parameters.
-            if (doPopular)
-            {
-                res = await IssueTimelineRequest<T>(new Uri(BASE_URL + CHANNELS_URL + channel + "/popular?" + PARAM_PAGE + "=" + pageNumber.ToString() + "&" + PARAM_SIZE + "=" + VineConstants.GLOBAL_SIZE.ToString()), forceRefresh);
-            }
-            else
-            {
-                res = await IssueTimelineRequest<T>(new Uri(BASE_URL + CHANNELS_URL + channel + "/recent?" + PARAM_PAGE + "=" + pageNumber.ToString() + "&" + PARAM_SIZE + "=" + VineConstants.GLOBAL_SIZE.ToString()), forceRefresh);
-            }
-
-            return res;
-        }
 
         /// <summary>
         /// Posts under a hashtag
@@ -118,30 +56,7 @@ namespace valritec.Utilities
             return res;
         }
 
-        /// <summary>
-        /// Timeline of the signed-in user's graph
-        /// </summary>
-        public static async Task<VineBaseServerResponse<T>> GetGraph<T>(int maxSize, int pageNumber, bool forceRefresh = false)
-        {
-            // Unlike the other timelines, the page size comes first in the parameter list, so
-            // check argument order at call sites.
-            VineBaseServerResponse<T> res = await IssueTimelineRequest<T>(new Uri(BASE_URL + GRAPH_URL + "?" + PARAM_PAGE + "=" + pageNumber.ToString() + "&" + PARAM_SIZE + "=" + maxSize.ToString()), forceRefresh);
 
-            return res;
-        }
-
-
-        /// <summary>
-        /// Popular posts
-        /// </summary>
-        public static async Task<VineBaseServerResponse<VineTimelineData>> GetPopular(int pageNumber, bool forceRefresh = false)
-        {
-            // Popular posts always use the global page size and return VineTimelineData, not a
-            // caller-chosen type.
-            VineBaseServerResponse<VineTimelineData> res = await IssueTimelineRequest<VineTimelineData>(new Uri(BASE_URL + POPULAR_URL + "?" + PARAM_PAGE + "=" + pageNumber.ToString() + "&" + PARAM_SIZE + "=" + VineConstants.GLOBAL_SIZE.ToString()), forceRefresh);
-
-            return res;
-        }
         #endregion
     }
 }

@@ -19,17 +19,6 @@ namespace valritec.Utilities
         }
 
         /// <summary>
-        /// Calls the API's forgot password endpoint, which triggers a password reset email
-        /// to be sent to the specified email address.
-        /// </summary>
-        public async Task<VineBaseServerResponse<VineAuthData>> ForgotPassword(string emailAddress)
-        {
-            // The address is appended to the path unencoded, so callers must pass text that is
-            // already valid in a URI. A null address leaves only the bare endpoint path.
-            return await IssueGetRequest<VineAuthData>(new Uri(BASE_URL + FORGOT_PASSWORD_URL + emailAddress), false, true);
-        }
-
-        /// <summary>
         /// Calls the API's forgot password endpoint for the specified email address
         /// without forcing a refresh.
         /// </summary>
@@ -38,14 +27,6 @@ namespace valritec.Utilities
             // Same request as ForgotPassword except that the last argument is false instead of
             // true. Keep the two in step if the endpoint or result type changes.
             return await IssueGetRequest<VineAuthData>(new Uri(BASE_URL + FORGOT_PASSWORD_URL + email), false, false);
-        }
-
-        /// <summary>
-        /// Loads a single post
-        /// </summary>
-        public async Task<VineBaseServerResponse<VineTimelineData>> GetPost(string postId, bool forceRefresh)
-        {
-            return await IssueGetRequest<VineTimelineData>(new Uri(BASE_URL + GET_SINGLE_POST + postId), false, forceRefresh);
         }
 
         /// <summary>
@@ -68,30 +49,6 @@ namespace valritec.Utilities
             return await IssueGetRequest<VineAuthData>(new Uri(BASE_URL + USERS_URL + "/" + userId + BLOCKED_URL), false, forceRefresh);
         }
 
-        /// <summary>
-        /// Retrieves a list of follow requests
-        /// </summary>
-        public async Task<VineBaseServerResponse<VineActivityData>> GetFollowRequests(string userId)
-        {
-            return await IssueGetRequest<VineActivityData>(new Uri(BASE_URL + USERS_URL + "/" + userId + FOLLOW_REQUESTS_URL), false, true);
-        }
-
-        /// <summary>
-        /// Performs a search on users
-        /// </summary>
-        public async Task<VineBaseServerResponse<VineAuthData>> SearchUsers(string username)
-        {
-            // The search text goes into the URI as-is and is never encoded here.
-            return await IssueGetRequest<VineAuthData>(new Uri(BASE_URL + USER_SEARCH_URL + username), false, true);
-        }
-
-        /// <summary>
-        /// Performs a search on tags
-        /// </summary>
-        public async Task<VineBaseServerResponse<VineUserTags>> SearchTags(string tag)
-        {
-            return await IssueGetRequest<VineUserTags>(new Uri(BASE_URL + TAGS_SEARCH_URL + tag), false, true);
-        }
         #endregion
     }
 }

@@ -7,6 +7,11 @@ using System.Net.Http.Formatting;
 using System.Threading.Tasks;
 using valritec;
 using Windows.Storage;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
 
 namespace valritec.Utilities
 {
@@ -65,18 +70,6 @@ namespace valritec.Utilities
                  "/users", new FormUrlEncodedContent(new KeyValuePair<string, string>[] { new KeyValuePair<string, string>("username", username), new KeyValuePair<string, string>("twitterId", twitterId), new KeyValuePair<string, string>("twitterOAuthToken", twitterOauthToken), new KeyValuePair<string, string>("twitterOAuthSecret", twitterOauthSecret) }), "application/x-www-form-urlencoded", new FormUrlEncodedContent(new KeyValuePair<string, string>[] { new KeyValuePair<string, string>("twitterOAuthToken", twitterOauthToken), new KeyValuePair<string, string>("twitterOAuthSecret", twitterOauthSecret) }){Headers={{"X-Vine-Logging-Copy","true"}}});
         }
 
-        public static async Task<VineBaseServerResponse<VineAuthData>> BlockUser(string myUserId, string personToBlockUserId)
-        {
-            // Posts with no body, so the empty content type is passed along with null content; the
-            // same pattern is used for every bodiless POST below.
-            return await IssuePostRequest<VineAuthData>("/users/" + myUserId + "/blocked/" + personToBlockUserId, null, "", null);
-        }
-
-        public static async Task<VineBaseServerResponse<VineAuthData>> ReportUser(string personToReportId)
-        {
-            return await IssuePostRequest<VineAuthData>("/users/report/user?userId=" + personToReportId, null, "", null);
-        }
-
         /// <summary>
         /// currentlyLiked is the state before the tap: false issues a like, true issues an unlike.
         /// </summary>
@@ -88,7 +81,8 @@ namespace valritec.Utilities
             }
             else
             {
-                return await Unlike(postId);
+                await Unlike(postId);
+                return await GetPost(postId, true);
             }
         }
 
@@ -110,22 +104,62 @@ namespace valritec.Utilities
             }
         }
 
-        public static async Task<VineBaseServerResponse<VineResponseData>> Like(string postId)
-        {
-            return await IssuePostRequest<VineResponseData>("/posts/likes/" + postId, null, "", null);
-        }
-
         /// <summary>
         /// POST and PUT share one implementation that differs only by the verb string.
         /// </summary>
-        private static Task<VineBaseServerResponse<T>> IssuePostRequest<T>(string url, HttpContent content, string contentType, HttpContent loggingContent)
+        private static Task<VineBaseServerResponse<T>> IssuePostRequest<T>(string url, HttpContent content, string contentType = null, HttpContent loggingContent = null)
         {
-            return IssuePostOrPutRequest<T>("POST", url, content, contentType, loggingContent);
+            return IssuePostOrPutRequest<T>("POST", url, content ?? new ByteArrayContent(new byte[0]), contentType, loggingContent);
         }
 
-        private static Task<VineBaseServerResponse<T>> IssuePutRequest<T>(string url, HttpContent content, string contentType, HttpContent loggingContent)
+        private static Task<VineBaseServerResponse<T>> IssuePostRequest<T>(string url, HttpContent content, bool requiresSession)
+        {
+            return IssuePostRequest<T>(url, content);
+        }
+
+        private static Task<VineBaseServerResponse<T>> IssuePutRequest<T>(string url, HttpContent content, string contentType = null, HttpContent loggingContent = null)
         {
             return IssuePostOrPutRequest<T>("PUT", url, content, contentType, loggingContent);
+        }
+
+        /// <summary>
+        /// A DELETE with a body goes the POST/PUT way; without one it is the retried Delete.
+        /// </summary>
+        private static Task<VineBaseServerResponse<T>> IssueDeleteRequest<T>(string url, HttpContent content, bool requiresSession = true)
+        {
+            return content == null ? Delete<T>(url) : IssuePostOrPutRequest<T>("DELETE", url, content, null, null);
+        }
+
+        private static Task<VineBaseServerResponse<T>> IssueJSONDeleteRequest<T>(string url)
+        {
+            return Delete<T>(url);
+        }
+
+        /// <summary>
+        /// GETs an API path (see ApiUrl); the parameters that the path does not take go into the
+        /// query.
+        /// </summary>
+        private static Task<VineBaseServerResponse<T>> GetFromVineServer<T>(string url, object parameters)
+        {
+            var query = parameters.GetType().GetProperties().Where(p => !url.Contains("{" + p.Name + "}"))
+                .Select(p => p.Name + "=" + Uri.EscapeDataString(Convert.ToString(p.GetValue(parameters), CultureInfo.InvariantCulture)));
+            return IssueGetRequest<T>(new Uri(ApiUrl(url, parameters) + (query.Any() ? "?" + String.Join("&", query) : "")), false, true);
+        }
+
+        private static Task<VineBaseServerResponse<T>> VineApiPostRequestSendsAndReceivesJson<T>(string url, object body)
+        {
+            return IssuePostRequest<T>(ApiUrl(url, body), new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
+        }
+
+        /// <summary>
+        /// Each {name} of an API path takes the parameter of that name; one without a parameter is
+        /// dropped with its slash.
+        /// </summary>
+        private static string ApiUrl(string path, object parameters)
+        {
+            foreach (var property in parameters.GetType().GetProperties())
+                path = path.Replace("{" + property.Name + "}", Uri.EscapeDataString(Convert.ToString(property.GetValue(parameters), CultureInfo.InvariantCulture)));
+            return BASE_URL + Regex.Replace(path, @"/?\{\w+\}", "");
         }
 
         public static async Task<VineBaseServerResponse<VineResponseData>> ReportVine(string postId)
@@ -225,11 +259,6 @@ namespace valritec.Utilities
             return await IssueTimelineRequest<VineTimelineData>(new Uri(url, UriKind.Absolute), forceRefresh);
         }
 
-        public static async Task<VineBaseServerResponse<VineAuthData>> Logout()
-        {
-            return  await IssuePostRequest<VineAuthData>("/users/authenticate/logout", null, "", null );
-        }
-
         public static async Task<VineBaseServerResponse<VineAuthData>> UnblockUser(string myUserId, string blockedUserId)
         {
             // Same path as BlockUser but issued as a DELETE to reverse it.
@@ -244,14 +273,6 @@ namespace valritec.Utilities
         public static async Task<VineBaseServerResponse<VineAuthData>> DeleteComment(string postId, string CommentId)
         {
             return await IssueJSONDeleteRequest<VineAuthData>("/posts/" + postId + "/comments/" + CommentId);
-        }
-
-        public static async Task<VineBaseServerResponse<VineActivityData>> GetActivity(string userId, bool forceRefresh = false)
-        {
-            // Activity, comments, likes and profiles use the non-timeline path (second argument
-            // false) even though they are paged or cached the same way.
-            String url = @"https://api.vineapp.com/users/" + userId + "/activities";
-            return await IssueGetRequest<VineActivityData>(new Uri(url, UriKind.Absolute), false, forceRefresh);
         }
 
         public static async Task<VineBaseServerResponse<VineUserComments>> GetComments(string postId, int pageNumber, bool forceRefresh = true)

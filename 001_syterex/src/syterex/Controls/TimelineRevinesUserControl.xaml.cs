@@ -1,7 +1,6 @@
 using System.Runtime.Serialization.Json;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using syterex.Utilities;
 using syterex_core.Models;

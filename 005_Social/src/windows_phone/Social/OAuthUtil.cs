@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Hammock.Authentication.OAuth;
 using Hammock;
 using Hammock.Web;
-using Hammock.Serialization;
 using System.Web;
 using System.Net.Http;
 

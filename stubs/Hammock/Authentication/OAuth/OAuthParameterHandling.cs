@@ -1,0 +1,8 @@
+// Replacement of the Hammock library, written for this project.
+namespace Hammock.Authentication.OAuth
+{
+    public enum OAuthParameterHandling
+    {
+        HttpAuthorizationHeader
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in of the Windows Phone platform (not a phone): the phone's System.Net.HttpUtility.
+namespace System.Net
+{
+    public static class HttpUtility
+    {
+        public static string UrlDecode(string url)
+        {
+            return WebUtility.UrlDecode(url);
+        }
+
+        public static string UrlEncode(string url)
+        {
+            return WebUtility.UrlEncode(url);
+        }
+
+        public static string HtmlDecode(string html)
+        {
+            return WebUtility.HtmlDecode(html);
+        }
+
+        public static string HtmlEncode(string html)
+        {
+            return WebUtility.HtmlEncode(html);
+        }
+    }
+}
