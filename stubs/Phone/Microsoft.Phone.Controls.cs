@@ -1,10 +1,101 @@
 // Stand-in of the Windows Phone platform (not a phone): the phone's pages and frame.
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Microsoft.Phone.Controls
 {
+    using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using Microsoft.Phone.Shell;
+
+    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
+    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
+
+    public class OrientationChangedEventArgs : EventArgs
+    {
+        public OrientationChangedEventArgs(PageOrientation orientation)
+        {
+            Orientation = orientation;
+        }
+
+        public PageOrientation Orientation { get; private set; }
+    }
+
+    /// <summary>A page of the phone: its app bar, its state kept while the app lives, and the Back key.</summary>
     public class PhoneApplicationPage : Page
     {
+        private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
+
+        public IApplicationBar ApplicationBar { get; set; }
+        public SupportedPageOrientation SupportedOrientations { get; set; }
+        public PageOrientation Orientation { get; set; }
+
+        public IDictionary<string, object> State
+        {
+            get { return _state; }
+        }
+
+        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
+        public event EventHandler<CancelEventArgs> BackKeyPress;
+
+        protected virtual void OnBackKeyPress(CancelEventArgs e)
+        {
+        }
+
+        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e)
+        {
+            if (OrientationChanged != null)
+                OrientationChanged(this, e);
+        }
+
+        /// <summary>The Back key while this page is shown; true when the page kept it for itself.</summary>
+        internal bool PressBack()
+        {
+            var args = new CancelEventArgs();
+            if (BackKeyPress != null)
+                BackKeyPress(this, args);
+            OnBackKeyPress(args);
+            return args.Cancel;
+        }
+    }
+
+    /// <summary>The app's frame; the host presses Back on it.</summary>
+    public class PhoneApplicationFrame : Frame
+    {
+        public PhoneApplicationFrame()
+        {
+            AppFrame = this;
+        }
+
+        /// <summary>The frame the phone navigates: the one the app created last.</summary>
+        public static PhoneApplicationFrame AppFrame { get; private set; }
+
+        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
+        public event EventHandler<ObscuredEventArgs> Obscured;
+        public event EventHandler Unobscured;
+
+        public PageOrientation Orientation
+        {
+            get { return PageOrientation.PortraitUp; }
+        }
+
+        /// <summary>The Back key: the page may keep it; else Back goes to the previous page, and false means the app is left.</summary>
+        public bool PressBack()
+        {
+            var page = Content as PhoneApplicationPage;
+            if (page != null && page.PressBack())
+                return true;
+            if (!CanGoBack)
+                return false;
+            GoBack();
+            return true;
+        }
+    }
+
+    public class ObscuredEventArgs : EventArgs
+    {
+        public bool IsLocked { get; set; }
     }
 }
 
@@ -100,6 +191,63 @@ namespace Microsoft.Phone.Controls
         public object InvokeScript(string scriptName, params string[] args)
         {
             return null;
+        }
+    }
+}
+
+namespace Microsoft.Phone.Controls
+{
+    using System;
+    using System.Collections.Generic;
+
+    public enum CustomMessageBoxResult { LeftButton, RightButton, None }
+
+    public class DismissedEventArgs : EventArgs
+    {
+        public DismissedEventArgs(CustomMessageBoxResult result)
+        {
+            Result = result;
+        }
+
+        public CustomMessageBoxResult Result { get; private set; }
+    }
+
+    /// <summary>The toolkit's message box: shown without blocking, answered by the host.</summary>
+    public class CustomMessageBox : ContentControl
+    {
+        /// <summary>The boxes being shown, oldest first.</summary>
+        public static readonly List<CustomMessageBox> Open = new List<CustomMessageBox>();
+
+        public string Title { get; set; }
+        public string Caption { get; set; }
+        public string Message { get; set; }
+        public object LeftButtonContent { get; set; }
+        public object RightButtonContent { get; set; }
+        public bool IsFullScreen { get; set; }
+
+        public event EventHandler<DismissedEventArgs> Dismissed;
+
+        public void Show()
+        {
+            lock (Open)
+                Open.Add(this);
+        }
+
+        public void Dismiss()
+        {
+            Answer(CustomMessageBoxResult.None);
+        }
+
+        /// <summary>The user's choice: closes the box and raises Dismissed.</summary>
+        public void Answer(CustomMessageBoxResult result)
+        {
+            lock (Open)
+            {
+                if (!Open.Remove(this))
+                    return;
+            }
+            if (Dismissed != null)
+                Dismissed(this, new DismissedEventArgs(result));
         }
     }
 }

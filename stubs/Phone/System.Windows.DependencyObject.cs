@@ -160,7 +160,12 @@ namespace System.Windows
             if (dp.Metadata.PropertyChangedCallback != null)
                 dp.Metadata.PropertyChangedCallback(this, args);
             OnPropertyChanged(args);
+            if (ValueChanged != null)
+                ValueChanged(this, dp.Name);
         }
+
+        /// <summary>Any property changed (bindings that read this object listen to it).</summary>
+        internal event Action<object, string> ValueChanged;
 
         internal virtual void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {

@@ -1,6 +1,7 @@
 // Stand-in of the Windows Phone platform (not a phone): colours, brushes and bitmaps as plain data, nothing is drawn.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace System.Windows.Media
 {
@@ -27,6 +28,7 @@ namespace System.Windows.Media
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
         public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
+        public static Color LightGray { get { return Color.FromArgb(255, 211, 211, 211); } }
     }
 
     public class Brush : DependencyObject
@@ -55,8 +57,83 @@ namespace System.Windows.Media
         public string Source { get; private set; }
     }
 
-    public class Transform : DependencyObject
+    public enum Stretch { None, Fill, Uniform, UniformToFill }
+
+    public class GeneralTransform : DependencyObject
     {
+        public Point Transform(Point point)
+        {
+            return point;
+        }
+    }
+
+    public class Transform : GeneralTransform
+    {
+    }
+
+    public sealed class MatrixTransform : Transform
+    {
+    }
+
+    public sealed class TranslateTransform : Transform
+    {
+        public double X { get; set; }
+        public double Y { get; set; }
+    }
+
+    public sealed class ScaleTransform : Transform
+    {
+        public double ScaleX { get; set; } = 1;
+        public double ScaleY { get; set; } = 1;
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+    }
+
+    public sealed class RotateTransform : Transform
+    {
+        public double Angle { get; set; }
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+    }
+
+    public sealed class CompositeTransform : Transform
+    {
+        public double TranslateX { get; set; }
+        public double TranslateY { get; set; }
+        public double ScaleX { get; set; } = 1;
+        public double ScaleY { get; set; } = 1;
+        public double Rotation { get; set; }
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+    }
+
+    public class CacheMode : DependencyObject
+    {
+    }
+
+    public sealed class BitmapCache : CacheMode
+    {
+    }
+
+    /// <summary>Walks the element tree the containers keep.</summary>
+    public static class VisualTreeHelper
+    {
+        public static DependencyObject GetParent(DependencyObject reference)
+        {
+            var element = reference as UIElement;
+            return element == null ? null : element.VisualParent;
+        }
+
+        public static int GetChildrenCount(DependencyObject reference)
+        {
+            var element = reference as UIElement;
+            return element == null ? 0 : element.VisualChildren.Count();
+        }
+
+        public static DependencyObject GetChild(DependencyObject reference, int childIndex)
+        {
+            return ((UIElement)reference).VisualChildren.ElementAt(childIndex);
+        }
     }
 
     public class ImageSource : DependencyObject
@@ -67,6 +144,7 @@ namespace System.Windows.Media
 namespace System.Windows.Media.Imaging
 {
     public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache, BackgroundCreation }
+    public enum DecodePixelType { Physical, Logical }
 
     public class BitmapSource : ImageSource
     {
@@ -95,6 +173,8 @@ namespace System.Windows.Media.Imaging
 
         public Uri UriSource { get; set; }
         public BitmapCreateOptions CreateOptions { get; set; }
+        public DecodePixelType DecodePixelType { get; set; }
+        public int DecodePixelHeight { get; set; }
 
         public event EventHandler<RoutedEventArgs> ImageOpened;
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
@@ -168,34 +248,57 @@ namespace System.Windows.Media.Imaging
         public static void Blit(this WriteableBitmap bmp, Point destPosition, WriteableBitmap source, Rect sourceRect, Color color, BlendMode blendMode)
         {
         }
-    }
 
-    public class ExceptionRoutedEventArgs : RoutedEventArgs
-    {
-        public ExceptionRoutedEventArgs(Exception errorException)
+        /// <summary>Copies the source rectangle's pixels into the destination rectangle (nearest pixel).</summary>
+        public static void Blit(this WriteableBitmap bmp, Rect destRect, WriteableBitmap source, Rect sourceRect)
         {
-            ErrorException = errorException;
+            for (var y = 0; y < (int)destRect.Height; y++)
+                for (var x = 0; x < (int)destRect.Width; x++)
+                {
+                    int dx = (int)destRect.X + x, dy = (int)destRect.Y + y;
+                    int sx = (int)(sourceRect.X + x * sourceRect.Width / destRect.Width), sy = (int)(sourceRect.Y + y * sourceRect.Height / destRect.Height);
+                    if (dx < bmp.PixelWidth && dy < bmp.PixelHeight && sx < source.PixelWidth && sy < source.PixelHeight)
+                        bmp.Pixels[dy * bmp.PixelWidth + dx] = source.Pixels[sy * source.PixelWidth + sx];
+                }
         }
 
-        public Exception ErrorException { get; private set; }
-    }
-}
-
-namespace System.Windows.Media.Animation
-{
-    /// <summary>An animation runs no frames here: Begin completes it at once.</summary>
-    public class Storyboard : DependencyObject
-    {
-        public event EventHandler Completed;
-
-        public void Begin()
+        public static void FillRectangle(this WriteableBitmap bmp, int x1, int y1, int x2, int y2, Color color)
         {
-            if (Completed != null)
-                Dispatcher.BeginInvoke(() => Completed(this, EventArgs.Empty));
+            var argb = color.A << 24 | color.R << 16 | color.G << 8 | color.B;
+            for (var y = Math.Max(0, y1); y < Math.Min(y2, bmp.PixelHeight); y++)
+                for (var x = Math.Max(0, x1); x < Math.Min(x2, bmp.PixelWidth); x++)
+                    bmp.Pixels[y * bmp.PixelWidth + x] = argb;
         }
 
-        public void Stop()
+        /// <summary>A new bitmap with the pixels turned clockwise by 90, 180 or 270 degrees; the encoded bytes go along as they are.</summary>
+        public static WriteableBitmap Rotate(this WriteableBitmap bmp, int angle)
         {
+            angle = (angle % 360 + 360) % 360;
+            int w = bmp.PixelWidth, h = bmp.PixelHeight;
+            var result = angle == 90 || angle == 270 ? new WriteableBitmap(h, w) : new WriteableBitmap(w, h);
+            for (int y = 0; y < h; y++)
+            {
+                for (int x = 0; x < w; x++)
+                {
+                    int target = angle == 90 ? x * h + (h - 1 - y) : angle == 180 ? (h - 1 - y) * w + (w - 1 - x) : angle == 270 ? (w - 1 - x) * h + y : y * w + x;
+                    result.Pixels[target] = bmp.Pixels[y * w + x];
+                }
+            }
+            result.Data = bmp.Data;
+            return result;
+        }
+
+        /// <summary>A new bitmap of the given part (what lies outside the source stays empty); the encoded bytes go along as they are.</summary>
+        public static WriteableBitmap Crop(this WriteableBitmap bmp, int x, int y, int width, int height)
+        {
+            var result = new WriteableBitmap(width, height);
+            for (int row = 0; row < height && y + row < bmp.PixelHeight; row++)
+            {
+                for (int column = 0; column < width && x + column < bmp.PixelWidth; column++)
+                    result.Pixels[row * width + column] = bmp.Pixels[(y + row) * bmp.PixelWidth + x + column];
+            }
+            result.Data = bmp.Data;
+            return result;
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in of the Windows Phone platform (not a phone): the single UI thread and its dispatcher.
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace System.Windows.Threading
@@ -13,6 +14,7 @@ namespace System.Windows.Threading
         internal static readonly Dispatcher Main = new Dispatcher();
 
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+        private readonly HashSet<Action> _ticks = new HashSet<Action>();
         private Thread _thread;
 
         public bool CheckAccess()
@@ -25,6 +27,17 @@ namespace System.Windows.Threading
             _queue.Add(a);
             return new DispatcherOperation();
         }
+
+        /// <summary>Queues a timer's tick: it is work, but not the kind the host waits to end.</summary>
+        internal void BeginInvokeTick(Action tick)
+        {
+            lock (_ticks)
+                _ticks.Add(tick);
+            _queue.Add(tick);
+        }
+
+        /// <summary>When the last work other than a timer tick ran.</summary>
+        public DateTime LastWork { get; private set; }
 
         public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
         {
@@ -44,6 +57,11 @@ namespace System.Windows.Threading
             Action action;
             if (!_queue.TryTake(out action, wait))
                 return false;
+            lock (_ticks)
+            {
+                if (!_ticks.Remove(action))
+                    LastWork = DateTime.UtcNow;
+            }
             try
             {
                 action();
@@ -99,6 +117,60 @@ namespace System.Windows.Threading
         public override SynchronizationContext CreateCopy()
         {
             return this;
+        }
+    }
+}
+
+namespace System.Windows.Threading
+{
+    /// <summary>
+    /// A timer whose Tick runs on the UI thread every Interval while it is started; a tick still
+    /// waiting in the queue is not queued twice, and none comes after Stop.
+    /// </summary>
+    public class DispatcherTimer
+    {
+        private static readonly Collections.Generic.HashSet<DispatcherTimer> Running = new Collections.Generic.HashSet<DispatcherTimer>();
+
+        private Timer _timer;
+        private object _run;
+        private int _tickQueued;
+
+        public TimeSpan Interval { get; set; }
+
+        public event EventHandler Tick;
+
+        public void Start()
+        {
+            Stop();
+            var run = new object();
+            var period = Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1);
+            _run = run;
+            _timer = new Timer(_ => Elapsed(run), null, period, period);
+            lock (Running)
+                Running.Add(this);
+        }
+
+        public void Stop()
+        {
+            if (_timer == null)
+                return;
+            _timer.Dispose();
+            _timer = null;
+            _run = null;
+            lock (Running)
+                Running.Remove(this);
+        }
+
+        private void Elapsed(object run)
+        {
+            if (Interlocked.Exchange(ref _tickQueued, 1) == 1)
+                return;
+            Deployment.Current.Dispatcher.BeginInvokeTick(() =>
+            {
+                Interlocked.Exchange(ref _tickQueued, 0);
+                if (_run == run && Tick != null)
+                    Tick(this, EventArgs.Empty);
+            });
         }
     }
 }

@@ -57,6 +57,8 @@ namespace System.Windows
 
     public struct Rect
     {
+        public Rect(Point location, Size size) : this(location.X, location.Y, size.Width, size.Height) { }
+
         public Rect(double x, double y, double width, double height) : this()
         {
             X = x;
@@ -95,6 +97,99 @@ namespace System.Windows
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
+    public class SizeChangedEventArgs : RoutedEventArgs
+    {
+        public Size NewSize { get; set; }
+        public Size PreviousSize { get; set; }
+    }
+
+    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
+
+    public class ExceptionRoutedEventArgs : RoutedEventArgs
+    {
+        public ExceptionRoutedEventArgs(Exception errorException)
+        {
+            ErrorException = errorException;
+        }
+
+        public Exception ErrorException { get; private set; }
+    }
+
+    public struct CornerRadius
+    {
+        public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius) { }
+
+        public CornerRadius(double topLeft, double topRight, double bottomRight, double bottomLeft) : this()
+        {
+            TopLeft = topLeft;
+            TopRight = topRight;
+            BottomRight = bottomRight;
+            BottomLeft = bottomLeft;
+        }
+
+        public double TopLeft { get; set; }
+        public double TopRight { get; set; }
+        public double BottomRight { get; set; }
+        public double BottomLeft { get; set; }
+    }
+
+    public enum GridUnitType { Auto, Pixel, Star }
+
+    public struct GridLength
+    {
+        public GridLength(double pixels) : this(pixels, GridUnitType.Pixel) { }
+
+        public GridLength(double value, GridUnitType type) : this()
+        {
+            Value = value;
+            GridUnitType = type;
+        }
+
+        public double Value { get; private set; }
+        public GridUnitType GridUnitType { get; private set; }
+
+        public static GridLength Auto
+        {
+            get { return new GridLength(1, GridUnitType.Auto); }
+        }
+
+        public static GridLength Parse(string text)
+        {
+            if (text == "Auto")
+                return Auto;
+            if (text.EndsWith("*"))
+                return new GridLength(text == "*" ? 1 : double.Parse(text.TrimEnd('*'), Globalization.CultureInfo.InvariantCulture), GridUnitType.Star);
+            return new GridLength(double.Parse(text, Globalization.CultureInfo.InvariantCulture));
+        }
+    }
+
+    public struct Duration
+    {
+        public Duration(TimeSpan timeSpan) : this()
+        {
+            TimeSpan = timeSpan;
+        }
+
+        public TimeSpan TimeSpan { get; private set; }
+    }
+
+    public class Style : DependencyObject
+    {
+        public Style() { }
+
+        public Style(Type targetType)
+        {
+            TargetType = targetType;
+        }
+
+        public Type TargetType { get; set; }
+        public Style BasedOn { get; set; }
+    }
+
+    /// <summary>
+    /// An element of the tree: the touch, key and focus events the host raises bubble up through
+    /// the parents until one marks them handled.
+    /// </summary>
     public class UIElement : DependencyObject
     {
         public static readonly DependencyProperty VisibilityProperty =
@@ -121,8 +216,117 @@ namespace System.Windows
             get { return (bool)GetValue(IsHitTestVisibleProperty); }
             set { SetValue(IsHitTestVisibleProperty, value); }
         }
+
+        public Media.Transform RenderTransform { get; set; }
+        public Media.CacheMode CacheMode { get; set; }
+        public bool UseOptimizedManipulationRouting { get; set; } = true;
+
+        public event EventHandler<Input.GestureEventArgs> Tap;
+        public event EventHandler<Input.GestureEventArgs> DoubleTap;
+        public event EventHandler<Input.GestureEventArgs> Hold;
+        public event Input.KeyEventHandler KeyUp;
+        public event Input.KeyEventHandler KeyDown;
+        public event RoutedEventHandler GotFocus;
+        public event RoutedEventHandler LostFocus;
+        public event Input.MouseButtonEventHandler MouseLeftButtonDown;
+        public event Input.MouseButtonEventHandler MouseLeftButtonUp;
+        public event Input.MouseEventHandler MouseEnter;
+        public event Input.MouseEventHandler MouseLeave;
+        public event Input.MouseEventHandler MouseMove;
+        public event EventHandler<Input.ManipulationStartedEventArgs> ManipulationStarted;
+        public event EventHandler<Input.ManipulationDeltaEventArgs> ManipulationDelta;
+        public event EventHandler<Input.ManipulationCompletedEventArgs> ManipulationCompleted;
+
+        /// <summary>The element that holds this one in the tree.</summary>
+        internal virtual UIElement VisualParent
+        {
+            get { return null; }
+        }
+
+        /// <summary>The elements this one holds, in order.</summary>
+        internal virtual Collections.Generic.IEnumerable<UIElement> VisualChildren
+        {
+            get { yield break; }
+        }
+
+        /// <summary>A touch on this element: the press, the release and the tap, each bubbling.</summary>
+        public void RaiseTap()
+        {
+            Bubble(new Input.MouseButtonEventArgs { OriginalSource = this }, e => e.MouseLeftButtonDown, a => a.Handled);
+            Bubble(new Input.MouseButtonEventArgs { OriginalSource = this }, e => e.MouseLeftButtonUp, a => a.Handled);
+            for (var element = this; element != null && !element.OnTap(); element = element.VisualParent)
+            {
+            }
+            Bubble(new Input.GestureEventArgs { OriginalSource = this }, e => e.Tap, a => a.Handled);
+        }
+
+        public void RaiseHold()
+        {
+            Bubble(new Input.GestureEventArgs { OriginalSource = this }, e => e.Hold, a => a.Handled);
+        }
+
+        /// <summary>A key pressed while this element has the focus.</summary>
+        public void RaiseKey(Input.Key key)
+        {
+            Bubble(new Input.KeyEventArgs(key) { OriginalSource = this }, e => e.KeyDown, a => a.Handled);
+            Bubble(new Input.KeyEventArgs(key) { OriginalSource = this }, e => e.KeyUp, a => a.Handled);
+        }
+
+        public void RaiseManipulation(Input.ManipulationDeltaEventArgs delta, Input.ManipulationCompletedEventArgs completed)
+        {
+            Bubble(new Input.ManipulationStartedEventArgs { OriginalSource = this }, e => e.ManipulationStarted, a => a.Handled);
+            Bubble(delta, e => e.ManipulationDelta, a => a.Handled);
+            Bubble(completed, e => e.ManipulationCompleted, a => a.Handled);
+        }
+
+        /// <summary>What the control itself does on a tap on it or inside it, before the Tap handlers (a button's click); true when it took the tap.</summary>
+        internal virtual bool OnTap()
+        {
+            return false;
+        }
+
+        internal void RaiseGotFocus()
+        {
+            Bubble(new RoutedEventArgs { OriginalSource = this }, e => e.GotFocus, a => false);
+        }
+
+        internal void RaiseLostFocus()
+        {
+            Bubble(new RoutedEventArgs { OriginalSource = this }, e => e.LostFocus, a => false);
+        }
+
+        private void Bubble<T>(T args, Func<UIElement, Delegate> handler, Func<T, bool> handled)
+        {
+            for (var element = this; element != null && !handled(args); element = element.VisualParent)
+            {
+                var h = handler(element);
+                if (h != null)
+                    h.DynamicInvoke(element, args);
+            }
+        }
+
+        public void UpdateLayout()
+        {
+        }
+
+        public void InvalidateArrange()
+        {
+        }
+
+        public void InvalidateMeasure()
+        {
+        }
+
+        public Media.GeneralTransform TransformToVisual(UIElement visual)
+        {
+            return new Media.MatrixTransform();
+        }
     }
 
+    /// <summary>
+    /// An element with a name, a data context inherited from its parent, bindings, resources and
+    /// the Loaded/Unloaded events of joining and leaving the shown tree.
+    /// </summary>
     public class FrameworkElement : UIElement
     {
         public static readonly DependencyProperty DataContextProperty =
@@ -136,12 +340,51 @@ namespace System.Windows
         public static readonly DependencyProperty TagProperty =
             DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), new PropertyMetadata(null));
 
+        private readonly Collections.Generic.Dictionary<DependencyProperty, Data.BindingExpression> _bindings = new Collections.Generic.Dictionary<DependencyProperty, Data.BindingExpression>();
         private ResourceDictionary _resources;
+        private DependencyObject _parent;
 
-        public string Name { get; set; }
+        public static readonly DependencyProperty NameProperty =
+            DependencyProperty.Register("Name", typeof(string), typeof(FrameworkElement), new PropertyMetadata(null));
+
+        public string Name
+        {
+            get { return (string)GetValue(NameProperty); }
+            set { SetValue(NameProperty, value); }
+        }
+
+        /// <summary>The names of the XAML this element is the root of.</summary>
+        internal Collections.Generic.Dictionary<string, object> NameScope { get; set; }
+
+        public bool IsLoaded { get; private set; }
 
         /// <summary>The element that holds this one; set by the containers.</summary>
-        public DependencyObject Parent { get; internal set; }
+        public DependencyObject Parent
+        {
+            get { return _parent; }
+            internal set
+            {
+                if (_parent == value)
+                    return;
+                var wasLoaded = IsLoaded;
+                _parent = value;
+                OnInheritedDataContextChanged();
+                var parent = value as FrameworkElement;
+                if (wasLoaded && (parent == null || !parent.IsLoaded))
+                    RaiseUnloaded();
+                else if (!wasLoaded && parent != null && parent.IsLoaded)
+                    Dispatcher.BeginInvoke(() =>
+                    {
+                        if (Parent == parent && parent.IsLoaded)
+                            RaiseLoaded();
+                    });
+            }
+        }
+
+        internal override UIElement VisualParent
+        {
+            get { return _parent as UIElement; }
+        }
 
         public object DataContext
         {
@@ -173,17 +416,168 @@ namespace System.Windows
             set { SetValue(TagProperty, value); }
         }
 
+        public double ActualWidth
+        {
+            get { return double.IsNaN(Width) ? 480 : Width; }
+        }
+
+        public double ActualHeight
+        {
+            get { return double.IsNaN(Height) ? 800 : Height; }
+        }
+
+        public double MinWidth { get; set; }
+        public double MinHeight { get; set; }
+        public double MaxWidth { get; set; } = double.PositiveInfinity;
+        public double MaxHeight { get; set; } = double.PositiveInfinity;
+        public HorizontalAlignment HorizontalAlignment { get; set; }
+        public VerticalAlignment VerticalAlignment { get; set; }
+        public FlowDirection FlowDirection { get; set; }
+        public Markup.XmlLanguage Language { get; set; }
+        public Style Style { get; set; }
+        public Input.Cursor Cursor { get; set; }
+
         public ResourceDictionary Resources
         {
             get { return _resources ?? (_resources = new ResourceDictionary()); }
             set { _resources = value; }
         }
 
+        public event RoutedEventHandler Loaded;
+        public event RoutedEventHandler Unloaded;
+        public event SizeChangedEventHandler SizeChanged;
+        public event EventHandler LayoutUpdated;
+
+        public object FindName(string name)
+        {
+            for (var element = this; element != null; element = element.Parent as FrameworkElement)
+            {
+                object found;
+                if (element.NameScope != null && element.NameScope.TryGetValue(name, out found))
+                    return found;
+            }
+            return null;
+        }
+
+        public Data.BindingExpression SetBinding(DependencyProperty dp, Data.Binding binding)
+        {
+            Data.BindingExpression old;
+            if (_bindings.TryGetValue(dp, out old))
+                old.Detach();
+            var expression = new Data.BindingExpression(this, dp, binding);
+            _bindings[dp] = expression;
+            expression.UpdateTarget();
+            return expression;
+        }
+
+        public Data.BindingExpression GetBindingExpression(DependencyProperty dp)
+        {
+            Data.BindingExpression expression;
+            return _bindings.TryGetValue(dp, out expression) ? expression : null;
+        }
+
+        /// <summary>Whether a two-way binding of this property waits for the focus to leave (a text box's text).</summary>
+        internal virtual bool UpdatesSourceOnLostFocus(DependencyProperty dp)
+        {
+            return false;
+        }
+
+        internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            Data.BindingExpression expression;
+            if (_bindings.TryGetValue(e.Property, out expression))
+            {
+                if (expression.ParentBinding.Mode != Data.BindingMode.TwoWay && !expression.IsUpdatingTarget)
+                {
+                    expression.Detach();
+                    _bindings.Remove(e.Property);
+                }
+                else
+                    expression.TargetChanged(UpdatesSourceOnLostFocus(e.Property));
+            }
+            if (e.Property == DataContextProperty)
+                OnDataContextChanged();
+            base.OnPropertyChanged(e);
+        }
+
+        /// <summary>The data context seen here changed: bindings read it again, and so do the children that inherit it.</summary>
+        private void OnDataContextChanged()
+        {
+            foreach (var pair in new Collections.Generic.List<Collections.Generic.KeyValuePair<DependencyProperty, Data.BindingExpression>>(_bindings))
+                if (pair.Key != DataContextProperty)
+                    pair.Value.UpdateTarget();
+            foreach (var child in VisualChildren)
+            {
+                var element = child as FrameworkElement;
+                if (element != null)
+                    element.OnInheritedDataContextChanged();
+            }
+        }
+
+        internal void OnInheritedDataContextChanged()
+        {
+            Data.BindingExpression own;
+            if (_bindings.TryGetValue(DataContextProperty, out own))
+                own.UpdateTarget();
+            else if (!HasLocalValue(DataContextProperty))
+                OnDataContextChanged();
+        }
+
         internal override object GetInheritedOrDefault(DependencyProperty dp)
         {
-            if (dp == DataContextProperty && Parent != null)
-                return Parent.GetValue(dp);
+            if (dp == DataContextProperty && _parent != null)
+                return _parent.GetValue(dp);
             return base.GetInheritedOrDefault(dp);
+        }
+
+        /// <summary>Joins the shown tree: Loaded for this element, then for its children.</summary>
+        internal void RaiseLoaded()
+        {
+            if (IsLoaded)
+                return;
+            IsLoaded = true;
+            if (Loaded != null)
+                Loaded(this, new RoutedEventArgs { OriginalSource = this });
+            foreach (var child in new Collections.Generic.List<UIElement>(VisualChildren))
+            {
+                var element = child as FrameworkElement;
+                if (element != null)
+                    element.RaiseLoaded();
+            }
+            if (SizeChanged != null)
+                SizeChanged(this, new SizeChangedEventArgs { NewSize = new Size(ActualWidth, ActualHeight) });
+            if (LayoutUpdated != null)
+                LayoutUpdated(this, EventArgs.Empty);
+        }
+
+        internal void RaiseUnloaded()
+        {
+            if (!IsLoaded)
+                return;
+            IsLoaded = false;
+            foreach (var child in new Collections.Generic.List<UIElement>(VisualChildren))
+            {
+                var element = child as FrameworkElement;
+                if (element != null)
+                    element.RaiseUnloaded();
+            }
+            if (Unloaded != null)
+                Unloaded(this, new RoutedEventArgs { OriginalSource = this });
+        }
+
+        /// <summary>Makes an element a child of this one (containers call it).</summary>
+        internal void Adopt(UIElement child)
+        {
+            var element = child as FrameworkElement;
+            if (element != null)
+                element.Parent = this;
+        }
+
+        internal static void Release(UIElement child)
+        {
+            var element = child as FrameworkElement;
+            if (element != null)
+                element.Parent = null;
         }
     }
 
@@ -197,6 +591,27 @@ namespace System.Windows
                 return TryGetValue(key, out value) ? value : null;
             }
             set { base[key] = value; }
+        }
+    }
+
+    public enum MessageBoxButton { OK, OKCancel }
+    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+
+    /// <summary>A modal message: Show waits for the host's answer (OK when no host answers).</summary>
+    public static class MessageBox
+    {
+        /// <summary>How the host answers: it gets the text, the caption and the buttons.</summary>
+        public static Func<string, string, MessageBoxButton, MessageBoxResult> Host { get; set; }
+
+        public static MessageBoxResult Show(string messageBoxText)
+        {
+            return Show(messageBoxText, "", MessageBoxButton.OK);
+        }
+
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
+        {
+            var host = Host;
+            return host == null ? MessageBoxResult.OK : host(messageBoxText, caption, button);
         }
     }
 
@@ -235,7 +650,26 @@ namespace System.Windows
 
         public UIElement RootVisual { get; set; }
 
+        /// <summary>The objects in App.xaml's lifetime list (the phone application service).</summary>
+        public Collections.IList ApplicationLifetimeObjects { get; } = new Collections.ArrayList();
+
+        public Interop.SilverlightHost Host { get; } = new Interop.SilverlightHost();
+
+        /// <summary>Reads the XAML of a component: a page, a control or the application itself.</summary>
+        public static void LoadComponent(object component, Uri resourceLocator)
+        {
+            Markup.XamlReader.LoadComponent(component, resourceLocator);
+        }
+
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
+
+        /// <summary>Set by Terminate: the app has quit at once (no Closing is raised); the host ends it.</summary>
+        public bool IsTerminated { get; private set; }
+
+        public void Terminate()
+        {
+            IsTerminated = true;
+        }
 
         /// <summary>Raises UnhandledException; true when a handler marked it handled.</summary>
         internal static bool RaiseUnhandledException(Exception ex)
@@ -282,5 +716,27 @@ namespace System.Windows.Resources
 
         public IO.Stream Stream { get; private set; }
         public string ContentType { get; private set; }
+    }
+}
+
+namespace System.Windows.Interop
+{
+    public class SilverlightHost
+    {
+        public Settings Settings { get; } = new Settings();
+        public Content Content { get; } = new Content();
+    }
+
+    /// <summary>The screen: a 480x800 phone (scale 100).</summary>
+    public class Content
+    {
+        public double ActualWidth { get { return 480; } }
+        public double ActualHeight { get { return 800; } }
+        public int ScaleFactor { get { return 100; } }
+    }
+
+    public class Settings
+    {
+        public bool EnableFrameRateCounter { get; set; }
     }
 }

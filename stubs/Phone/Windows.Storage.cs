@@ -1,13 +1,20 @@
-// Stand-in of the Windows Phone platform (not a phone): the local folder is the app's isolated store.
+// Stand-in of the Windows Phone platform (not a phone): the local folder is the app's isolated store; the camera roll is a folder of this machine.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Windows.Storage.Streams;
 
 namespace Windows.Storage
 {
     public enum CreationCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists, OpenIfExists }
+
+    public enum FileAccessMode { Read, ReadWrite }
+
+    public enum StorageDeleteOption { Default, PermanentDelete }
 
     public class ApplicationData
     {
@@ -33,7 +40,27 @@ namespace Windows.Storage
         }
     }
 
+    public static class KnownFolders
+    {
+        /// <summary>The phone's Pictures\Camera Roll: a folder under this user's local application data.</summary>
+        public static StorageFolder CameraRoll
+        {
+            get
+            {
+                var path = global::System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+                    "PhoneStandIn", "Pictures", "Camera Roll");
+                Directory.CreateDirectory(path);
+                return new StorageFolder(path);
+            }
+        }
+    }
+
     public interface IStorageFile
+    {
+        string Path { get; }
+    }
+
+    public interface IStorageFolder
     {
         string Path { get; }
     }
@@ -49,7 +76,12 @@ namespace Windows.Storage
 
         public string Name
         {
-            get { return System.IO.Path.GetFileName(Path); }
+            get { return global::System.IO.Path.GetFileName(Path); }
+        }
+
+        public DateTimeOffset DateCreated
+        {
+            get { return File.GetCreationTime(Path); }
         }
 
         public Task<FileProperties.BasicProperties> GetBasicPropertiesAsync()
@@ -57,9 +89,29 @@ namespace Windows.Storage
             var info = new FileInfo(Path);
             return Task.FromResult(new FileProperties.BasicProperties { Size = (ulong)info.Length, DateModified = info.LastWriteTime });
         }
+
+        public Task<IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
+        {
+            var access = accessMode == FileAccessMode.Read ? FileAccess.Read : FileAccess.ReadWrite;
+            return Task.FromResult<IRandomAccessStream>(new FileRandomAccessStream(new FileStream(Path, FileMode.Open, access, FileShare.Read)));
+        }
+
+        public Task DeleteAsync()
+        {
+            return DeleteAsync(StorageDeleteOption.Default);
+        }
+
+        /// <summary>The phone has no recycle bin: both options delete the file.</summary>
+        public Task DeleteAsync(StorageDeleteOption option)
+        {
+            if (!File.Exists(Path))
+                throw new FileNotFoundException("The file does not exist.", Path);
+            File.Delete(Path);
+            return Task.CompletedTask;
+        }
     }
 
-    public class StorageFolder
+    public class StorageFolder : IStorageFolder
     {
         internal StorageFolder(string path)
         {
@@ -71,15 +123,20 @@ namespace Windows.Storage
         /// <summary>Names use the phone's backslashes or slashes alike.</summary>
         internal string Full(string name)
         {
-            return System.IO.Path.Combine(Path, name.Replace('\\', '/').TrimStart('/'));
+            return global::System.IO.Path.Combine(Path, name.Replace('\\', '/').TrimStart('/'));
         }
 
         public Task<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption options)
         {
             var full = Full(desiredName);
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
-            if (File.Exists(full) && options == CreationCollisionOption.FailIfExists)
-                throw new IOException("The file exists: " + desiredName);
+            Directory.CreateDirectory(global::System.IO.Path.GetDirectoryName(full));
+            if (File.Exists(full))
+            {
+                if (options == CreationCollisionOption.FailIfExists)
+                    throw new IOException("The file exists: " + desiredName);
+                if (options == CreationCollisionOption.GenerateUniqueName)
+                    full = UniqueName(full);
+            }
             if (!File.Exists(full) || options == CreationCollisionOption.ReplaceExisting)
                 File.WriteAllBytes(full, new byte[0]);
             return Task.FromResult(new StorageFile(full));
@@ -91,6 +148,61 @@ namespace Windows.Storage
             if (!File.Exists(full))
                 throw new FileNotFoundException(name);
             return Task.FromResult(new StorageFile(full));
+        }
+
+        public Task<StorageFolder> GetFolderAsync(string name)
+        {
+            var full = Full(name);
+            if (!Directory.Exists(full))
+                throw new FileNotFoundException(name);
+            return Task.FromResult(new StorageFolder(full));
+        }
+
+        public Task<IReadOnlyList<StorageFile>> GetFilesAsync()
+        {
+            IReadOnlyList<StorageFile> files = Directory.GetFiles(Path).OrderBy(f => f, StringComparer.Ordinal).Select(f => new StorageFile(f)).ToList();
+            return Task.FromResult(files);
+        }
+
+        /// <summary>"name (2).ext", "name (3).ext", ... : the first that does not exist.</summary>
+        private static string UniqueName(string full)
+        {
+            var folder = global::System.IO.Path.GetDirectoryName(full);
+            var stem = global::System.IO.Path.GetFileNameWithoutExtension(full);
+            var extension = global::System.IO.Path.GetExtension(full);
+            for (int n = 2; ; n++)
+            {
+                var candidate = global::System.IO.Path.Combine(folder, stem + " (" + n + ")" + extension);
+                if (!File.Exists(candidate))
+                    return candidate;
+            }
+        }
+    }
+
+    internal sealed class FileRandomAccessStream : IRandomAccessStream
+    {
+        internal FileRandomAccessStream(FileStream stream)
+        {
+            Stream = stream;
+        }
+
+        internal FileStream Stream { get; private set; }
+
+        public ulong Size
+        {
+            get { return (ulong)Stream.Length; }
+            set { Stream.SetLength((long)value); }
+        }
+
+        public async Task<bool> FlushAsync()
+        {
+            await Stream.FlushAsync();
+            return true;
+        }
+
+        public void Dispose()
+        {
+            Stream.Dispose();
         }
     }
 }
@@ -106,7 +218,12 @@ namespace Windows.Storage.FileProperties
 
 namespace Windows.Storage.Streams
 {
-    public interface IRandomAccessStream : IDisposable
+    public interface IOutputStream : IDisposable
+    {
+        Task<bool> FlushAsync();
+    }
+
+    public interface IRandomAccessStream : IOutputStream
     {
         ulong Size { get; set; }
     }
@@ -124,6 +241,37 @@ namespace System.IO
         public static Task<Stream> OpenStreamForReadAsync(this global::Windows.Storage.IStorageFile windowsRuntimeFile)
         {
             return Task.FromResult<Stream>(File.OpenRead(windowsRuntimeFile.Path));
+        }
+
+        public static async Task<Stream> OpenStreamForReadAsync(this global::Windows.Storage.IStorageFolder rootDirectory, string relativePath)
+        {
+            var file = await Folder(rootDirectory).GetFileAsync(relativePath);
+            return await file.OpenStreamForReadAsync();
+        }
+
+        /// <summary>The stream starts at the file's beginning, whatever the option.</summary>
+        public static async Task<Stream> OpenStreamForWriteAsync(this global::Windows.Storage.IStorageFolder rootDirectory, string relativePath,
+            global::Windows.Storage.CreationCollisionOption creationCollisionOption)
+        {
+            var file = await Folder(rootDirectory).CreateFileAsync(relativePath, creationCollisionOption);
+            return await file.OpenStreamForWriteAsync();
+        }
+
+        private static global::Windows.Storage.StorageFolder Folder(global::Windows.Storage.IStorageFolder folder)
+        {
+            return folder as global::Windows.Storage.StorageFolder ?? new global::Windows.Storage.StorageFolder(folder.Path);
+        }
+    }
+
+    public static class WindowsRuntimeStreamExtensions
+    {
+        /// <summary>The stream under the runtime stream: disposing either closes both.</summary>
+        public static Stream AsStreamForWrite(this global::Windows.Storage.Streams.IOutputStream windowsRuntimeStream)
+        {
+            var stream = windowsRuntimeStream as global::Windows.Storage.FileRandomAccessStream;
+            if (stream == null)
+                throw new NotSupportedException("Only the phone's file streams can be used as .NET streams.");
+            return stream.Stream;
         }
     }
 }

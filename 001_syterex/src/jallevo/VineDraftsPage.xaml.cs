@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using syterex_core.Models;
+using valritec.Models;
 using jallevo.View_Models;
 using System.Windows.Input;
 using jallevo.Resources;

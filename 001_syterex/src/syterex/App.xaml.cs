@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -11,26 +12,21 @@ using System.Windows.Navigation;
 using System.Windows.Resources;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using syterex.Common;
 using syterex.Models;
-using syterex_core;
+using valritec;
 using Windows.Foundation;
 using Windows.Phone.Media.Capture;
 using MemoryDiagnostics;
 using System.IO.IsolatedStorage;
 using Telerik.Windows.Controls;
-using syterex_core.Models;
+using valritec.Models;
 using syterex.View_Models;
 using Windows.Storage;
 using System.IO;
 using syterex.Common.Utilities;
-using Microsoft.Phone.Notification;
-using syterex_util;
-using syterex_util.Resources;
-using syterex_util.View_Models;
-using Windows.Graphics.Imaging;
-using System.Runtime.InteropServices.WindowsRuntime;
-using windows_phone.System.IO.IsolatedStorage.Extensions;
+using jallevo;
+using jallevo.Resources;
+using jallevo.View_Models;
 using System.Windows.Media.Imaging;
 
 
@@ -360,7 +356,7 @@ namespace syterex
             // ClearBackStackAfterReset for the navigation that follows.
             RootFrame.Navigated += CheckForResetNavigation;
             // Incoming URIs pass through AssociationUriMapper before they are navigated to.
-            RootFrame.UriMapper = new syterex_util.Utilities.AssociationUriMapper();
+            RootFrame.UriMapper = new jallevo.Utilities.AssociationUriMapper();
 
             // Ensure we don't initialize again
             phoneApplicationInitialized = true;

@@ -10,7 +10,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.IO.IsolatedStorage;
 using syterex.Utilities;
-using syterex_core.Utilities;
+using valritec.Utilities;
 using jallevo;
 using jallevo.Utilities;
 using jallevo.Resources;

@@ -11,20 +11,15 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Telerik.Windows.Controls;
 using VineAppBar.Controls;
-using LorsaVo.RecorderEngine;
 using syterex.Models;
 using syterex.View_Models;
-using syterex.Windows_Phone.Models;
-using syterex_util;
-using syterex_util.Models;
-using syterex_util.Resources;
-using syterex_util.Utilities;
-using syterex_util.View_Models;
-using LorsaVo.Helpers;
+using jallevo;
+using jallevo.Resources;
+using jallevo.Utilities;
+using jallevo.View_Models;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using syterex.DataModels;
 using GestureEventArgs = System.Windows.Input.GestureEventArgs;
 
 namespace syterex
@@ -53,7 +48,7 @@ namespace syterex
         {
             AppBarHelper.AddMenuItem(ApplicationBar, AppResources.Pin, Click_AppBarPinButton);
             AppBarHelper.AddMenuItem(ApplicationBar, AppResources.Save, Click_AppBarSaveButton);
-            AppBarHelper.AddMenuItem(ApplicationBar, ViewModel.FlashState == CameraFlash.Torch, AppResources.TurnOffFlash,
+            AppBarHelper.AddMenuItem(ApplicationBar, ViewModel.FlashState == (int)CameraFlash.Torch, AppResources.TurnOffFlash,
                                      AppResources.TurnOnFlash, Tap_FlashButton);
 
             // Index 2 is the flash item, because menu items are added in the order Pin, Save,
@@ -213,7 +208,7 @@ namespace syterex
             {
                 if (ApplicationBar.MenuItems.Count > 2)
                 {
-                    AppBarHelper.SetMenuText(ViewModel.FlashState == CameraFlash.Torch, AppResources.TurnOffFlash,
+                    AppBarHelper.SetMenuText(ViewModel.FlashState == (int)CameraFlash.Torch, AppResources.TurnOffFlash,
                                              AppResources.TurnOnFlash);
                 }
             }
@@ -233,9 +228,9 @@ namespace syterex
 
             VideoPreview.Source = null;
             base.OnNavigatedFrom(e);
-            // Resources are disposed only on a New navigation away. On Back or other modes they
-            // are released without dispose.
-            ViewModel.ReleaseAVResources(dispose: e.NavigationMode == NavigationMode.New);
+            // On a New navigation away (drafts, share) only the devices are released and the
+            // capture is kept for the return. On Back or other modes it is torn down too.
+            ViewModel.ReleaseAVResources(suspend: e.NavigationMode == NavigationMode.New);
         }
 
         private void DraftsManager_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -15,16 +15,15 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using syterex.Models;
 using System.Windows.Threading;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 using syterex.View_Models;
-using syterex_util.View_Models;
-using syterex_util;
-using Split = syterex_util.Utilities.ProfileManager;
-using syterex_util.Resources;
+using jallevo.View_Models;
+using jallevo;
+using Split = jallevo.Utilities.ProfileManager;
+using jallevo.Resources;
 using windows_phone.Social;
 using Microsoft.Phone.Tasks;
-using windows_phone.Social.OAuth;
 
 namespace syterex
 {
@@ -155,7 +154,7 @@ namespace syterex
                     _objPlatformFacebook._popupLogin.IsOpen = false;
 
                 _objPlatformFacebook.OAuthCancelled -= new EventHandler(objPlatformFacebook_OAuthCancelled);
-                _objPlatformFacebook.UserAuthorized -= new UserAuthorizedEventHandler(objPlatformFacebook_UserAuthorized);
+                _objPlatformFacebook.UserAuthorized -= new OAuth.UserAuthorizedEventHandler(objPlatformFacebook_UserAuthorized);
                 _objPlatformFacebook.WritePermissionsDenied -= new EventHandler(objPlatformFacebook_OAuthCancelled);
             }
 
@@ -461,9 +460,9 @@ namespace syterex
             if (_objPlatformFacebook == null)
             {
                 String appId = windows_phone.Social.Facebook.API_KEY;
-                _objPlatformFacebook = PlatformFactory.CreatePlatform(SocialMediaPlatform.FACEBOOK, LayoutRoot, appId, "");
+                _objPlatformFacebook = PlatformFactory.CreatePlatform(SocialMediaPlatform.Facebook, LayoutRoot, appId, "");
                 _objPlatformFacebook.OAuthCancelled += new EventHandler(objPlatformFacebook_OAuthCancelled);
-                _objPlatformFacebook.UserAuthorized += new UserAuthorizedEventHandler(objPlatformFacebook_UserAuthorized);
+                _objPlatformFacebook.UserAuthorized += new OAuth.UserAuthorizedEventHandler(objPlatformFacebook_UserAuthorized);
                 _objPlatformFacebook.WritePermissionsDenied += new EventHandler(objPlatformFacebook_OAuthCancelled);
                 _objPlatformFacebook.NetworkFailure += new EventHandler(_objPlatformFacebook_NetworkFailure);
             }

@@ -15,10 +15,10 @@ namespace syterex
 
         async void NetworkRetry_Tap(object sender, GestureEventArgs e)
         {
-          // With no RefreshAction set, a tap does nothing; otherwise the action runs on the UI
-          // thread and is awaited.
+          // With no RefreshAction set, a tap does nothing; otherwise the action is queued to run on
+          // the UI thread.
           if (RefreshAction != null)
-            await this.Dispatcher.InvokeAsync(() => RefreshAction());
+            this.Dispatcher.BeginInvoke(() => RefreshAction());
         }
 
         public void ShowButton(bool aBool)

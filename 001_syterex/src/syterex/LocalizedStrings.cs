@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using syterex_util.Resources;
+using jallevo.Resources;
 
 namespace syterex
 {
@@ -15,7 +15,7 @@ namespace syterex
         /// Forwards to the utility library's static resources, so this class keeps no strings of
         /// its own.
         /// </summary>
-        public syterex_util.Resources.AppResources LocalizedResources { get { return syterex_util.LocalizedStrings.LocalizedResources; } }
+        public jallevo.Resources.AppResources LocalizedResources { get { return jallevo.LocalizedStrings.LocalizedResources; } }
 
         public LocalizedStrings()
         {

@@ -7,19 +7,19 @@ using System.Windows.Navigation;
 using System.Windows.Input;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using syterex_core.Models;
-using syterex_util;
+using valritec.Models;
+using jallevo;
 using windows_phone.Social;
-using syterex_util.Resources;
+using jallevo.Resources;
 using syterex.Utilities;
-using syterex_core.Utilities;
+using valritec.Utilities;
 using System.Windows.Threading;
 using System.Reflection;
 using System.Linq;
 using System.Threading.Tasks;
 using Hammock.Web;
 using syterex.View_Models;
-using syterex_core;
+using valritec;
 using Microsoft.Phone.Net.NetworkInformation;
 using Newtonsoft.Json;
 using Hammock.Authentication.OAuth;
@@ -237,7 +237,7 @@ namespace syterex
 
             // The sign-in lambda runs on the UI dispatcher, so the view model and app bar are
             // updated from the UI thread.
-            this.Dispatcher.InvokeAsync(SignInVine);
+            this.Dispatcher.BeginInvoke(SignInVine);
         }
 
         private void createTwitterPlatform()
@@ -275,7 +275,7 @@ namespace syterex
                 TwitterBaseResponse oAuthResponse = null;
                 try
                 {
-                    oAuthResponse = await JsonConvert.DeserializeObjectAsync<syterex_core.Models.TwitterBaseResponse>(e.Response);
+                    oAuthResponse = await Task.Factory.StartNew(() => JsonConvert.DeserializeObject<valritec.Models.TwitterBaseResponse>(e.Response));
                 }
                 catch (Exception){ }
                 if(oAuthResponse != null)
@@ -353,7 +353,7 @@ namespace syterex
             {
                 if (response != null && response.Success == true)
                 {
-                    syterex_core.Models.VineAuthData.SaveAuthData();
+                    valritec.Models.VineAuthData.SaveAuthData();
                     // Set before navigating so OnNavigatedFrom removes this page from the back
                     // stack, and Back from the main feed leaves the app instead of returning here.
                     _removeLoginPageBackEntry = true;
@@ -475,7 +475,7 @@ namespace syterex
             // error and clears the tokens without calling the server.
             if (e != null && e.GetUserResponse != null && e.GetUserResponse.Content != null)
             {
-                var user = await JsonConvert.DeserializeObjectAsync<syterex_core.Models.TwitterUser>(e.GetUserResponse.Content);
+                var user = await Task.Factory.StartNew(() => JsonConvert.DeserializeObject<valritec.Models.TwitterUser>(e.GetUserResponse.Content));
                 if (user != null && user.Name != null)
                 {
                     this.Dispatcher.BeginInvoke(() => { this.ViewModel.IsBusy = true; });
@@ -484,7 +484,7 @@ namespace syterex
                     {
                         if (response != null && response.Success == true)
                         {
-                            syterex_core.Models.VineAuthData.SaveAuthData();
+                            valritec.Models.VineAuthData.SaveAuthData();
                             _removeLoginPageBackEntry = true;
                             NavigationService.Navigate(new Uri(VineConstants.URL_VINE_MAIN_PAGE, UriKind.Relative));
                         }
@@ -528,6 +528,11 @@ namespace syterex
         {
             NavigationService.Navigate(new Uri(VineConstants.URL_SETTINGS_WEB_VIEW_PAGE + "?" +
                 VineConstants.KEY_URL_TYPE + "=" + VineConstants.TWITTER_TOS_URL, UriKind.Relative));
+        }
+
+        private void Tap_ForgotPassword(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            NavigationService.Navigate(new Uri(VineConstants.URL_FORGOT_PASSWORD_PAGE, UriKind.Relative));
         }
     }
 }

@@ -5,8 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Shell;
 using Telerik.Windows.Controls;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 
 namespace syterex
 {

@@ -3,11 +3,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using syterex_core.Models;
+using valritec.Models;
 using System.Text;
-using syterex_util.Resources;
-using syterex_util;
-using syterex_util.Utilities;
+using jallevo.Resources;
+using jallevo;
+using jallevo.Utilities;
 
 
 namespace syterex

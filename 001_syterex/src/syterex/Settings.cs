@@ -1,8 +1,7 @@
-using RecorderEngine.Recording;
 using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
-using syterex_core.Models;
+using valritec.Models;
 using jallevo;
 
 namespace syterex

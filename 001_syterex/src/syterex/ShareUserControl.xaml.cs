@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Hammock;
 using Microsoft.Phone.Controls;
-using syterex_util;
+using jallevo;
 using windows_phone.Social;
 
 

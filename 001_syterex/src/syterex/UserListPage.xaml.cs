@@ -7,10 +7,10 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using syterex.View_Models;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
-using syterex_util.Resources;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
+using jallevo.Resources;
 
 namespace syterex
 {

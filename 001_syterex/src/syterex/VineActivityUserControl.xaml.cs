@@ -7,9 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Telerik.Windows.Controls;
 using syterex.View_Models;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
 using System.Linq;
 
 namespace syterex

@@ -9,12 +9,11 @@ using syterex.View_Models;
 using syterex.Models;
 using jallevo;
 
-using VineEffects;
 
 using System.Threading.Tasks;
 using Telerik.Windows.Controls;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 
 namespace syterex
 {

@@ -8,11 +8,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
-using syterex_util.Utilities;
-using syterex_util.Resources;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
+using jallevo.Utilities;
+using jallevo.Resources;
 #endregion
 
 
@@ -411,7 +411,7 @@ namespace syterex
 
             // The query flags ask the login page for the Twitter login and a return to this page.
             // On return, OnNavigatedTo reloads the friends.
-            NavigationService.Navigate(new Uri(VineConstants.URL_VINE_LOGIN_PAGE + "?" + VineConstants.QS_ISTWITTERLOGIN + "&" + VineConstants.QS_GOBACK, UriKind.Absolute));
+            NavigationService.Navigate(new Uri(VineConstants.URL_VINE_LOGIN_PAGE + "?" + VineConstants.QS_ISTWITTERLOGIN + "&" + VineConstants.QS_GOBACK, UriKind.Relative));
             _processingClick = false;
         }
 

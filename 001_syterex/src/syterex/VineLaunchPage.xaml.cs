@@ -2,13 +2,13 @@ using System;
 
 using Microsoft.Phone.Controls;
 
-using syterex_util;
-using syterex_core.Models;
+using jallevo;
+using valritec.Models;
 using System.Windows;
-using syterex_util.Utilities;
-using syterex_util.Resources;
+using jallevo.Utilities;
+using jallevo.Resources;
 using windows_phone.Social;
-using syterex_core.Utilities;
+using valritec.Utilities;
 
 namespace syterex
 {

@@ -4,10 +4,10 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using syterex.Utilities;
 using syterex.View_Models;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
-using syterex_util.Resources;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
+using jallevo.Resources;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -173,6 +173,7 @@ namespace syterex
             if (_ucProfile.UserProfile != null)
             {
                 ucPostsAndLikes.Visibility = Visibility.Visible;
+                SetBlockButtonLabel();
             }
         }
 

@@ -23,6 +23,7 @@ using jallevo.Utilities;
 using syterex.Utilities;
 using System.Net.NetworkInformation;
 using System.Xml.Linq;
+using GestureEventArgs = System.Windows.Input.GestureEventArgs;
 namespace syterex
 {
     public partial class VineSettingsPage : PhoneApplicationPage
@@ -385,17 +386,13 @@ namespace syterex
         }
 
         /// <summary>
-        /// Saves the profile. Each validation failure returns early without clearing
-        /// _savingSettings, restoring the overlay or re-enabling the menu, so after a rejected
-        /// field the overlay stays visible and Logout stays blocked until a save completes.
+        /// Saves the profile. A validation failure shows its message and returns before the page
+        /// is marked as saving, so the user can correct the field and tap again.
         /// </summary>
         async void Click_AppBarCheckButton(object sender, EventArgs e)
         {
             if (_isLoggingOut) // dont save anything
                 return;
-            _savingSettings = true;
-            Overlay.Visibility = Visibility.Visible;
-            this.ApplicationBar.IsMenuEnabled = false;
 
             var appBarSaveButton = this.ApplicationBar.Buttons[0] as ApplicationBarIconButton;
 
@@ -437,6 +434,10 @@ namespace syterex
                 MessageBox.Show(AppResources.PhoneTooLong, VineConstants.APP_NAME, MessageBoxButton.OK);
                 return;
             }
+
+            _savingSettings = true;
+            Overlay.Visibility = Visibility.Visible;
+            this.ApplicationBar.IsMenuEnabled = false;
 
             // Disabled only after validation passes; the early returns above leave the button
             // enabled, so the user can correct a field and tap again.

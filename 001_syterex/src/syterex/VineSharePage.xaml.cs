@@ -219,6 +219,9 @@ namespace syterex
 
 					break;
 				}
+
+                btn.IsEnabled = true;
+                ProgressIndicator.Visibility = Visibility.Collapsed;
             });
         }
 

@@ -3,16 +3,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Microsoft.Phone.Controls;
-using Windows.Networking.Connectivity;
 using System.IO;
 using System.IO.IsolatedStorage;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Net.NetworkInformation;
 using System.Text.RegularExpressions;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
-using syterex_util.Resources;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
+using jallevo.Resources;
 
 namespace syterex
 {

@@ -10,12 +10,12 @@ using Microsoft.Phone.Shell;
 using windows_phone.Social;
 using syterex.Utilities;
 using syterex.View_Models;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 using Telerik.Windows.Controls;
 
-using syterex_util;
-using syterex_util.Resources;
+using jallevo;
+using jallevo.Resources;
 
 namespace syterex
 {

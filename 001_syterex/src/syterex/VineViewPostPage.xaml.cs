@@ -5,11 +5,11 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using syterex.Utilities;
 using syterex.View_Models;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 using windows_phone.Social;
 
-using syterex_util;
+using jallevo;
 
 namespace syterex
 {

@@ -7,12 +7,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using valritec.Database;
 using valritec.Models;
 using syterex.Utilities;
 
 using syterex.Controls;
-using Windows.UI.Core;
 using syterex.Managers;
 
 namespace syterex
@@ -438,7 +436,7 @@ namespace syterex
             // Already collapsed posters are skipped so no further dispatcher work is queued.
             if (this._thumbnailImage != null && this._thumbnailImage.Visibility != Visibility.Collapsed)
             {
-                this.Dispatcher.InvokeAsync(() =>
+                this.Dispatcher.BeginInvoke(() =>
                 {
                     // The 200 ms delay keeps the poster up briefly, covering the first frames; it
                     // blocks the UI thread while it waits.

@@ -1,8 +1,9 @@
 #region
 
 using System;
+using System.Net;
 using System.Windows.Navigation;
-using syterex_core.Models;
+using valritec.Models;
 
 #endregion
 

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 
 namespace jallevo.Utilities
 {

@@ -2,8 +2,8 @@ using GalaSoft.MvvmLight;
 using System;
 using System.Threading;
 using syterex.Models;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 using System.IO.IsolatedStorage;
 using Windows.Storage;
 

@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using syterex.Utilities;
-using syterex_core.Models;
-using syterex_util;
-using syterex_util.Resources;
+using valritec.Models;
+using jallevo;
+using jallevo.Resources;
 
 namespace syterex.Controls
 {

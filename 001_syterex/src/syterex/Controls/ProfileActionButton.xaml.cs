@@ -2,9 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using syterex.View_Models;
-using syterex_core.Utilities;
-using syterex_util;
-using syterex_util.Resources;
+using valritec.Utilities;
+using jallevo;
+using jallevo.Resources;
 
 namespace syterex.Controls
 {

@@ -5,9 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using syterex.Utilities;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
 
 namespace syterex.Controls
 {
@@ -62,7 +62,7 @@ namespace syterex.Controls
                         viewModel.FollowRequested = 1;
                 }
                 else
-                    MessageBox.Show(syterex_util.Resources.AppResources.NoResponseFromServerError, VineConstants.APP_NAME, MessageBoxButton.OK);
+                    MessageBox.Show(jallevo.Resources.AppResources.NoResponseFromServerError, VineConstants.APP_NAME, MessageBoxButton.OK);
             }
             else if (!viewModel.IsFollowingRequested)
             {
@@ -74,7 +74,7 @@ namespace syterex.Controls
                     viewModel.FollowRequested = 0;
                 }
                 else
-                    MessageBox.Show(syterex_util.Resources.AppResources.NoResponseFromServerError, VineConstants.APP_NAME, MessageBoxButton.OK);
+                    MessageBox.Show(jallevo.Resources.AppResources.NoResponseFromServerError, VineConstants.APP_NAME, MessageBoxButton.OK);
             }
 
             // Released after every branch, including the one that sends nothing.

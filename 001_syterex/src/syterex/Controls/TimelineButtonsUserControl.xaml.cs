@@ -6,9 +6,9 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using syterex.Utilities;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
 using GestureEventArgs = System.Windows.Input.GestureEventArgs;
 
 namespace syterex.Controls

@@ -5,9 +5,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using syterex.Utilities;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
 
 namespace syterex.Controls
 {
@@ -55,7 +55,7 @@ namespace syterex.Controls
             var model = viewModel.DataContext as VineTimelineRecord;
 
             var page = PageUtilities.GetDependencyObjectFromVisualTree(this, typeof(Page)) as Page;
-            page.NavigationService.Navigate(VineConstants.URL_VINE_COMMENT_PAGE + "?" + VineConstants.KEY_SHOW_KEYBOARD,
+            page.NavigationService.Navigate(VineConstants.URL_VINE_COMMENT_PAGE + "?" + VineConstants.KEY_SHOW_KEYBOARD + "=" + showKeyboard,
                                             model);
         }
 

@@ -5,9 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using syterex.Utilities;
-using syterex_core.Models;
-using syterex_core.Utilities;
-using syterex_util;
+using valritec.Models;
+using valritec.Utilities;
+using jallevo;
 
 namespace syterex.Controls
 {

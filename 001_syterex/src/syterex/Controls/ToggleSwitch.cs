@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using syterex_util.Resources;
+using jallevo.Resources;
 
 namespace syterex.Controls
 {

@@ -10,12 +10,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using syterex.ViewModels;
-using syterex.Views;
-using syterex_core;
-using syterex_core.Models;
+using valritec;
+using valritec.Models;
 using Microsoft.Phone.Controls;
-using syterex_core.Utilities;
+using valritec.Utilities;
 using Windows.Storage;
 
 namespace syterex.Managers

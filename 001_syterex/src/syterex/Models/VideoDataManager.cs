@@ -7,10 +7,9 @@ using GalaSoft.MvvmLight;
 using Microsoft.Phone.BackgroundTransfer;
 using syterex.Utilities;
 using syterex.View_Models;
-using syterex_util.Model;
-using syterex_util.View_Models;
+using jallevo.View_Models;
 using System.Collections.ObjectModel;
-using syterex_util;
+using jallevo;
 
 namespace syterex.Models
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Data;
 using System.Windows.Markup;
-using syterex_util.Resources;
+using jallevo.Resources;
 
 namespace syterex.Utilities
 {

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Data;
 using System.Windows;
 using System.Globalization;
-using syterex_core.Models;
+using valritec.Models;
 using System.Collections.ObjectModel;
 
 namespace syterex.Utilities

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Windows;
 using Microsoft.Phone.Shell;
-using syterex_core.Utilities;
+using valritec.Utilities;
 using jallevo;
 using jallevo.Resources;
 using System.Linq;

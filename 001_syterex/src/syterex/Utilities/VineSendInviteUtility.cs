@@ -2,9 +2,8 @@ using System;
 using System.Text;
 using Windows.System;
 using Microsoft.Phone.Tasks;
-using syterex_core.Models;
+using valritec.Models;
 using jallevo;
-using jallevo.PlatformSpecificUtilities;
 using jallevo.Resources;
 
 namespace syterex.Utilities

@@ -1,6 +1,8 @@
+using System;
+using System.Collections.Generic;
 using GalaSoft.MvvmLight.Ioc;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace syterex.ViewModel
 {
@@ -17,7 +19,7 @@ namespace syterex.ViewModel
         {
             // Makes ServiceLocator.Current resolve from the same SimpleIoc container that the
             // registrations below go into.
-            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            ServiceLocator.SetLocatorProvider(() => new SimpleIocLocator());
 
             SimpleIoc.Default.Register<MainViewModel>();
         }
@@ -41,6 +43,23 @@ namespace syterex.ViewModel
         public static void Cleanup()
         {
             ServiceLocator.SetLocatorProvider(null);
+        }
+    }
+
+    /// <summary>
+    /// The MVVM Light build for .NET Standard no longer makes SimpleIoc a CommonServiceLocator
+    /// locator; this one hands the lookups to SimpleIoc.Default.
+    /// </summary>
+    internal class SimpleIocLocator : ServiceLocatorImplBase
+    {
+        protected override object DoGetInstance(Type serviceType, string key)
+        {
+            return SimpleIoc.Default.GetInstance(serviceType, key);
+        }
+
+        protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
+        {
+            return SimpleIoc.Default.GetAllInstances(serviceType);
         }
     }
 }

@@ -1,7 +1,5 @@
-using Twitter_Vine_Core.Models.VineCore;
 using syterex.Utilities;
 using GalaSoft.MvvmLight;
-using syterex.View;
 
 namespace syterex.View_Models
 {

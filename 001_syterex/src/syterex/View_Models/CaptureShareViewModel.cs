@@ -3,11 +3,11 @@ using GalaSoft.MvvmLight;
 using syterex.Models;
 using System.Threading.Tasks;
 using syterex.Utilities;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 using Microsoft.Phone.Controls;
-using syterex_util;
-using syterex_util.Resources;
+using jallevo;
+using jallevo.Resources;
 using System.Windows;
 
 namespace syterex.View_Models

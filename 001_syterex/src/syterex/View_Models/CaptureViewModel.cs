@@ -11,28 +11,23 @@ using RecorderEngine;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System.Linq;
-using System.Device.Location;
 using System.IO.IsolatedStorage;
 using System.IO;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
-using Microsoft.Devices.Sensors;
 using System.Windows.Threading;
 using Windows.Foundation;
-using syterex.Exceptions;
 using syterex.Models;
-using syterex.Util;
 using syterex.Utilities;
 using Microsoft.Xna.Framework;
-using syterex_util;
+using jallevo;
 using Windows.Phone.Media.Capture;
-using Windows.Phone.Power;
 using System.Threading.Tasks;
 using System.Windows.Shapes;
 
-using syterex_util.View_Models;
+using jallevo.View_Models;
 
-using syterex_util.Resources;
+using jallevo.Resources;
 using Windows.Storage;
 
 
@@ -101,7 +96,7 @@ namespace syterex.View_Models
         /// Draft the finished clip came from, kept after _captureData is cleared so
         /// RemoveAssociatedDraft can still delete it.
         /// </summary>
-        private int _draftIndexForCompletedVine = syterex_util.View_Models.DraftsManager.NO_DRAFT_SELECTED;
+        private int _draftIndexForCompletedVine = jallevo.View_Models.DraftsManager.NO_DRAFT_SELECTED;
 
         private readonly BackgroundWorker _archiveWorker = new BackgroundWorker();
 
@@ -1154,11 +1149,11 @@ namespace syterex.View_Models
                     // InitializeVideoRecorder, frame by frame, so a clip can mix cameras.
                     if (frame._cameraSensorLocation == CameraSensorLocation.Back)
                     {
-                        syterex_util.Utilities.YUVImageUtilities.RotateCW(_videoFrame, output);
+                        jallevo.Utilities.YUVImageUtilities.RotateCW(_videoFrame, output);
                     }
                     else
                     {
-                        syterex_util.Utilities.YUVImageUtilities.RotateCCW(_videoFrame, output);
+                        jallevo.Utilities.YUVImageUtilities.RotateCCW(_videoFrame, output);
                     }
 
                     // A null encoder means ReleaseAVResources is tearing down, so encoding stops
@@ -1203,11 +1198,11 @@ namespace syterex.View_Models
 
                 if (frame._cameraSensorLocation == CameraSensorLocation.Back)
                 {
-                    syterex_util.Utilities.YUVImageUtilities.RotateCW(frame._raw, output);
+                    jallevo.Utilities.YUVImageUtilities.RotateCW(frame._raw, output);
                 }
                 else
                 {
-                    syterex_util.Utilities.YUVImageUtilities.RotateCCW(frame._raw, output);
+                    jallevo.Utilities.YUVImageUtilities.RotateCCW(frame._raw, output);
                 }
 
                 if (_arcEncoder == null || !EncodeVideoFrame(frame, nFrame, output))
@@ -1234,7 +1229,7 @@ namespace syterex.View_Models
                 int returnValue;
                 // With sync None the encoder gets no timestamps. Otherwise each frame passes its
                 // relative timestamp in ms.
-                if (Settings.Sync == AVSyncTimestamp.None)
+                if (Settings.Sync == AVSyncTimestamp.NoTimestamp)
                 {
                     returnValue = _arcEncoder.ProcessVideoFrame(output);
                 }

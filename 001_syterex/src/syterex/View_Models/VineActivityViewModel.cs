@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight;
 using syterex.Models;
-using syterex_core.Models;
-using syterex_core.Utilities;
+using valritec.Models;
+using valritec.Utilities;
 using jallevo;
 
 namespace syterex.View_Models

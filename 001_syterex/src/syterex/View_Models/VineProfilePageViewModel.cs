@@ -1,10 +1,9 @@
 using GalaSoft.MvvmLight;
-using syterex_core.Models;
+using valritec.Models;
 
 using System;
 using System.Linq;
-using syterex_core.Utilities;
-using syterex_core.Repositories;
+using valritec.Utilities;
 using System.Net.NetworkInformation;
 
 namespace syterex.View_Models

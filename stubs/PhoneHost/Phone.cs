@@ -1,0 +1,248 @@
+// Stand-in of the phone itself (not a phone): it starts the app as the phone does (manifest, App,
+// Launching, the first navigation), pumps its UI thread, and is its screen and touch: it describes
+// the page shown and taps, types, presses and answers for the user.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Xml.Linq;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Scheduler;
+using Microsoft.Phone.Shell;
+using Microsoft.Phone.Tasks;
+
+namespace PhoneHost
+{
+    public sealed class Phone
+    {
+        private readonly XElement _app;
+
+        public Phone()
+        {
+            Application.AppFolder = AppContext.BaseDirectory;
+            Directory.SetCurrentDirectory(Application.AppFolder);
+            _app = XDocument.Load(Path.Combine(Application.AppFolder, "WMAppManifest.xml")).Descendants("App").Single();
+            Deployment.Current.Dispatcher.Attach();
+        }
+
+        /// <summary>How a modal message box is answered: given its text, caption and buttons.</summary>
+        public Func<string, string, MessageBoxButton, MessageBoxResult> AnswerMessage { get; set; }
+
+        public PhoneApplicationFrame Frame
+        {
+            get { return PhoneApplicationFrame.AppFrame; }
+        }
+
+        public PhoneApplicationPage Page
+        {
+            get { return Frame == null ? null : Frame.Content as PhoneApplicationPage; }
+        }
+
+        /// <summary>Starts the app at its default page, or at the given URI as a tile or a link does.</summary>
+        public void Start(string uri = null)
+        {
+            MessageBox.Host = (text, caption, button) => AnswerMessage == null ? MessageBoxResult.OK : AnswerMessage(text, caption, button);
+            new syterex.App();
+            PhoneApplicationService.Current.RaiseLaunching();
+            var page = "/" + (string)_app.Descendants("DefaultTask").Single().Attribute("NavigationPage");
+            Frame.Navigate(new Uri(uri ?? page, UriKind.Relative));
+            Settle();
+        }
+
+        /// <summary>Runs the UI thread's work until none comes for a while (network replies included).</summary>
+        public void Settle()
+        {
+            var dispatcher = Deployment.Current.Dispatcher;
+            while (dispatcher.RunOne(TimeSpan.FromMilliseconds(500)) && DateTime.UtcNow - dispatcher.LastWork < TimeSpan.FromMilliseconds(500))
+            {
+            }
+        }
+
+        /// <summary>Runs the UI thread until the condition holds or the time is up.</summary>
+        public bool SettleUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    return false;
+                Deployment.Current.Dispatcher.RunOne(TimeSpan.FromMilliseconds(50));
+            }
+            Settle();
+            return true;
+        }
+
+        /// <summary>The element shown with that name, or else the first one showing that text (a list row has no name).</summary>
+        public FrameworkElement Find(string nameOrText)
+        {
+            var shown = Shown().OfType<FrameworkElement>().ToList();
+            var found = shown.FirstOrDefault(e => e.Name == nameOrText) ?? shown.FirstOrDefault(e => TextOf(e) == nameOrText);
+            if (found == null)
+                throw new ArgumentException("No element named " + nameOrText + " is shown.");
+            return found;
+        }
+
+        public void Tap(string name)
+        {
+            Find(name).RaiseTap();
+            Settle();
+        }
+
+        /// <summary>Focuses a text or password box, replaces its text, and moves the focus on (as tapping elsewhere does).</summary>
+        public void Type(string name, string text)
+        {
+            var element = Find(name);
+            var control = element as Control;
+            if (control != null)
+                control.Focus();
+            if (element is TextBox)
+                ((TextBox)element).Text = text;
+            else if (element is PasswordBox)
+                ((PasswordBox)element).Password = text;
+            else
+                throw new ArgumentException(name + " takes no text.");
+            Settle();
+        }
+
+        public void PressKey(string name, Key key)
+        {
+            Find(name).RaiseKey(key);
+            Settle();
+        }
+
+        /// <summary>Presses an app-bar button or menu item, by its text or its position among the buttons.</summary>
+        public void PressAppBar(string textOrIndex)
+        {
+            var bar = Page.ApplicationBar;
+            var items = bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).ToList();
+            int index;
+            var item = int.TryParse(textOrIndex, out index) ? items[index] : items.FirstOrDefault(i => String.Equals(i.Text, textOrIndex, StringComparison.OrdinalIgnoreCase));
+            if (item == null)
+                throw new ArgumentException("No app-bar item " + textOrIndex + ".");
+            item.Press();
+            Settle();
+        }
+
+        /// <summary>The Back key; false when it left the app.</summary>
+        public bool Back()
+        {
+            if (Frame.PressBack())
+            {
+                Settle();
+                return true;
+            }
+            PhoneApplicationService.Current.RaiseClosing();
+            return false;
+        }
+
+        /// <summary>Answers the newest open toolkit message box with its left or right button.</summary>
+        public void AnswerBox(CustomMessageBoxResult result)
+        {
+            var box = CustomMessageBox.Open.LastOrDefault();
+            if (box == null)
+                throw new InvalidOperationException("No message box is open.");
+            box.Answer(result);
+            Settle();
+        }
+
+        /// <summary>Answers the newest photo chooser with a picture file, or cancels it.</summary>
+        public void ChoosePhoto(string path)
+        {
+            var chooser = ShownTasks.All.OfType<PhotoChooserTask>().LastOrDefault();
+            if (chooser == null)
+                throw new InvalidOperationException("No photo chooser is open.");
+            ShownTasks.All.Remove(chooser);
+            chooser.Answer(path == null ? new PhotoResult(TaskResult.Cancel)
+                : new PhotoResult(TaskResult.OK) { ChosenPhoto = new MemoryStream(File.ReadAllBytes(path)), OriginalFileName = path });
+            Settle();
+        }
+
+        /// <summary>What the phone does when the periodic task's time comes: the manifest's agent runs once.</summary>
+        public void RunAgent()
+        {
+            var agent = _app.Descendants("BackgroundServiceAgent").Single();
+            var type = AppDomain.CurrentDomain.Load((string)agent.Attribute("Source")).GetType((string)agent.Attribute("Type"), true);
+            var scheduled = (ScheduledTaskAgent)Activator.CreateInstance(type);
+            var task = ScheduledActionService.Find((string)agent.Attribute("Name")) as ScheduledTask ?? new PeriodicTask((string)agent.Attribute("Name"));
+            scheduled.Invoke(task);
+            SettleUntil(() => scheduled.Completed.WaitOne(0), TimeSpan.FromSeconds(60));
+        }
+
+        /// <summary>The elements on screen: the page, then what it holds, skipping what is collapsed.</summary>
+        private IEnumerable<UIElement> Shown()
+        {
+            var roots = new List<UIElement>();
+            if (Page != null)
+                roots.Add(Page);
+            var stack = new Stack<UIElement>(roots);
+            while (stack.Count > 0)
+            {
+                var element = stack.Pop();
+                yield return element;
+                if (element.Visibility == Visibility.Collapsed)
+                    continue;
+                var children = Enumerable.Range(0, System.Windows.Media.VisualTreeHelper.GetChildrenCount(element))
+                    .Select(i => System.Windows.Media.VisualTreeHelper.GetChild(element, i)).OfType<UIElement>().Reverse();
+                foreach (var child in children)
+                    stack.Push(child);
+                var popup = element as Popup;
+                if (popup != null && popup.IsOpen && popup.Child != null)
+                    stack.Push(popup.Child);
+            }
+        }
+
+        /// <summary>The page as the user sees it: its type, the named elements with their texts, the app bar, the open boxes and tasks.</summary>
+        public string Describe()
+        {
+            var text = new StringBuilder();
+            if (Page == null)
+                return "(no page)";
+            text.AppendLine("page " + Page.GetType().Name + "  " + Frame.CurrentSource);
+            foreach (var element in Shown().Skip(1))
+            {
+                var fe = element as FrameworkElement;
+                var content = TextOf(element);
+                var hidden = element.Visibility == Visibility.Collapsed;
+                if (fe == null || String.IsNullOrEmpty(fe.Name) && (content == null || hidden))
+                    continue;
+                text.Append("  ").Append(String.IsNullOrEmpty(fe.Name) ? "-" : fe.Name).Append(" (").Append(element.GetType().Name).Append(")");
+                if (content != null)
+                    text.Append(" \"").Append(content.Replace("\n", "\\n")).Append("\"");
+                if (hidden)
+                    text.Append(" [hidden]");
+                text.AppendLine();
+            }
+            var bar = Page.ApplicationBar;
+            if (bar != null && bar.IsVisible)
+            {
+                var items = bar.Buttons.Cast<IApplicationBarMenuItem>().Select(i => "[" + i.Text + (i.IsEnabled ? "" : " (off)") + "]")
+                    .Concat(bar.MenuItems.Cast<IApplicationBarMenuItem>().Select(i => "(" + i.Text + (i.IsEnabled ? "" : " (off)") + ")"));
+                text.AppendLine("  app bar: " + String.Join(" ", items));
+            }
+            foreach (var box in CustomMessageBox.Open)
+                text.AppendLine("  message box: " + (box.Title ?? box.Caption) + ": " + box.Message + " [" + box.LeftButtonContent + "] [" + box.RightButtonContent + "]");
+            foreach (var task in ShownTasks.All)
+                text.AppendLine("  task: " + task.GetType().Name);
+            return text.ToString().TrimEnd();
+        }
+
+        private static string TextOf(UIElement element)
+        {
+            if (element is TextBlock)
+                return ((TextBlock)element).Text;
+            if (element is TextBox)
+                return ((TextBox)element).Text;
+            if (element is PasswordBox)
+                return new string('*', ((PasswordBox)element).Password.Length);
+            if (element is ContentControl && ((ContentControl)element).Content is string)
+                return (string)((ContentControl)element).Content;
+            return null;
+        }
+    }
+}

@@ -1,0 +1,101 @@
+// Stand-in of the phone itself (not a phone): the console that starts the app and takes the user's commands.
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using Microsoft.Phone.Controls;
+
+namespace PhoneHost
+{
+    public static class Program
+    {
+        private const string Help = "commands: show | tap NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | back | agent | quit";
+
+        public static int Main(string[] args)
+        {
+            var phone = new Phone();
+            phone.AnswerMessage = AskMessage;
+            var uri = args.Length == 2 && args[0] == "--uri" ? args[1] : null;
+            try
+            {
+                phone.Start(uri);
+                Console.WriteLine(phone.Describe());
+                while (true)
+                {
+                    Console.WriteLine(">");
+                    var line = Console.ReadLine();
+                    if (line == null || line.Trim() == "quit")
+                        break;
+                    var words = line.Trim().Split(new[] { ' ' }, 3);
+                    try
+                    {
+                        if (!Run(phone, words))
+                            return 0;
+                    }
+                    catch (ArgumentException ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
+                    catch (InvalidOperationException ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
+                    Console.WriteLine(phone.Describe());
+                }
+                Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseClosing();
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("the app stopped: " + ex);
+                return 1;
+            }
+        }
+
+        /// <summary>One command; false when the app was left.</summary>
+        private static bool Run(Phone phone, string[] words)
+        {
+            switch (words[0])
+            {
+                case "show":
+                    break;
+                case "tap":
+                    phone.Tap(words[1]);
+                    break;
+                case "type":
+                    phone.Type(words[1], words.Length > 2 ? words[2] : "");
+                    break;
+                case "enter":
+                    phone.PressKey(words[1], Key.Enter);
+                    break;
+                case "appbar":
+                    phone.PressAppBar(String.Join(" ", words.Skip(1)));
+                    break;
+                case "answer":
+                    phone.AnswerBox(words[1] == "left" ? CustomMessageBoxResult.LeftButton : CustomMessageBoxResult.RightButton);
+                    break;
+                case "photo":
+                    phone.ChoosePhoto(words[1] == "cancel" ? null : words[1]);
+                    break;
+                case "back":
+                    return phone.Back();
+                case "agent":
+                    phone.RunAgent();
+                    break;
+                default:
+                    Console.WriteLine(Help);
+                    break;
+            }
+            return true;
+        }
+
+        /// <summary>A modal message box waits for the user's answer on the console.</summary>
+        private static MessageBoxResult AskMessage(string text, string caption, MessageBoxButton button)
+        {
+            Console.WriteLine("message box: " + caption + ": " + text + (button == MessageBoxButton.OKCancel ? " [ok] [cancel]" : " [ok]"));
+            Console.WriteLine("?");
+            var answer = Console.ReadLine();
+            return answer != null && answer.Trim() == "cancel" && button == MessageBoxButton.OKCancel ? MessageBoxResult.Cancel : MessageBoxResult.OK;
+        }
+    }
+}
