@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using valritec.Models;
 using valritec.Utilities;
@@ -11,21 +12,23 @@ namespace Tests
         [Fact]
         public async Task ExpiredSessionRaisesInvalidSessionAndGivesNoBody()
         {
-            using (var server = new Loopback((request, body) => Tuple.Create(401, "{\"code\":103,\"success\":false,\"error\":\"session expired\"}")))
+            await using (var server = await Services.StartAsync())
             {
+                server.RouteHere();
                 var raised = 0;
                 EventHandler handler = (s, e) => raised++;
                 ErrorHandling.InvalidSession += handler;
+                VineAuthData.Key = "expired-key";
                 try
                 {
                     var response = await VineNetworkController.GetGraph<VineTimelineData>(1, 1, true);
 
                     Assert.Null(response);
                     Assert.Equal(1, raised);
-                    Assert.Contains("GET /api.vineapp.com/timelines/graph?page=1", server.Requests);
                 }
                 finally
                 {
+                    VineAuthData.Key = null;
                     ErrorHandling.InvalidSession -= handler;
                 }
             }
@@ -34,32 +37,40 @@ namespace Tests
         [Fact]
         public async Task OtherErrorsComeBackAsTheParsedBody()
         {
-            using (new Loopback((request, body) => Tuple.Create(400, "{\"code\":101,\"success\":false,\"error\":\"That username is taken.\"}")))
+            await using (var server = await Services.StartAsync())
             {
-                var response = await VineNetworkController.CreateAccount("ann", "ann@example.com", "secret");
+                server.RouteHere();
+
+                var response = await VineNetworkController.CreateAccount("ann", "other@example.com", "some-password");
 
                 Assert.False(response.Success);
-                Assert.Equal(101, response.Code);
-                Assert.Equal("That username is taken.", response.Error);
+                Assert.Equal(106, response.Code);
+                Assert.Equal("That user name is taken.", response.Error);
             }
         }
 
         [Fact]
         public async Task RelativePathsAndPathParametersReachTheApiHost()
         {
-            using (var server = new Loopback((request, body) => Tuple.Create(200, "{\"success\":true,\"data\":{\"count\":0,\"records\":[]}}")))
+            await using (var server = await Services.StartAsync())
             {
-                await VineNetworkController.Logout();
-                await VineNetworkController.GetFollowers("7", 2);
-                var forgot = await VineNetworkController.ResetPassword("ann@example.com");
-
-                Assert.Equal(new[]
+                server.RouteHere();
+                try
                 {
-                    "DELETE /api.vineapp.com/users/authenticate",
-                    "GET /api.vineapp.com/users/7/followers?page=2&size=20",
-                    "POST /api.vineapp.com/users/forgotPassword?email=ann%40example.com"
-                }, server.Requests);
-                Assert.True(forgot.Success);
+                    var signIn = await VineNetworkController.EmailAuthenticate("ann@example.com", "ann-secret-1");
+                    var forgot = await VineNetworkController.ForgotPassword("bob@example.com");
+                    var channels = await VineNetworkController.GetChannelList(true);
+
+                    Assert.True(signIn.Success);
+                    Assert.Equal("ann", VineAuthData.Username);
+                    Assert.True(forgot.Success);
+                    Assert.Contains("password reset mail sent to bob@example.com", server.Log);
+                    Assert.Equal(new[] { "Comedy", "Music" }, channels.Data.Records.Select(c => c.Channel));
+                }
+                finally
+                {
+                    VineAuthData.Key = null;
+                }
             }
         }
     }

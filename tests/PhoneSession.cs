@@ -51,8 +51,12 @@ namespace Tests
         public string WaitFor(string text)
         {
             var end = DateTime.UtcNow.AddSeconds(30);
-            while (!Screen.Contains(text) && DateTime.UtcNow < end)
+            while (!Screen.Contains(text))
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("The screen did not show \"" + text + "\":\n" + Screen);
                 Do("show");
+            }
             return Screen;
         }
 

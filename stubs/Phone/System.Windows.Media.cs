@@ -206,9 +206,14 @@ namespace System.Windows.Media.Imaging
             Data = source.Data;
         }
 
+        /// <summary>What the element shows: an image gives its bitmap; nothing else is drawn.</summary>
         public WriteableBitmap(UIElement element, Transform transform)
             : this(Size(element, "Width"), Size(element, "Height"))
         {
+            var image = element as Controls.Image;
+            var source = image == null ? null : image.Source as BitmapSource;
+            if (source != null)
+                Data = source.Data;
         }
 
         private static int Size(UIElement element, string which)

@@ -187,6 +187,14 @@ namespace PhoneHost
                 yield return element;
                 if (element.Visibility == Visibility.Collapsed)
                     continue;
+                var item = element as PivotItem;
+                var pivot = item == null ? null : item.Parent as Pivot;
+                if (pivot != null && pivot.SelectedItem != item)
+                {
+                    if (item.Header is UIElement)
+                        stack.Push((UIElement)item.Header);
+                    continue;
+                }
                 var children = Enumerable.Range(0, System.Windows.Media.VisualTreeHelper.GetChildrenCount(element))
                     .Select(i => System.Windows.Media.VisualTreeHelper.GetChild(element, i)).OfType<UIElement>().Reverse();
                 foreach (var child in children)
@@ -209,7 +217,7 @@ namespace PhoneHost
                 var fe = element as FrameworkElement;
                 var content = TextOf(element);
                 var hidden = element.Visibility == Visibility.Collapsed;
-                if (fe == null || String.IsNullOrEmpty(fe.Name) && (content == null || hidden))
+                if (fe == null || String.IsNullOrEmpty(fe.Name) && (String.IsNullOrEmpty(content) || hidden))
                     continue;
                 text.Append("  ").Append(String.IsNullOrEmpty(fe.Name) ? "-" : fe.Name).Append(" (").Append(element.GetType().Name).Append(")");
                 if (content != null)
@@ -242,6 +250,8 @@ namespace PhoneHost
                 return new string('*', ((PasswordBox)element).Password.Length);
             if (element is ContentControl && ((ContentControl)element).Content is string)
                 return (string)((ContentControl)element).Content;
+            if (element is PivotItem && ((PivotItem)element).Header is string)
+                return (string)((PivotItem)element).Header;
             return null;
         }
     }

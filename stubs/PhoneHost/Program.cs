@@ -75,7 +75,7 @@ namespace PhoneHost
                     phone.AnswerBox(words[1] == "left" ? CustomMessageBoxResult.LeftButton : CustomMessageBoxResult.RightButton);
                     break;
                 case "photo":
-                    phone.ChoosePhoto(words[1] == "cancel" ? null : words[1]);
+                    phone.ChoosePhoto(words[1] == "cancel" ? null : String.Join(" ", words.Skip(1)));
                     break;
                 case "back":
                     return phone.Back();

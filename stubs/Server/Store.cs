@@ -1,0 +1,120 @@
+// Stand-in of the services the app talks to (not the real ones): what the server holds, in memory,
+// started from a data file of users, microblog accounts, posts, follows and channels.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace Server
+{
+    public sealed class User
+    {
+        public long Id { get; set; }
+        public string Username { get; set; }
+        public string Email { get; set; }
+        public string Password { get; set; }
+        public string Phone { get; set; } = "";
+        public string Description { get; set; } = "";
+        public string Location { get; set; } = "";
+        public string AvatarUrl { get; set; }
+        public bool Private { get; set; }
+        public bool ExplicitContent { get; set; }
+        public string MicroblogId { get; set; }
+        public string FacebookId { get; set; }
+        public List<string> Following { get; set; } = new List<string>();
+    }
+
+    public sealed class MicroblogAccount
+    {
+        public string Id { get; set; }
+        public string ScreenName { get; set; }
+        public string Name { get; set; }
+        public string Password { get; set; }
+    }
+
+    public sealed class Post
+    {
+        public long Id { get; set; }
+        public string Username { get; set; }
+        public string Description { get; set; } = "";
+        public string ThumbnailUrl { get; set; }
+        public string VideoUrl { get; set; }
+        public DateTime Created { get; set; } = DateTime.UtcNow;
+        public List<string> Likes { get; set; } = new List<string>();
+    }
+
+    public sealed class Channel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string IconUrl { get; set; } = "";
+        public string FontColor { get; set; } = "ffffff";
+        public string BackgroundColor { get; set; } = "00a478";
+    }
+
+    /// <summary>What the data file holds; every list may be left out.</summary>
+    public sealed class Data
+    {
+        public List<User> Users { get; set; } = new List<User>();
+        public List<MicroblogAccount> Microblog { get; set; } = new List<MicroblogAccount>();
+        public List<Post> Posts { get; set; } = new List<Post>();
+        public List<Channel> Channels { get; set; } = new List<Channel>();
+    }
+
+    /// <summary>The server's state: the data, the sessions and tokens it gave out, the uploads it keeps.</summary>
+    public sealed class Store
+    {
+        public const string DefaultAvatar = "https://media.videoclips.example/avatars/default.png";
+
+        private long _nextId = 1000;
+
+        public Store(Data data)
+        {
+            Data = data;
+            foreach (var user in data.Users.Where(u => u.Id == 0))
+                user.Id = NextId();
+            foreach (var post in data.Posts.Where(p => p.Id == 0))
+                post.Id = NextId();
+        }
+
+        public static Store Load(string path)
+        {
+            var data = path == null ? new Data() : JsonSerializer.Deserialize<Data>(File.ReadAllText(path), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+            return new Store(data);
+        }
+
+        public Data Data { get; private set; }
+
+        /// <summary>Session key → user name.</summary>
+        public Dictionary<string, string> Sessions { get; } = new Dictionary<string, string>();
+
+        /// <summary>Microblog access token → account id (and its secret).</summary>
+        public Dictionary<string, Tuple<string, string>> MicroblogTokens { get; } = new Dictionary<string, Tuple<string, string>>();
+
+        /// <summary>Uploads by path: content type and bytes.</summary>
+        public Dictionary<string, Tuple<string, byte[]>> Media { get; } = new Dictionary<string, Tuple<string, byte[]>>();
+
+        public long NextId()
+        {
+            return ++_nextId;
+        }
+
+        public User FindUser(string name)
+        {
+            return Data.Users.FirstOrDefault(u => String.Equals(u.Username, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public User FindUser(long id)
+        {
+            return Data.Users.FirstOrDefault(u => u.Id == id);
+        }
+
+        public string OpenSession(User user)
+        {
+            var key = Guid.NewGuid().ToString("N");
+            Sessions[key] = user.Username;
+            return key;
+        }
+    }
+}
