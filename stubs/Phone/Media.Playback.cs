@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 
 namespace System.Windows.Media
 {
-    public enum MediaElementState { Closed, Opening, Buffering, Playing, Paused, Stopped, Individualizing, AcquiringLicense }
+    public enum MediaElementState { Closed, Opening, Playing, Paused, Stopped }
 
     /// <summary>A source of media samples written by an app; nothing here reads one.</summary>
     public abstract class MediaStreamSource
@@ -17,9 +17,6 @@ namespace System.Windows.Media
     {
         public Transform RelativeTransform { get; set; }
         public Stretch Stretch { get; set; } = Stretch.Fill;
-
-        /// <summary>The camera or element the brush shows (Microsoft.Devices' SetSource).</summary>
-        internal object Source { get; set; }
     }
 }
 
@@ -39,7 +36,6 @@ namespace System.Windows.Controls
         public bool AutoPlay { get; set; } = true;
         public bool IsMuted { get; set; }
         public TimeSpan BufferingTime { get; set; } = TimeSpan.FromSeconds(5);
-        public Stretch Stretch { get; set; } = Stretch.Uniform;
 
         public event RoutedEventHandler MediaOpened;
         public event RoutedEventHandler MediaEnded;
@@ -100,11 +96,11 @@ namespace System.Windows.Controls
             {
                 SetState(MediaElementState.Closed);
                 if (MediaFailed != null)
-                    MediaFailed(this, new ExceptionRoutedEventArgs(new FileNotFoundException("The media file does not exist.", missing)));
+                    MediaFailed(this, new ExceptionRoutedEventArgs());
                 return;
             }
             if (MediaOpened != null)
-                MediaOpened(this, new RoutedEventArgs { OriginalSource = this });
+                MediaOpened(this, new RoutedEventArgs());
             if (source == _source && CurrentState == MediaElementState.Opening)
                 SetState(_playWhenOpened ? MediaElementState.Playing : MediaElementState.Stopped);
         }
@@ -131,7 +127,7 @@ namespace System.Windows.Controls
             Dispatcher.BeginInvoke(() =>
             {
                 if (CurrentStateChanged != null)
-                    CurrentStateChanged(this, new RoutedEventArgs { OriginalSource = this });
+                    CurrentStateChanged(this, new RoutedEventArgs());
             });
         }
     }

@@ -5,7 +5,7 @@ using Windows.Phone.Media.Capture;
 
 namespace Microsoft.Devices
 {
-    public enum CameraType { Primary = 0, FrontFacing = 1 }
+    public enum CameraType { FrontFacing = 1 }
 
     public abstract class Camera
     {
@@ -18,10 +18,9 @@ namespace Microsoft.Devices
 
     public static class CameraVideoBrushExtensions
     {
-        /// <summary>Nothing is drawn: the brush keeps the camera it shows.</summary>
+        /// <summary>Nothing is drawn.</summary>
         public static void SetSource(this VideoBrush brush, object source)
         {
-            brush.Source = source;
         }
     }
 }

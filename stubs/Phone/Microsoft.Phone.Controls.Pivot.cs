@@ -18,7 +18,7 @@ namespace Microsoft.Phone.Controls
     public class Pivot : ItemsControl
     {
         public static readonly DependencyProperty SelectedIndexProperty =
-            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Pivot), new PropertyMetadata(0, (d, e) => ((Pivot)d).OnSelectedIndexChanged((int)e.OldValue, (int)e.NewValue)));
+            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Pivot), new PropertyMetadata(0, (d, e) => ((Pivot)d).OnSelectedIndexChanged()));
 
         private object _title;
 
@@ -71,12 +71,10 @@ namespace Microsoft.Phone.Controls
             return index >= 0 && index < items.Count ? items[index] : null;
         }
 
-        private void OnSelectedIndexChanged(int oldIndex, int newIndex)
+        private void OnSelectedIndexChanged()
         {
-            var oldItem = ItemAt(oldIndex);
-            var newItem = ItemAt(newIndex);
             if (SelectionChanged != null)
-                SelectionChanged(this, new SelectionChangedEventArgs(oldItem == null ? new object[0] : new[] { oldItem }, newItem == null ? new object[0] : new[] { newItem }));
+                SelectionChanged(this, new SelectionChangedEventArgs());
         }
 
         internal override IEnumerable<UIElement> VisualChildren
@@ -135,12 +133,6 @@ namespace Microsoft.Phone.Controls
 
     public class ItemRealizationEventArgs : EventArgs
     {
-        public ItemRealizationEventArgs(ContentPresenter container)
-        {
-            Container = container;
-        }
-
-        public ContentPresenter Container { get; private set; }
     }
 
     /// <summary>
@@ -153,7 +145,7 @@ namespace Microsoft.Phone.Controls
         public static readonly DependencyProperty ItemsSourceProperty =
             DependencyProperty.Register("ItemsSource", typeof(IList), typeof(LongListSelector), new PropertyMetadata(null, (d, e) => ((LongListSelector)d)._items.ItemsSource = (IList)e.NewValue));
         public static readonly DependencyProperty SelectedItemProperty =
-            DependencyProperty.Register("SelectedItem", typeof(object), typeof(LongListSelector), new PropertyMetadata(null, (d, e) => ((LongListSelector)d).OnSelectedItemChanged(e.OldValue, e.NewValue)));
+            DependencyProperty.Register("SelectedItem", typeof(object), typeof(LongListSelector), new PropertyMetadata(null, (d, e) => ((LongListSelector)d).OnSelectedItemChanged()));
 
         private readonly Grid _root = new Grid();
         private readonly ItemsHost _items;
@@ -199,10 +191,10 @@ namespace Microsoft.Phone.Controls
         public event SelectionChangedEventHandler SelectionChanged;
         public event EventHandler<ItemRealizationEventArgs> ItemRealized;
 
-        private void OnSelectedItemChanged(object oldItem, object newItem)
+        private void OnSelectedItemChanged()
         {
             if (SelectionChanged != null)
-                SelectionChanged(this, new SelectionChangedEventArgs(oldItem == null ? new object[0] : new[] { oldItem }, newItem == null ? new object[0] : new[] { newItem }));
+                SelectionChanged(this, new SelectionChangedEventArgs());
         }
 
         internal override IEnumerable<UIElement> VisualChildren
@@ -236,7 +228,7 @@ namespace Microsoft.Phone.Controls
             {
                 base.PrepareContainerForItemOverride(element, item);
                 if (_owner.ItemRealized != null)
-                    _owner.ItemRealized(_owner, new ItemRealizationEventArgs((ContentPresenter)element));
+                    _owner.ItemRealized(_owner, new ItemRealizationEventArgs());
             }
         }
     }

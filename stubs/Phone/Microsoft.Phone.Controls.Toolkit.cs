@@ -6,7 +6,6 @@ using System.Windows.Controls;
 namespace Microsoft.Phone.Controls
 {
     using System;
-    using System.Collections.Generic;
 
     /// <summary>A switch: a tap turns it over; each change raises Checked or Unchecked.</summary>
     public class ToggleSwitch : ContentControl
@@ -34,7 +33,7 @@ namespace Microsoft.Phone.Controls
         {
             var handler = value == true ? Checked : value == false ? Unchecked : null;
             if (handler != null)
-                handler(this, new RoutedEventArgs { OriginalSource = this });
+                handler(this, new RoutedEventArgs());
         }
     }
 
@@ -62,17 +61,13 @@ namespace Microsoft.Phone.Controls
     }
 
     /// <summary>
-    /// A menu attached to an element: holding the element opens it, and a tap on one of its items
-    /// closes it and raises the item's Click. While closed it has no parent; its data context is
-    /// the element's.
+    /// A menu attached to an element: a tap on one of its items closes it and raises the item's
+    /// Click. While closed it has no parent; its data context is the element's.
     /// </summary>
     public class ContextMenu : ItemsControl
     {
         public static readonly DependencyProperty IsOpenProperty =
-            DependencyProperty.Register("IsOpen", typeof(bool), typeof(ContextMenu), new PropertyMetadata(false, (d, e) => ((ContextMenu)d).OnIsOpenChanged((bool)e.NewValue)));
-
-        /// <summary>The menus being shown, oldest first.</summary>
-        public static readonly List<ContextMenu> Open = new List<ContextMenu>();
+            DependencyProperty.Register("IsOpen", typeof(bool), typeof(ContextMenu), new PropertyMetadata(false));
 
         private UIElement _owner;
 
@@ -88,29 +83,8 @@ namespace Microsoft.Phone.Controls
             get { return _owner; }
             set
             {
-                if (_owner != null)
-                    _owner.Hold -= Owner_Hold;
                 _owner = value;
-                if (_owner != null)
-                    _owner.Hold += Owner_Hold;
                 OnInheritedDataContextChanged();
-            }
-        }
-
-        private void Owner_Hold(object sender, System.Windows.Input.GestureEventArgs e)
-        {
-            IsOpen = true;
-            e.Handled = true;
-        }
-
-        private void OnIsOpenChanged(bool isOpen)
-        {
-            lock (Open)
-            {
-                if (isOpen)
-                    Open.Add(this);
-                else
-                    Open.Remove(this);
             }
         }
 
@@ -124,8 +98,6 @@ namespace Microsoft.Phone.Controls
 
     public class MenuItem : Control
     {
-        public object Header { get; set; }
-
         public event RoutedEventHandler Click;
 
         internal override bool OnTap()
@@ -136,7 +108,7 @@ namespace Microsoft.Phone.Controls
             if (menu != null)
                 menu.IsOpen = false;
             if (Click != null)
-                Click(this, new RoutedEventArgs { OriginalSource = this });
+                Click(this, new RoutedEventArgs());
             return true;
         }
     }

@@ -4,23 +4,9 @@ using System.Windows.Controls;
 
 namespace Microsoft.Phone.Controls
 {
-    using System;
     using System.Collections.Generic;
     using System.ComponentModel;
     using Microsoft.Phone.Shell;
-
-    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
-    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
-
-    public class OrientationChangedEventArgs : EventArgs
-    {
-        public OrientationChangedEventArgs(PageOrientation orientation)
-        {
-            Orientation = orientation;
-        }
-
-        public PageOrientation Orientation { get; private set; }
-    }
 
     /// <summary>A page of the phone: its app bar, its state kept while the app lives, and the Back key.</summary>
     public class PhoneApplicationPage : Page
@@ -28,33 +14,20 @@ namespace Microsoft.Phone.Controls
         private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
 
         public IApplicationBar ApplicationBar { get; set; }
-        public SupportedPageOrientation SupportedOrientations { get; set; }
-        public PageOrientation Orientation { get; set; }
 
         public IDictionary<string, object> State
         {
             get { return _state; }
         }
 
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
-        public event EventHandler<CancelEventArgs> BackKeyPress;
-
         protected virtual void OnBackKeyPress(CancelEventArgs e)
         {
-        }
-
-        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e)
-        {
-            if (OrientationChanged != null)
-                OrientationChanged(this, e);
         }
 
         /// <summary>The Back key while this page is shown; true when the page kept it for itself.</summary>
         internal bool PressBack()
         {
             var args = new CancelEventArgs();
-            if (BackKeyPress != null)
-                BackKeyPress(this, args);
             OnBackKeyPress(args);
             return args.Cancel;
         }
@@ -71,15 +44,6 @@ namespace Microsoft.Phone.Controls
         /// <summary>The frame the phone navigates: the one the app created last.</summary>
         public static PhoneApplicationFrame AppFrame { get; private set; }
 
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
-        public event EventHandler<ObscuredEventArgs> Obscured;
-        public event EventHandler Unobscured;
-
-        public PageOrientation Orientation
-        {
-            get { return PageOrientation.PortraitUp; }
-        }
-
         /// <summary>The Back key: the page may keep it; else Back goes to the previous page, and false means the app is left.</summary>
         public bool PressBack()
         {
@@ -91,11 +55,6 @@ namespace Microsoft.Phone.Controls
             GoBack();
             return true;
         }
-    }
-
-    public class ObscuredEventArgs : EventArgs
-    {
-        public bool IsLocked { get; set; }
     }
 }
 
@@ -121,21 +80,16 @@ namespace Microsoft.Phone.Controls
     }
 
     /// <summary>
-    /// A browser without a renderer: it fetches each page (through the phone's network), follows
-    /// redirects with a Navigating event for each, and keeps the page's text.
+    /// A browser without a renderer: it fetches each page (through the phone's network) and follows
+    /// redirects with a Navigating event for each.
     /// </summary>
     public class WebBrowser : Control
     {
         private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false });
 
         public Uri Source { get; set; }
-        public bool IsScriptEnabled { get; set; }
-
-        /// <summary>The text of the page last loaded.</summary>
-        public string Html { get; private set; }
 
         public event EventHandler<NavigatingEventArgs> Navigating;
-        public event EventHandler<NavigationEventArgs> Navigated;
         public event LoadCompletedEventHandler LoadCompleted;
         public event NavigationFailedEventHandler NavigationFailed;
 
@@ -152,7 +106,6 @@ namespace Microsoft.Phone.Controls
                 {
                     using (var response = await Client.GetAsync(PhoneNetwork.Map(uri)))
                     {
-                        var body = await response.Content.ReadAsStringAsync();
                         var location = response.Headers.Location;
                         Dispatcher.BeginInvoke(() =>
                         {
@@ -163,29 +116,26 @@ namespace Microsoft.Phone.Controls
                             }
                             if (!response.IsSuccessStatusCode)
                             {
-                                Failed(uri, new WebException(((int)response.StatusCode).ToString()));
+                                Failed(new WebException(((int)response.StatusCode).ToString()));
                                 return;
                             }
                             Source = uri;
-                            Html = body;
-                            if (Navigated != null)
-                                Navigated(this, new NavigationEventArgs(null, uri));
                             if (LoadCompleted != null)
-                                LoadCompleted(this, new NavigationEventArgs(null, uri));
+                                LoadCompleted(this, new NavigationEventArgs(uri));
                         });
                     }
                 }
                 catch (Exception ex)
                 {
-                    Dispatcher.BeginInvoke(() => Failed(uri, ex));
+                    Dispatcher.BeginInvoke(() => Failed(ex));
                 }
             });
         }
 
-        private void Failed(Uri uri, Exception ex)
+        private void Failed(Exception ex)
         {
             if (NavigationFailed != null)
-                NavigationFailed(this, new NavigationFailedEventArgs(uri, ex));
+                NavigationFailed(this, new NavigationFailedEventArgs(ex));
         }
 
         public object InvokeScript(string scriptName, params string[] args)
@@ -223,7 +173,6 @@ namespace Microsoft.Phone.Controls
         public string Message { get; set; }
         public object LeftButtonContent { get; set; }
         public object RightButtonContent { get; set; }
-        public bool IsFullScreen { get; set; }
 
         public event EventHandler<DismissedEventArgs> Dismissed;
 

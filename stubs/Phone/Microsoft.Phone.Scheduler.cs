@@ -14,15 +14,11 @@ namespace Microsoft.Phone.Scheduler
 
         public string Name { get; private set; }
         public string Description { get; set; }
-        public DateTime ExpirationTime { get; set; }
-        public bool IsEnabled { get; internal set; } = true;
     }
 
     public abstract class ScheduledTask : ScheduledAction
     {
         protected ScheduledTask(string name) : base(name) { }
-
-        public DateTime LastScheduledTime { get; internal set; }
     }
 
     public sealed class PeriodicTask : ScheduledTask
@@ -61,10 +57,6 @@ namespace Microsoft.Phone.Scheduler
                     throw new InvalidOperationException("No scheduled action with this name: " + name);
             }
         }
-
-        public static void LaunchForTest(string name, TimeSpan delay)
-        {
-        }
     }
 
     public abstract class BackgroundAgent
@@ -76,12 +68,7 @@ namespace Microsoft.Phone.Scheduler
             _completed.Set();
         }
 
-        protected void Abort()
-        {
-            _completed.Set();
-        }
-
-        /// <summary>Set once the agent called NotifyComplete or Abort; the host waits on it.</summary>
+        /// <summary>Set once the agent called NotifyComplete; the host waits on it.</summary>
         public WaitHandle Completed
         {
             get { return _completed.WaitHandle; }
@@ -97,7 +84,6 @@ namespace Microsoft.Phone.Scheduler
         /// <summary>What the phone does when the task's time comes: the host calls it.</summary>
         public void Invoke(ScheduledTask task)
         {
-            task.LastScheduledTime = DateTime.Now;
             OnInvoke(task);
         }
     }

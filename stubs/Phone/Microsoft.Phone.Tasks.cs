@@ -5,24 +5,20 @@ using System.IO;
 
 namespace Microsoft.Phone.Tasks
 {
-    public enum TaskResult { None, OK, Cancel }
+    public enum TaskResult { OK, Cancel }
 
     public class TaskEventArgs : EventArgs
     {
-        public TaskEventArgs() { }
-
         public TaskEventArgs(TaskResult taskResult)
         {
             TaskResult = taskResult;
         }
 
         public TaskResult TaskResult { get; set; }
-        public Exception Error { get; set; }
     }
 
     public class PhotoResult : TaskEventArgs
     {
-        public PhotoResult() { }
         public PhotoResult(TaskResult taskResult) : base(taskResult) { }
 
         public Stream ChosenPhoto { get; set; }
@@ -67,30 +63,7 @@ namespace Microsoft.Phone.Tasks
 
     public sealed class SmsComposeTask
     {
-        public string To { get; set; }
         public string Body { get; set; }
-
-        public void Show()
-        {
-            ShownTasks.Add(this);
-        }
-    }
-
-    public sealed class EmailComposeTask
-    {
-        public string To { get; set; }
-        public string Subject { get; set; }
-        public string Body { get; set; }
-
-        public void Show()
-        {
-            ShownTasks.Add(this);
-        }
-    }
-
-    public sealed class WebBrowserTask
-    {
-        public Uri Uri { get; set; }
 
         public void Show()
         {

@@ -6,39 +6,27 @@ using System.Threading.Tasks;
 
 namespace Microsoft.Phone.UserData
 {
-    public enum FilterKind { None, PinnedToStart, EmailAddress, PhoneNumber, DisplayName, Identifier }
+    public enum FilterKind { DisplayName }
 
     public class ContactPhoneNumber
     {
         public string PhoneNumber { get; set; }
     }
 
-    public class ContactEmailAddress
-    {
-        public string EmailAddress { get; set; }
-    }
-
     public class Contact
     {
         public string DisplayName { get; set; }
         public IEnumerable<ContactPhoneNumber> PhoneNumbers { get; set; } = new ContactPhoneNumber[0];
-        public IEnumerable<ContactEmailAddress> EmailAddresses { get; set; } = new ContactEmailAddress[0];
     }
 
     public class ContactsSearchEventArgs : EventArgs
     {
-        internal ContactsSearchEventArgs(IEnumerable<Contact> results, string filter, FilterKind filterKind, object state)
+        internal ContactsSearchEventArgs(IEnumerable<Contact> results)
         {
             Results = results;
-            Filter = filter;
-            FilterKind = filterKind;
-            State = state;
         }
 
         public IEnumerable<Contact> Results { get; private set; }
-        public string Filter { get; private set; }
-        public FilterKind FilterKind { get; private set; }
-        public object State { get; private set; }
     }
 
     public class Contacts
@@ -59,7 +47,7 @@ namespace Microsoft.Phone.UserData
                         || (c.DisplayName ?? "").IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
                 }
                 if (SearchCompleted != null)
-                    SearchCompleted(this, new ContactsSearchEventArgs(found, filter, filterKind, state));
+                    SearchCompleted(this, new ContactsSearchEventArgs(found));
             });
         }
     }

@@ -25,11 +25,6 @@ namespace Microsoft.Phone.StandIn
         {
         }
 
-        public static Uri Server
-        {
-            get { return _server; }
-        }
-
         /// <summary>Points every https host at the server; null reaches the hosts again.</summary>
         public static void RouteTo(Uri server)
         {

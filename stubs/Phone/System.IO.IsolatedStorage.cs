@@ -28,12 +28,6 @@ namespace System.IO.IsolatedStorage
             return ContainsKey(key);
         }
 
-        /// <summary>Forgets the settings read so far, so the next use reads the store again (as a new start of the app does).</summary>
-        public static void Reload()
-        {
-            _applicationSettings = null;
-        }
-
         public void Save()
         {
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())

@@ -8,16 +8,6 @@ namespace System.Net
             return WebUtility.UrlDecode(url);
         }
 
-        public static string UrlEncode(string url)
-        {
-            return WebUtility.UrlEncode(url);
-        }
-
-        public static string HtmlDecode(string html)
-        {
-            return WebUtility.HtmlDecode(html);
-        }
-
         public static string HtmlEncode(string html)
         {
             return WebUtility.HtmlEncode(html);

@@ -28,16 +28,8 @@ namespace System.Windows.Controls.Primitives
             get { return _isOpen; }
             set
             {
-                if (_isOpen == value)
-                    return;
                 _isOpen = value;
-                var handler = value ? Opened : Closed;
-                if (handler != null)
-                    handler(this, EventArgs.Empty);
             }
         }
-
-        public event EventHandler Opened;
-        public event EventHandler Closed;
     }
 }

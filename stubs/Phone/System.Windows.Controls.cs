@@ -12,11 +12,6 @@ using System.Xml.Linq;
 
 namespace System.Windows.Controls
 {
-    public enum Orientation { Vertical, Horizontal }
-    public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
-    public enum SelectionMode { Single, Multiple, Extended }
-    public enum ClickMode { Release, Press, Hover }
-
     /// <summary>Children that know their parent.</summary>
     public class UIElementCollection : Collection<UIElement>
     {
@@ -64,14 +59,6 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public IList AddedItems { get; private set; }
-        public IList RemovedItems { get; private set; }
     }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -96,72 +83,20 @@ namespace System.Windows.Controls
 
     public class RowDefinition : DependencyObject
     {
-        public GridLength Height { get; set; } = new GridLength(1, GridUnitType.Star);
     }
 
     public class ColumnDefinition : DependencyObject
     {
-        public GridLength Width { get; set; } = new GridLength(1, GridUnitType.Star);
     }
 
     public class Grid : Panel
     {
-        public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), new PropertyMetadata(0));
-        public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), new PropertyMetadata(0));
-
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
-
-        public static void SetRow(FrameworkElement element, int value)
-        {
-            element.SetValue(RowProperty, value);
-        }
-
-        public static int GetRow(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowProperty);
-        }
-
-        public static void SetColumn(FrameworkElement element, int value)
-        {
-            element.SetValue(ColumnProperty, value);
-        }
-
-        public static int GetColumn(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnProperty);
-        }
     }
 
     public class StackPanel : Panel
     {
-        public Orientation Orientation { get; set; }
-    }
-
-    public class Canvas : Panel
-    {
-        public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
-
-        public static void SetLeft(UIElement element, double length)
-        {
-            element.SetValue(LeftProperty, length);
-        }
-
-        public static double GetLeft(UIElement element)
-        {
-            return (double)element.GetValue(LeftProperty);
-        }
-
-        public static void SetTop(UIElement element, double length)
-        {
-            element.SetValue(TopProperty, length);
-        }
-
-        public static double GetTop(UIElement element)
-        {
-            return (double)element.GetValue(TopProperty);
-        }
     }
 
     /// <summary>An element with one child.</summary>
@@ -181,12 +116,6 @@ namespace System.Windows.Controls
             }
         }
 
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public Thickness Padding { get; set; }
-        public CornerRadius CornerRadius { get; set; }
-
         internal override IEnumerable<UIElement> VisualChildren
         {
             get { return _child == null ? Enumerable.Empty<UIElement>() : new[] { _child }; }
@@ -195,7 +124,6 @@ namespace System.Windows.Controls
 
     public class Viewbox : Border
     {
-        public Stretch Stretch { get; set; }
     }
 
     /// <summary>
@@ -205,8 +133,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty IsEnabledProperty =
             DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
-        public static readonly DependencyProperty ForegroundProperty =
-            DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), new PropertyMetadata(null));
 
         private static Control _focused;
 
@@ -216,30 +142,7 @@ namespace System.Windows.Controls
             set { SetValue(IsEnabledProperty, value); }
         }
 
-        public Brush Foreground
-        {
-            get { return (Brush)GetValue(ForegroundProperty); }
-            set { SetValue(ForegroundProperty, value); }
-        }
-
         public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public Thickness Padding { get; set; }
-        public double FontSize { get; set; }
-        public FontFamily FontFamily { get; set; }
-        public FontWeight FontWeight { get; set; }
-        public bool IsTabStop { get; set; } = true;
-        public int TabIndex { get; set; }
-        public ControlTemplate Template { get; set; }
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
-
-        /// <summary>The control that has the focus.</summary>
-        public static Control Focused
-        {
-            get { return _focused; }
-        }
 
         public bool Focus()
         {
@@ -263,39 +166,17 @@ namespace System.Windows.Controls
         protected virtual void OnKeyUp(Input.KeyEventArgs e)
         {
         }
-
-        public bool ApplyTemplate()
-        {
-            return false;
-        }
-
-        public virtual void OnApplyTemplate()
-        {
-        }
-
-        protected DependencyObject GetTemplateChild(string childName)
-        {
-            return FindName(childName) as DependencyObject;
-        }
-    }
-
-    public class ControlTemplate : DependencyObject
-    {
-        public Type TargetType { get; set; }
     }
 
     /// <summary>
     /// The XAML of a template, kept as it was read; each LoadContent builds a new element tree,
     /// with its handlers wired to the page or control the template was read with.
     /// </summary>
-    [ContentProperty("Content")]
     public class DataTemplate : DependencyObject
     {
         private readonly XElement _xaml;
         private readonly object _component;
         private readonly ResourceDictionary[] _resources;
-
-        public DataTemplate() { }
 
         internal DataTemplate(XElement xaml, object component, ResourceDictionary[] resources)
         {
@@ -303,8 +184,6 @@ namespace System.Windows.Controls
             _component = component;
             _resources = resources;
         }
-
-        public object Content { get; set; }
 
         public DependencyObject LoadContent()
         {
@@ -318,10 +197,6 @@ namespace System.Windows.Controls
                 fe.NameScope = builder.Names;
             return (DependencyObject)element;
         }
-    }
-
-    public class ItemsPanelTemplate : DataTemplate
-    {
     }
 
     [ContentProperty("Content")]
@@ -406,8 +281,6 @@ namespace System.Windows.Controls
         public Navigation.NavigationService NavigationService { get; internal set; }
         public Navigation.NavigationContext NavigationContext { get; internal set; }
 
-        public string Title { get; set; }
-
         protected internal virtual void OnNavigatedTo(Navigation.NavigationEventArgs e)
         {
         }
@@ -425,10 +298,6 @@ namespace System.Windows.Controls
     {
         public event RoutedEventHandler Click;
 
-        public ClickMode ClickMode { get; set; }
-        public Input.ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
-
         internal override bool OnTap()
         {
             if (IsEnabled)
@@ -439,9 +308,7 @@ namespace System.Windows.Controls
         protected virtual void OnClick()
         {
             if (Click != null)
-                Click(this, new RoutedEventArgs { OriginalSource = this });
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
+                Click(this, new RoutedEventArgs());
         }
     }
 
@@ -460,8 +327,6 @@ namespace System.Windows.Controls
             get { return (Uri)GetValue(NavigateUriProperty); }
             set { SetValue(NavigateUriProperty, value); }
         }
-
-        public string TargetName { get; set; }
 
         protected override void OnClick()
         {
@@ -514,12 +379,7 @@ namespace System.Windows.Controls
 
         public FontFamily FontFamily { get; set; }
         public double FontSize { get; set; }
-        public FontWeight FontWeight { get; set; }
         public TextTrimming TextTrimming { get; set; }
-        public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
-        public Thickness Padding { get; set; }
-        public double LineHeight { get; set; }
         public TextDecorationCollection TextDecorations { get; set; }
     }
 
@@ -536,35 +396,14 @@ namespace System.Windows.Controls
 
         public event TextChangedEventHandler TextChanged;
 
-        public int MaxLength { get; set; }
-        public bool AcceptsReturn { get; set; }
-        public bool IsReadOnly { get; set; }
-        public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
-        public Input.InputScope InputScope { get; set; }
-        public int SelectionStart { get; set; }
-        public int SelectionLength { get; set; }
-
-        public string SelectedText
-        {
-            get { return Text.Substring(SelectionStart, SelectionLength); }
-        }
-
         public void Select(int start, int length)
         {
-            SelectionStart = Math.Min(start, Text.Length);
-            SelectionLength = Math.Min(length, Text.Length - SelectionStart);
-        }
-
-        public void SelectAll()
-        {
-            Select(0, Text.Length);
         }
 
         private void RaiseTextChanged()
         {
             if (TextChanged != null)
-                TextChanged(this, new TextChangedEventArgs { OriginalSource = this });
+                TextChanged(this, new TextChangedEventArgs());
         }
 
         internal override bool UpdatesSourceOnLostFocus(DependencyProperty dp)
@@ -575,7 +414,7 @@ namespace System.Windows.Controls
         internal override void OnLostFocus()
         {
             var binding = GetBindingExpression(TextProperty);
-            if (binding != null && binding.ParentBinding.UpdateSourceTrigger == Data.UpdateSourceTrigger.Default)
+            if (binding != null)
                 binding.UpdateSource();
         }
     }
@@ -591,19 +430,12 @@ namespace System.Windows.Controls
             set { SetValue(PasswordProperty, value ?? ""); }
         }
 
-        public int MaxLength { get; set; }
-        public char PasswordChar { get; set; } = '*';
-
         public event RoutedEventHandler PasswordChanged;
-
-        public void SelectAll()
-        {
-        }
 
         private void RaisePasswordChanged()
         {
             if (PasswordChanged != null)
-                PasswordChanged(this, new RoutedEventArgs { OriginalSource = this });
+                PasswordChanged(this, new RoutedEventArgs());
         }
 
         internal override bool UpdatesSourceOnLostFocus(DependencyProperty dp)
@@ -614,7 +446,7 @@ namespace System.Windows.Controls
         internal override void OnLostFocus()
         {
             var binding = GetBindingExpression(PasswordProperty);
-            if (binding != null && binding.ParentBinding.UpdateSourceTrigger == Data.UpdateSourceTrigger.Default)
+            if (binding != null)
                 binding.UpdateSource();
         }
     }
@@ -629,11 +461,6 @@ namespace System.Windows.Controls
             get { return (ImageSource)GetValue(SourceProperty); }
             set { SetValue(SourceProperty, value); }
         }
-
-        public Stretch Stretch { get; set; }
-
-        public event EventHandler<RoutedEventArgs> ImageOpened;
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
     }
 
     public class ProgressBar : Control
@@ -654,26 +481,15 @@ namespace System.Windows.Controls
             get { return (double)GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
-
-        public double Minimum { get; set; }
-        public double Maximum { get; set; } = 100;
     }
 
     public class ScrollViewer : ContentControl
     {
-        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
         public double VerticalOffset { get; private set; }
-        public double HorizontalOffset { get; private set; }
 
         public void ScrollToVerticalOffset(double offset)
         {
             VerticalOffset = offset;
-        }
-
-        public void ScrollToHorizontalOffset(double offset)
-        {
-            HorizontalOffset = offset;
         }
     }
 
@@ -717,8 +533,6 @@ namespace System.Windows.Controls
                 Generate();
             }
         }
-
-        public ItemsPanelTemplate ItemsPanel { get; set; }
 
         internal IEnumerable<object> ShownItems
         {
@@ -765,13 +579,6 @@ namespace System.Windows.Controls
             container.Content = item;
         }
 
-        /// <summary>The container that shows the item, or null.</summary>
-        public DependencyObject ContainerFromItem(object item)
-        {
-            var index = ShownItems.ToList().IndexOf(item);
-            return index < 0 || index >= _containers.Count ? null : _containers[index];
-        }
-
         /// <summary>Makes a container for each item again.</summary>
         private void Generate()
         {
@@ -799,107 +606,21 @@ namespace System.Windows.Controls
         }
     }
 
-    /// <summary>A list whose items can be selected; a tap on an item's container selects it.</summary>
-    public class Selector : ItemsControl
-    {
-        public static readonly DependencyProperty SelectedIndexProperty =
-            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector), new PropertyMetadata(-1, (d, e) => ((Selector)d).OnSelectedIndexChanged((int)e.OldValue, (int)e.NewValue)));
-        public static readonly DependencyProperty SelectedItemProperty =
-            DependencyProperty.Register("SelectedItem", typeof(object), typeof(Selector), new PropertyMetadata(null, (d, e) => ((Selector)d).OnSelectedItemChanged(e.NewValue)));
-
-        public int SelectedIndex
-        {
-            get { return (int)GetValue(SelectedIndexProperty); }
-            set { SetValue(SelectedIndexProperty, value); }
-        }
-
-        public object SelectedItem
-        {
-            get { return GetValue(SelectedItemProperty); }
-            set { SetValue(SelectedItemProperty, value); }
-        }
-
-        public event SelectionChangedEventHandler SelectionChanged;
-
-        private void OnSelectedIndexChanged(int oldIndex, int newIndex)
-        {
-            var items = ShownItems.ToList();
-            var oldItem = oldIndex >= 0 && oldIndex < items.Count ? items[oldIndex] : null;
-            var newItem = newIndex >= 0 && newIndex < items.Count ? items[newIndex] : null;
-            if (SelectedItem != newItem)
-                SelectedItem = newItem;
-            if (SelectionChanged != null)
-                SelectionChanged(this, new SelectionChangedEventArgs(oldItem == null ? new object[0] : new[] { oldItem }, newItem == null ? new object[0] : new[] { newItem }));
-        }
-
-        private void OnSelectedItemChanged(object item)
-        {
-            var index = item == null ? -1 : ShownItems.ToList().IndexOf(item);
-            if (SelectedIndex != index)
-                SelectedIndex = index;
-        }
-    }
-
+    /// <summary>An item of a list box: it takes a tap on it.</summary>
     public class ListBoxItem : ContentControl
     {
         internal override bool OnTap()
         {
-            var list = Parent as Selector;
-            if (list != null)
-                list.SelectedItem = Content;
             return true;
         }
     }
 
-    public class ListBox : Selector
+    public class ListBox : ItemsControl
     {
-        public SelectionMode SelectionMode { get; set; }
-
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new ListBoxItem();
         }
-
-        public void ScrollIntoView(object item)
-        {
-        }
-    }
-
-    public class ToggleButton : ButtonBase
-    {
-        public static readonly DependencyProperty IsCheckedProperty =
-            DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleButton), new PropertyMetadata(false, (d, e) => ((ToggleButton)d).OnIsCheckedChanged((bool?)e.NewValue)));
-
-        public bool? IsChecked
-        {
-            get { return (bool?)GetValue(IsCheckedProperty); }
-            set { SetValue(IsCheckedProperty, value); }
-        }
-
-        public event RoutedEventHandler Checked;
-        public event RoutedEventHandler Unchecked;
-
-        protected override void OnClick()
-        {
-            IsChecked = IsChecked != true;
-            base.OnClick();
-        }
-
-        private void OnIsCheckedChanged(bool? value)
-        {
-            var handler = value == true ? Checked : Unchecked;
-            if (handler != null)
-                handler(this, new RoutedEventArgs { OriginalSource = this });
-        }
-    }
-
-    public class CheckBox : ToggleButton
-    {
-    }
-
-    public class RadioButton : ToggleButton
-    {
-        public string GroupName { get; set; }
     }
 }
 
@@ -908,10 +629,6 @@ namespace System.Windows.Documents
     public class Inline : DependencyObject
     {
         public FontWeight FontWeight { get; set; }
-        public FontFamily FontFamily { get; set; }
-        public double FontSize { get; set; }
-        public Brush Foreground { get; set; }
-        public TextDecorationCollection TextDecorations { get; set; }
     }
 
     public sealed class TextDecorationCollection
@@ -928,31 +645,12 @@ namespace System.Windows.Documents
         public string Text { get; set; }
     }
 
-    public sealed class LineBreak : Inline
-    {
-    }
-
     /// <summary>The runs of a text block; their texts make its text.</summary>
     public sealed class InlineCollection : Collection<Inline>
     {
         internal string Text
         {
-            get { return String.Join(" ", this.Select(i => i is Run ? ((Run)i).Text : i is LineBreak ? "\n" : "")).Replace(" \n ", "\n"); }
+            get { return String.Join(" ", this.Select(i => i is Run ? ((Run)i).Text : "")).Replace(" \n ", "\n"); }
         }
     }
-}
-
-namespace System.Windows.Input
-{
-    public class InputScope
-    {
-        public List<InputScopeName> Names { get; } = new List<InputScopeName>();
-    }
-
-    public class InputScopeName
-    {
-        public InputScopeNameValue NameValue { get; set; }
-    }
-
-    public enum InputScopeNameValue { Default, Url, EmailSmtpAddress, Number, TelephoneNumber, Text, Chat, Search, NameOrPhoneNumber, EmailNameOrAddress }
 }

@@ -8,8 +8,6 @@ using System.Windows.Markup;
 namespace System.Windows.Data
 {
     public enum BindingMode { OneWay, OneTime, TwoWay }
-    public enum UpdateSourceTrigger { Default, PropertyChanged, Explicit, LostFocus }
-    public enum RelativeSourceMode { TemplatedParent, Self }
 
     public interface IValueConverter
     {
@@ -27,18 +25,6 @@ namespace System.Windows.Data
         public string Path { get; private set; }
     }
 
-    public class RelativeSource
-    {
-        public RelativeSource() { }
-
-        public RelativeSource(RelativeSourceMode mode)
-        {
-            Mode = mode;
-        }
-
-        public RelativeSourceMode Mode { get; set; }
-    }
-
     public class Binding
     {
         public Binding() { }
@@ -51,15 +37,7 @@ namespace System.Windows.Data
         public PropertyPath Path { get; set; }
         public BindingMode Mode { get; set; }
         public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
-        public CultureInfo ConverterCulture { get; set; }
-        public string ElementName { get; set; }
         public object Source { get; set; }
-        public RelativeSource RelativeSource { get; set; }
-        public string StringFormat { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
-        public UpdateSourceTrigger UpdateSourceTrigger { get; set; }
     }
 
     /// <summary>
@@ -83,20 +61,11 @@ namespace System.Windows.Data
 
         public Binding ParentBinding { get; private set; }
 
-        public object DataItem
-        {
-            get { return Source(); }
-        }
-
         private object Source()
         {
             var binding = ParentBinding;
             if (binding.Source != null)
                 return binding.Source;
-            if (binding.RelativeSource != null)
-                return _target;
-            if (binding.ElementName != null)
-                return _target.FindName(binding.ElementName);
             if (_property == FrameworkElement.DataContextProperty)
                 return _target.Parent == null ? null : _target.Parent.GetValue(FrameworkElement.DataContextProperty);
             return _target.DataContext;
@@ -185,7 +154,7 @@ namespace System.Windows.Data
             {
                 value = Resolve(out owner, out last);
                 if (binding.Converter != null)
-                    value = binding.Converter.Convert(value, _property.PropertyType, binding.ConverterParameter, binding.ConverterCulture ?? CultureInfo.CurrentUICulture);
+                    value = binding.Converter.Convert(value, _property.PropertyType, null, CultureInfo.CurrentUICulture);
             }
             catch (Exception ex)
             {
@@ -194,12 +163,8 @@ namespace System.Windows.Data
                 Diagnostics.Debug.WriteLine("Binding " + (binding.Path == null ? "" : binding.Path.Path) + ": " + ex.Message);
                 value = null;
             }
-            if (value == null && binding.TargetNullValue != null)
-                value = binding.TargetNullValue;
-            if (value != null && binding.StringFormat != null)
-                value = String.Format(CultureInfo.CurrentCulture, binding.StringFormat.Contains("{") ? binding.StringFormat : "{0:" + binding.StringFormat + "}", value);
             if (value == null)
-                value = binding.FallbackValue ?? _property.DefaultValue;
+                value = _property.DefaultValue;
             else if (_property.PropertyType == typeof(string) && !(value is string))
                 value = Convert.ToString(value, CultureInfo.CurrentCulture);
             _updatingTarget = true;
@@ -225,7 +190,7 @@ namespace System.Windows.Data
             var value = _target.GetValue(_property);
             var binding = ParentBinding;
             if (binding.Converter != null)
-                value = binding.Converter.ConvertBack(value, last.PropertyType, binding.ConverterParameter, binding.ConverterCulture ?? CultureInfo.CurrentUICulture);
+                value = binding.Converter.ConvertBack(value, last.PropertyType, null, CultureInfo.CurrentUICulture);
             last.SetValue(owner, XamlBuilder.ConvertValue(value, last.PropertyType));
         }
 
@@ -234,8 +199,7 @@ namespace System.Windows.Data
         {
             if (_updatingTarget || ParentBinding.Mode != BindingMode.TwoWay)
                 return;
-            var trigger = ParentBinding.UpdateSourceTrigger;
-            if (trigger == UpdateSourceTrigger.PropertyChanged || trigger == UpdateSourceTrigger.Default && !waitsForFocusLoss)
+            if (!waitsForFocusLoss)
                 UpdateSource();
         }
 

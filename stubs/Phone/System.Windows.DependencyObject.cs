@@ -37,26 +37,22 @@ namespace System.Windows
 
     public sealed class DependencyProperty
     {
-        public static readonly object UnsetValue = new object();
-
         private static readonly Dictionary<Tuple<Type, string>, DependencyProperty> _registered = new Dictionary<Tuple<Type, string>, DependencyProperty>();
 
-        private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
+        private DependencyProperty(string name, Type propertyType, PropertyMetadata metadata)
         {
             Name = name;
             PropertyType = propertyType;
-            OwnerType = ownerType;
             Metadata = metadata ?? new PropertyMetadata(null);
         }
 
         public string Name { get; private set; }
         public Type PropertyType { get; private set; }
-        public Type OwnerType { get; private set; }
         internal PropertyMetadata Metadata { get; private set; }
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            var dp = new DependencyProperty(name, propertyType, ownerType, typeMetadata);
+            var dp = new DependencyProperty(name, propertyType, typeMetadata);
             lock (_registered)
                 _registered[Tuple.Create(ownerType, name)] = dp;
             return dp;
@@ -65,11 +61,6 @@ namespace System.Windows
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
         {
             return Register(name, propertyType, ownerType, defaultMetadata);
-        }
-
-        public PropertyMetadata GetMetadata(Type forType)
-        {
-            return Metadata;
         }
 
         internal object DefaultValue
@@ -132,24 +123,11 @@ namespace System.Windows
             return dp.DefaultValue;
         }
 
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            object value;
-            return _values.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
-        }
-
         public void SetValue(DependencyProperty dp, object value)
         {
             var old = GetValue(dp);
             _values[dp] = value;
             OnValueChanged(dp, old, value);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            var old = GetValue(dp);
-            _values.Remove(dp);
-            OnValueChanged(dp, old, GetValue(dp));
         }
 
         internal void OnValueChanged(DependencyProperty dp, object oldValue, object newValue)

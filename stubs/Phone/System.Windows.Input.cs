@@ -1,7 +1,7 @@
 // Stand-in of the Windows Phone platform (not a phone): touch and key input, raised by the host.
 namespace System.Windows.Input
 {
-    public enum Key { None = 0, Back = 1, Tab = 2, Enter = 3, Shift = 4, Ctrl = 5, Escape = 8, Space = 9, Unknown = 255 }
+    public enum Key { Enter = 3 }
 
     public class KeyEventArgs : RoutedEventArgs
     {
@@ -11,8 +11,6 @@ namespace System.Windows.Input
         }
 
         public Key Key { get; private set; }
-        public int PlatformKeyCode { get; set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
@@ -20,11 +18,6 @@ namespace System.Windows.Input
     public class GestureEventArgs : RoutedEventArgs
     {
         public bool Handled { get; set; }
-
-        public Point GetPosition(UIElement relativeTo)
-        {
-            return new Point();
-        }
     }
 
     public class MouseEventArgs : RoutedEventArgs
@@ -51,13 +44,7 @@ namespace System.Windows.Input
 
     public class ManipulationVelocities
     {
-        public Point LinearVelocity { get; set; }
         public Point ExpansionVelocity { get; set; }
-    }
-
-    public class ManipulationStartedEventArgs : RoutedEventArgs
-    {
-        public bool Handled { get; set; }
     }
 
     public class ManipulationDeltaEventArgs : RoutedEventArgs

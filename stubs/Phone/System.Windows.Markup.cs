@@ -35,26 +35,18 @@ namespace System.Windows.Markup
 
     public sealed class XmlLanguage
     {
-        private XmlLanguage(string tag)
+        private XmlLanguage()
         {
-            IetfLanguageTag = tag;
         }
-
-        public string IetfLanguageTag { get; private set; }
 
         public static XmlLanguage GetLanguage(string ietfLanguageTag)
         {
-            return new XmlLanguage(ietfLanguageTag);
+            return new XmlLanguage();
         }
     }
 
     public static class XamlReader
     {
-        public static object Load(string xaml)
-        {
-            return new XamlBuilder(null).Build(XElement.Parse(xaml));
-        }
-
         /// <summary>Applies the XAML of a component (a page, control or the application) to the component itself.</summary>
         internal static void LoadComponent(object component, Uri resourceLocator)
         {
@@ -368,7 +360,7 @@ namespace System.Windows.Markup
             ev.AddEventHandler(obj, Delegate.CreateDelegate(ev.EventHandlerType, target, method));
         }
 
-        /// <summary>{Binding Path, Mode=TwoWay, Converter={StaticResource X}, ConverterParameter=Y, ElementName=Z}</summary>
+        /// <summary>{Binding Path, Mode=TwoWay, Converter={StaticResource X}}</summary>
         internal Binding ParseBinding(string text)
         {
             var inner = text.Substring(8, text.Length - 9).Trim();
@@ -388,13 +380,6 @@ namespace System.Windows.Markup
                     case "Path": binding.Path = new PropertyPath(val); break;
                     case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), val); break;
                     case "Converter": binding.Converter = FindResource(val.Substring(16, val.Length - 17).Trim()) as IValueConverter; break;
-                    case "ConverterParameter": binding.ConverterParameter = val; break;
-                    case "ElementName": binding.ElementName = val; break;
-                    case "StringFormat": binding.StringFormat = val.Trim('\''); break;
-                    case "FallbackValue": binding.FallbackValue = val; break;
-                    case "TargetNullValue": binding.TargetNullValue = val; break;
-                    case "UpdateSourceTrigger": binding.UpdateSourceTrigger = (UpdateSourceTrigger)Enum.Parse(typeof(UpdateSourceTrigger), val); break;
-                    case "RelativeSource": binding.RelativeSource = new RelativeSource(RelativeSourceMode.Self); break;
                 }
             }
             return binding;
@@ -459,26 +444,14 @@ namespace System.Windows.Markup
             Func<int, double> n = i => double.Parse(numbers[i], invariant);
             if (type == typeof(Thickness))
                 return numbers.Length == 1 ? new Thickness(n(0)) : numbers.Length == 2 ? new Thickness(n(0), n(1), n(0), n(1)) : new Thickness(n(0), n(1), n(2), n(3));
-            if (type == typeof(CornerRadius))
-                return numbers.Length == 1 ? new CornerRadius(n(0)) : new CornerRadius(n(0), n(1), n(2), n(3));
             if (type == typeof(Point))
                 return new Point(n(0), n(1));
-            if (type == typeof(Size))
-                return new Size(n(0), n(1));
-            if (type == typeof(Rect))
-                return new Rect(n(0), n(1), n(2), n(3));
-            if (type == typeof(GridLength))
-                return GridLength.Parse(value);
-            if (type == typeof(Duration))
-                return new Duration(TimeSpan.Parse(value, invariant));
             if (type == typeof(Color))
                 return ParseColor(value);
             if (typeof(Brush).IsAssignableFrom(type))
                 return new SolidColorBrush(ParseColor(value));
             if (type == typeof(FontFamily))
                 return new FontFamily(value);
-            if (type == typeof(FontWeight))
-                return typeof(FontWeights).GetProperty(value).GetValue(null);
             if (typeof(ImageSource).IsAssignableFrom(type))
                 return new BitmapImage(new Uri(value, UriKind.RelativeOrAbsolute));
             var parse = type.GetMethod("Parse", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(string) }, null);
@@ -518,8 +491,6 @@ namespace System.Windows.Markup
                 return key.Contains("Background") ? Colors.Black : Colors.White;
             if (key.StartsWith("PhoneFontSize"))
                 return 22.667;
-            if (key.StartsWith("PhoneFontFamily"))
-                return new FontFamily("Segoe WP");
             return null;
         }
     }

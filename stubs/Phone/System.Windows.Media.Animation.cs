@@ -33,10 +33,6 @@ namespace System.Windows.Media.Animation
                     Completed(this, EventArgs.Empty);
             });
         }
-
-        public void Stop()
-        {
-        }
     }
 
     public abstract class EasingFunctionBase : DependencyObject

@@ -51,68 +51,25 @@ namespace System.Windows.Media
     {
         public FontFamily(string familyName)
         {
-            Source = familyName;
-        }
-
-        public string Source { get; private set; }
-    }
-
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
-
-    public class GeneralTransform : DependencyObject
-    {
-        public Point Transform(Point point)
-        {
-            return point;
         }
     }
 
-    public class Transform : GeneralTransform
-    {
-    }
+    public enum Stretch { Fill, UniformToFill }
 
-    public sealed class MatrixTransform : Transform
+    public class Transform : DependencyObject
     {
     }
 
     public sealed class TranslateTransform : Transform
     {
-        public double X { get; set; }
         public double Y { get; set; }
-    }
-
-    public sealed class ScaleTransform : Transform
-    {
-        public double ScaleX { get; set; } = 1;
-        public double ScaleY { get; set; } = 1;
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
-    }
-
-    public sealed class RotateTransform : Transform
-    {
-        public double Angle { get; set; }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
     }
 
     public sealed class CompositeTransform : Transform
     {
-        public double TranslateX { get; set; }
-        public double TranslateY { get; set; }
-        public double ScaleX { get; set; } = 1;
-        public double ScaleY { get; set; } = 1;
         public double Rotation { get; set; }
         public double CenterX { get; set; }
         public double CenterY { get; set; }
-    }
-
-    public class CacheMode : DependencyObject
-    {
-    }
-
-    public sealed class BitmapCache : CacheMode
-    {
     }
 
     /// <summary>Walks the element tree the containers keep.</summary>
@@ -143,8 +100,8 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache, BackgroundCreation }
-    public enum DecodePixelType { Physical, Logical }
+    public enum BitmapCreateOptions { None, BackgroundCreation }
+    public enum DecodePixelType { Logical }
 
     public class BitmapSource : ImageSource
     {
@@ -178,18 +135,6 @@ namespace System.Windows.Media.Imaging
 
         public event EventHandler<RoutedEventArgs> ImageOpened;
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-
-        internal void RaiseImageOpened()
-        {
-            if (ImageOpened != null)
-                ImageOpened(this, new RoutedEventArgs());
-        }
-
-        internal void RaiseImageFailed(Exception ex)
-        {
-            if (ImageFailed != null)
-                ImageFailed(this, new ExceptionRoutedEventArgs(ex));
-        }
     }
 
     public class WriteableBitmap : BitmapSource
@@ -224,10 +169,6 @@ namespace System.Windows.Media.Imaging
         }
 
         public int[] Pixels { get; private set; }
-
-        public void Invalidate()
-        {
-        }
     }
 
     /// <summary>The phone's JPEG helpers: the bitmap's bytes are written and read as they are.</summary>
@@ -248,7 +189,7 @@ namespace System.Windows.Media.Imaging
     /// <summary>Stand-in of the WriteableBitmapEx extensions the code calls; no pixels are blended.</summary>
     public static class WriteableBitmapExtensions
     {
-        public enum BlendMode { Alpha, Additive, Subtractive, Mask, Multiply, ColorKeying, None }
+        public enum BlendMode { Alpha }
 
         public static void Blit(this WriteableBitmap bmp, Point destPosition, WriteableBitmap source, Rect sourceRect, Color color, BlendMode blendMode)
         {

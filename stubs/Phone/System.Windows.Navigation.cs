@@ -3,37 +3,30 @@ using System;
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back, Forward, Refresh, Reset }
+    public enum NavigationMode { New, Back, Refresh, Reset }
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri) : this(content, uri, NavigationMode.New, true) { }
+        public NavigationEventArgs(Uri uri) : this(uri, NavigationMode.New) { }
 
-        public NavigationEventArgs(object content, Uri uri, NavigationMode mode, bool isNavigationInitiator)
+        public NavigationEventArgs(Uri uri, NavigationMode mode)
         {
-            Content = content;
             Uri = uri;
             NavigationMode = mode;
-            IsNavigationInitiator = isNavigationInitiator;
         }
 
-        public object Content { get; private set; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool IsNavigationInitiator { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri, Exception exception)
+        public NavigationFailedEventArgs(Exception exception)
         {
-            Uri = uri;
             Exception = exception;
         }
 
-        public Uri Uri { get; private set; }
         public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
@@ -66,14 +59,6 @@ namespace System.Windows.Navigation
 
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool IsCancelable
-        {
-            get { return true; }
-        }
-        public bool IsNavigationInitiator
-        {
-            get { return true; }
-        }
     }
 
     public delegate void NavigatingCancelEventHandler(object sender, NavigatingCancelEventArgs e);
@@ -117,11 +102,6 @@ namespace System.Windows.Navigation
             get { return _frame.Source; }
         }
 
-        public Uri CurrentSource
-        {
-            get { return _frame.CurrentSource; }
-        }
-
         public bool CanGoBack
         {
             get { return _frame.CanGoBack; }
@@ -145,12 +125,6 @@ namespace System.Windows.Navigation
         public JournalEntry RemoveBackEntry()
         {
             return _frame.RemoveBackEntry();
-        }
-
-        public event NavigatedEventHandler Navigated
-        {
-            add { _frame.Navigated += value; }
-            remove { _frame.Navigated -= value; }
         }
     }
 }
@@ -235,15 +209,13 @@ namespace System.Windows.Controls
             var page = entry != null ? entry.Page : CreatePage(mapped);
             if (page == null)
             {
-                var failed = new NavigationFailedEventArgs(uri, new InvalidOperationException("No XAML resource was found at " + mapped));
+                var failed = new NavigationFailedEventArgs(new InvalidOperationException("No XAML resource was found at " + mapped));
                 if (NavigationFailed != null)
                     NavigationFailed(this, failed);
-                if (!failed.Handled)
-                    throw failed.Exception;
-                return;
+                throw failed.Exception;
             }
 
-            var args = new NavigationEventArgs(page, uri, mode, true);
+            var args = new NavigationEventArgs(uri, mode);
             if (current != null)
             {
                 current.OnNavigatedFrom(args);

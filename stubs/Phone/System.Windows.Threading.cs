@@ -75,11 +75,6 @@ namespace System.Windows.Threading
             }
             return true;
         }
-
-        public int PendingCount
-        {
-            get { return _queue.Count; }
-        }
     }
 
     public class DispatcherOperation

@@ -7,11 +7,8 @@ namespace System.Windows
 {
     public enum Visibility { Visible, Collapsed }
     public enum TextTrimming { None, WordEllipsis }
-    public enum FlowDirection { LeftToRight, RightToLeft }
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-    public enum TextAlignment { Center, Left, Right, Justify }
-    public enum TextWrapping { Wrap, NoWrap }
+    public enum FlowDirection { LeftToRight }
+    public enum VerticalAlignment { Top, Center, Bottom }
 
     public struct Thickness
     {
@@ -75,115 +72,22 @@ namespace System.Windows
 
     public struct FontWeight
     {
-        internal int Weight;
-
-        public override string ToString()
-        {
-            return Weight.ToString();
-        }
-    }
-
-    public static class FontWeights
-    {
-        public static FontWeight Normal { get { return new FontWeight { Weight = 400 }; } }
-        public static FontWeight SemiBold { get { return new FontWeight { Weight = 600 }; } }
-        public static FontWeight Bold { get { return new FontWeight { Weight = 700 }; } }
     }
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        public Size NewSize { get; set; }
-        public Size PreviousSize { get; set; }
     }
 
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
 
     public class ExceptionRoutedEventArgs : RoutedEventArgs
     {
-        public ExceptionRoutedEventArgs(Exception errorException)
-        {
-            ErrorException = errorException;
-        }
-
-        public Exception ErrorException { get; private set; }
-    }
-
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius) { }
-
-        public CornerRadius(double topLeft, double topRight, double bottomRight, double bottomLeft) : this()
-        {
-            TopLeft = topLeft;
-            TopRight = topRight;
-            BottomRight = bottomRight;
-            BottomLeft = bottomLeft;
-        }
-
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
-    }
-
-    public enum GridUnitType { Auto, Pixel, Star }
-
-    public struct GridLength
-    {
-        public GridLength(double pixels) : this(pixels, GridUnitType.Pixel) { }
-
-        public GridLength(double value, GridUnitType type) : this()
-        {
-            Value = value;
-            GridUnitType = type;
-        }
-
-        public double Value { get; private set; }
-        public GridUnitType GridUnitType { get; private set; }
-
-        public static GridLength Auto
-        {
-            get { return new GridLength(1, GridUnitType.Auto); }
-        }
-
-        public static GridLength Parse(string text)
-        {
-            if (text == "Auto")
-                return Auto;
-            if (text.EndsWith("*"))
-                return new GridLength(text == "*" ? 1 : double.Parse(text.TrimEnd('*'), Globalization.CultureInfo.InvariantCulture), GridUnitType.Star);
-            return new GridLength(double.Parse(text, Globalization.CultureInfo.InvariantCulture));
-        }
-    }
-
-    public struct Duration
-    {
-        public Duration(TimeSpan timeSpan) : this()
-        {
-            TimeSpan = timeSpan;
-        }
-
-        public TimeSpan TimeSpan { get; private set; }
-    }
-
-    public class Style : DependencyObject
-    {
-        public Style() { }
-
-        public Style(Type targetType)
-        {
-            TargetType = targetType;
-        }
-
-        public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
     }
 
     /// <summary>
@@ -218,22 +122,15 @@ namespace System.Windows
         }
 
         public Media.Transform RenderTransform { get; set; }
-        public Media.CacheMode CacheMode { get; set; }
         public bool UseOptimizedManipulationRouting { get; set; } = true;
 
         public event EventHandler<Input.GestureEventArgs> Tap;
-        public event EventHandler<Input.GestureEventArgs> DoubleTap;
-        public event EventHandler<Input.GestureEventArgs> Hold;
         public event Input.KeyEventHandler KeyUp;
-        public event Input.KeyEventHandler KeyDown;
         public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
         public event Input.MouseButtonEventHandler MouseLeftButtonDown;
         public event Input.MouseButtonEventHandler MouseLeftButtonUp;
-        public event Input.MouseEventHandler MouseEnter;
         public event Input.MouseEventHandler MouseLeave;
-        public event Input.MouseEventHandler MouseMove;
-        public event EventHandler<Input.ManipulationStartedEventArgs> ManipulationStarted;
         public event EventHandler<Input.ManipulationDeltaEventArgs> ManipulationDelta;
         public event EventHandler<Input.ManipulationCompletedEventArgs> ManipulationCompleted;
 
@@ -252,31 +149,18 @@ namespace System.Windows
         /// <summary>A touch on this element: the press, the release and the tap, each bubbling.</summary>
         public void RaiseTap()
         {
-            Bubble(new Input.MouseButtonEventArgs { OriginalSource = this }, e => e.MouseLeftButtonDown, a => a.Handled);
-            Bubble(new Input.MouseButtonEventArgs { OriginalSource = this }, e => e.MouseLeftButtonUp, a => a.Handled);
+            Bubble(new Input.MouseButtonEventArgs(), e => e.MouseLeftButtonDown, a => a.Handled);
+            Bubble(new Input.MouseButtonEventArgs(), e => e.MouseLeftButtonUp, a => a.Handled);
             for (var element = this; element != null && !element.OnTap(); element = element.VisualParent)
             {
             }
-            Bubble(new Input.GestureEventArgs { OriginalSource = this }, e => e.Tap, a => a.Handled);
-        }
-
-        public void RaiseHold()
-        {
-            Bubble(new Input.GestureEventArgs { OriginalSource = this }, e => e.Hold, a => a.Handled);
+            Bubble(new Input.GestureEventArgs(), e => e.Tap, a => a.Handled);
         }
 
         /// <summary>A key pressed while this element has the focus.</summary>
         public void RaiseKey(Input.Key key)
         {
-            Bubble(new Input.KeyEventArgs(key) { OriginalSource = this }, e => e.KeyDown, a => a.Handled);
-            Bubble(new Input.KeyEventArgs(key) { OriginalSource = this }, e => e.KeyUp, a => a.Handled);
-        }
-
-        public void RaiseManipulation(Input.ManipulationDeltaEventArgs delta, Input.ManipulationCompletedEventArgs completed)
-        {
-            Bubble(new Input.ManipulationStartedEventArgs { OriginalSource = this }, e => e.ManipulationStarted, a => a.Handled);
-            Bubble(delta, e => e.ManipulationDelta, a => a.Handled);
-            Bubble(completed, e => e.ManipulationCompleted, a => a.Handled);
+            Bubble(new Input.KeyEventArgs(key), e => e.KeyUp, a => false);
         }
 
         /// <summary>What the control itself does on a tap on it or inside it, before the Tap handlers (a button's click); true when it took the tap.</summary>
@@ -287,12 +171,12 @@ namespace System.Windows
 
         internal void RaiseGotFocus()
         {
-            Bubble(new RoutedEventArgs { OriginalSource = this }, e => e.GotFocus, a => false);
+            Bubble(new RoutedEventArgs(), e => e.GotFocus, a => false);
         }
 
         internal void RaiseLostFocus()
         {
-            Bubble(new RoutedEventArgs { OriginalSource = this }, e => e.LostFocus, a => false);
+            Bubble(new RoutedEventArgs(), e => e.LostFocus, a => false);
         }
 
         private void Bubble<T>(T args, Func<UIElement, Delegate> handler, Func<T, bool> handled)
@@ -305,21 +189,8 @@ namespace System.Windows
             }
         }
 
-        public void UpdateLayout()
-        {
-        }
-
         public void InvalidateArrange()
         {
-        }
-
-        public void InvalidateMeasure()
-        {
-        }
-
-        public Media.GeneralTransform TransformToVisual(UIElement visual)
-        {
-            return new Media.MatrixTransform();
         }
     }
 
@@ -337,8 +208,6 @@ namespace System.Windows
             DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty HeightProperty =
             DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
-        public static readonly DependencyProperty TagProperty =
-            DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), new PropertyMetadata(null));
 
         private readonly Collections.Generic.Dictionary<DependencyProperty, Data.BindingExpression> _bindings = new Collections.Generic.Dictionary<DependencyProperty, Data.BindingExpression>();
         private ResourceDictionary _resources;
@@ -410,31 +279,13 @@ namespace System.Windows
             set { SetValue(HeightProperty, value); }
         }
 
-        public object Tag
-        {
-            get { return GetValue(TagProperty); }
-            set { SetValue(TagProperty, value); }
-        }
-
-        public double ActualWidth
-        {
-            get { return double.IsNaN(Width) ? 480 : Width; }
-        }
-
         public double ActualHeight
         {
             get { return double.IsNaN(Height) ? 800 : Height; }
         }
 
-        public double MinWidth { get; set; }
-        public double MinHeight { get; set; }
-        public double MaxWidth { get; set; } = double.PositiveInfinity;
-        public double MaxHeight { get; set; } = double.PositiveInfinity;
-        public HorizontalAlignment HorizontalAlignment { get; set; }
-        public VerticalAlignment VerticalAlignment { get; set; }
         public FlowDirection FlowDirection { get; set; }
         public Markup.XmlLanguage Language { get; set; }
-        public Style Style { get; set; }
         public Input.Cursor Cursor { get; set; }
 
         public ResourceDictionary Resources
@@ -446,7 +297,6 @@ namespace System.Windows
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
         public event SizeChangedEventHandler SizeChanged;
-        public event EventHandler LayoutUpdated;
 
         public object FindName(string name)
         {
@@ -537,7 +387,7 @@ namespace System.Windows
                 return;
             IsLoaded = true;
             if (Loaded != null)
-                Loaded(this, new RoutedEventArgs { OriginalSource = this });
+                Loaded(this, new RoutedEventArgs());
             foreach (var child in new Collections.Generic.List<UIElement>(VisualChildren))
             {
                 var element = child as FrameworkElement;
@@ -545,9 +395,7 @@ namespace System.Windows
                     element.RaiseLoaded();
             }
             if (SizeChanged != null)
-                SizeChanged(this, new SizeChangedEventArgs { NewSize = new Size(ActualWidth, ActualHeight) });
-            if (LayoutUpdated != null)
-                LayoutUpdated(this, EventArgs.Empty);
+                SizeChanged(this, new SizeChangedEventArgs());
         }
 
         internal void RaiseUnloaded()
@@ -562,7 +410,7 @@ namespace System.Windows
                     element.RaiseUnloaded();
             }
             if (Unloaded != null)
-                Unloaded(this, new RoutedEventArgs { OriginalSource = this });
+                Unloaded(this, new RoutedEventArgs());
         }
 
         /// <summary>Makes an element a child of this one (containers call it).</summary>
@@ -595,7 +443,7 @@ namespace System.Windows
     }
 
     public enum MessageBoxButton { OK, OKCancel }
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxResult { OK = 1, Cancel = 2 }
 
     /// <summary>A modal message: Show waits for the host's answer (OK when no host answers).</summary>
     public static class MessageBox
@@ -663,12 +511,8 @@ namespace System.Windows
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
-        /// <summary>Set by Terminate: the app has quit at once (no Closing is raised); the host ends it.</summary>
-        public bool IsTerminated { get; private set; }
-
         public void Terminate()
         {
-            IsTerminated = true;
         }
 
         /// <summary>Raises UnhandledException; true when a handler marked it handled.</summary>
@@ -689,7 +533,7 @@ namespace System.Windows
             var full = Path.Combine(AppFolder, path.TrimStart('/', '\\').Replace('\\', '/'));
             if (!File.Exists(full))
                 return null;
-            return new StreamResourceInfo(File.OpenRead(full), null);
+            return new StreamResourceInfo(File.OpenRead(full));
         }
     }
 
@@ -708,14 +552,12 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(IO.Stream stream, string contentType)
+        public StreamResourceInfo(IO.Stream stream)
         {
             Stream = stream;
-            ContentType = contentType;
         }
 
         public IO.Stream Stream { get; private set; }
-        public string ContentType { get; private set; }
     }
 }
 
@@ -731,7 +573,6 @@ namespace System.Windows.Interop
     public class Content
     {
         public double ActualWidth { get { return 480; } }
-        public double ActualHeight { get { return 800; } }
         public int ScaleFactor { get { return 100; } }
     }
 

@@ -33,9 +33,7 @@ namespace Telerik.Windows.Controls
 
     /// <summary>
     /// A list of the items of ItemsSource, with a header above them. Each item's container raises
-    /// ItemStateChanged when it is made (Realizing) and when it is dropped (Recycled). The host's
-    /// pull raises RefreshRequested, once until StopPullToRefreshLoading, and the end of the list
-    /// raises DataRequested.
+    /// ItemStateChanged when it is made (Realizing) and when it is dropped (Recycled).
     /// </summary>
     public class RadDataBoundListBox : ItemsControl
     {
@@ -44,7 +42,6 @@ namespace Telerik.Windows.Controls
 
         private readonly ContentPresenter _header = new ContentPresenter();
         private readonly List<RadDataBoundListBoxItem> _realized = new List<RadDataBoundListBoxItem>();
-        private bool _refreshing;
 
         public RadDataBoundListBox()
         {
@@ -86,24 +83,6 @@ namespace Telerik.Windows.Controls
 
         public void StopPullToRefreshLoading(bool scrollToTop)
         {
-            _refreshing = false;
-        }
-
-        /// <summary>The user pulls the list down: a refresh is asked for, unless one is running.</summary>
-        public void RaiseRefreshRequested()
-        {
-            if (!IsPullToRefreshEnabled || _refreshing)
-                return;
-            _refreshing = true;
-            if (RefreshRequested != null)
-                RefreshRequested(this, EventArgs.Empty);
-        }
-
-        /// <summary>The user scrolls to the end of the list: more items are asked for.</summary>
-        public void RaiseDataRequested()
-        {
-            if (DataRequested != null)
-                DataRequested(this, EventArgs.Empty);
         }
 
         protected override DependencyObject GetContainerForItemOverride()

@@ -16,106 +16,45 @@ namespace Windows.Foundation
 
         public double Width { get; set; }
         public double Height { get; set; }
-
-        public override string ToString()
-        {
-            return Width + "," + Height;
-        }
     }
 
     public struct Rect
     {
         public Rect(double x, double y, double width, double height) : this()
         {
-            X = x;
-            Y = y;
-            Width = width;
-            Height = height;
-        }
-
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
-
-        public override string ToString()
-        {
-            return X + "," + Y + "," + Width + "," + Height;
         }
     }
 
     public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
 
-    public enum AsyncStatus { Started = 0, Completed = 1, Canceled = 2, Error = 3 }
-
     public interface IAsyncInfo
     {
-        uint Id { get; }
-        AsyncStatus Status { get; }
-        Exception ErrorCode { get; }
         void Cancel();
-        void Close();
     }
 
     public interface IAsyncAction : IAsyncInfo
     {
-        void GetResults();
     }
 
     public interface IAsyncOperation<TResult> : IAsyncInfo
     {
-        TResult GetResults();
     }
 
     /// <summary>An operation of the platform: a task, and the source that cancels it.</summary>
     internal abstract class AsyncInfo : IAsyncInfo
     {
-        private static int _lastId;
         private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
 
         protected AsyncInfo(Func<CancellationToken, Task> start)
         {
-            Id = (uint)Interlocked.Increment(ref _lastId);
             Task = start(_cancel.Token);
         }
 
         internal Task Task { get; private set; }
 
-        public uint Id { get; private set; }
-
-        public AsyncStatus Status
-        {
-            get
-            {
-                switch (Task.Status)
-                {
-                    case TaskStatus.RanToCompletion: return AsyncStatus.Completed;
-                    case TaskStatus.Canceled: return AsyncStatus.Canceled;
-                    case TaskStatus.Faulted: return AsyncStatus.Error;
-                    default: return AsyncStatus.Started;
-                }
-            }
-        }
-
-        public Exception ErrorCode
-        {
-            get { return Task.IsFaulted ? Task.Exception.GetBaseException() : null; }
-        }
-
         public void Cancel()
         {
             _cancel.Cancel();
-        }
-
-        public void Close()
-        {
-        }
-
-        protected void CheckCompleted()
-        {
-            if (Status == AsyncStatus.Started)
-                throw new InvalidOperationException("The operation has not completed.");
-            Task.GetAwaiter().GetResult();
         }
 
         internal static IAsyncAction Run(Func<CancellationToken, Task> start)
@@ -139,23 +78,12 @@ namespace Windows.Foundation
         internal AsyncAction(Func<CancellationToken, Task> start) : base(start)
         {
         }
-
-        public void GetResults()
-        {
-            CheckCompleted();
-        }
     }
 
     internal sealed class AsyncOperation<TResult> : AsyncInfo, IAsyncOperation<TResult>
     {
         internal AsyncOperation(Func<CancellationToken, Task<TResult>> start) : base(start)
         {
-        }
-
-        public TResult GetResults()
-        {
-            CheckCompleted();
-            return ((Task<TResult>)Task).Result;
         }
     }
 }

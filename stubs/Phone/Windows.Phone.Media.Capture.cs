@@ -11,7 +11,7 @@ namespace Windows.Phone.Media.Capture
 {
     public enum CameraSensorLocation { Back = 0, Front = 1 }
 
-    public enum CameraFocusStatus { NotLocked = 0, Locked = 1 }
+    public enum CameraFocusStatus { Locked = 1 }
 
     public enum VideoTorchMode { Off = 0, Auto = 1, On = 2 }
 
@@ -37,17 +37,6 @@ namespace Windows.Phone.Media.Capture
 
     public interface ICameraCaptureDevice
     {
-        CameraSensorLocation SensorLocation { get; }
-        Size PreviewResolution { get; }
-        Rect? FocusRegion { get; set; }
-
-        event TypedEventHandler<ICameraCaptureDevice, object> PreviewFrameAvailable;
-
-        IAsyncOperation<CameraFocusStatus> FocusAsync();
-        void GetPreviewBufferArgb(int[] pixels);
-        void GetPreviewBufferYCbCr(byte[] pixels);
-        object GetProperty(Guid propertyId);
-        void SetProperty(Guid propertyId, object value);
     }
 
     /// <summary>
@@ -72,7 +61,6 @@ namespace Windows.Phone.Media.Capture
         private AudioVideoCaptureDevice(CameraSensorLocation sensorLocation, Size captureResolution)
         {
             SensorLocation = sensorLocation;
-            CaptureResolution = captureResolution;
             PreviewResolution = captureResolution;
             _properties[KnownCameraAudioVideoProperties.VideoTorchMode] = (uint)VideoTorchMode.Off;
         }
@@ -105,7 +93,6 @@ namespace Windows.Phone.Media.Capture
         }
 
         public CameraSensorLocation SensorLocation { get; private set; }
-        public Size CaptureResolution { get; private set; }
         public Size PreviewResolution { get; private set; }
         public Rect? FocusRegion { get; set; }
 

@@ -74,11 +74,6 @@ namespace Windows.Storage
 
         public string Path { get; private set; }
 
-        public string Name
-        {
-            get { return global::System.IO.Path.GetFileName(Path); }
-        }
-
         public DateTimeOffset DateCreated
         {
             get { return File.GetCreationTime(Path); }
@@ -188,12 +183,6 @@ namespace Windows.Storage
 
         internal FileStream Stream { get; private set; }
 
-        public ulong Size
-        {
-            get { return (ulong)Stream.Length; }
-            set { Stream.SetLength((long)value); }
-        }
-
         public async Task<bool> FlushAsync()
         {
             await Stream.FlushAsync();
@@ -225,7 +214,6 @@ namespace Windows.Storage.Streams
 
     public interface IRandomAccessStream : IOutputStream
     {
-        ulong Size { get; set; }
     }
 }
 
