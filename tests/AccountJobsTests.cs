@@ -157,10 +157,14 @@ namespace Tests
                 using (var phone = new PhoneSession(null, server.Url(), "/LoginPage.xaml"))
                 {
                     phone.Do("tap ForgotPasswordLink");
+                    phone.Do("type Email nobody@example.com");
+                    phone.Do("appbar 0");
+                    Assert.Contains("No account uses that e-mail address.", phone.WaitFor("?"));
+                    phone.Do("ok");
                     phone.Do("type Email bob@example.com");
                     phone.Do("appbar 0");
-                    phone.WaitFor("?");
-                    phone.Do("ok");
+                    Assert.Contains("has been sent", phone.WaitFor("?"));
+                    Assert.StartsWith("page LoginPage", phone.Do("ok"));
                 }
                 using (var phone = SignedIn(server))
                 {

@@ -60,7 +60,7 @@ namespace syterex
 
             if (response != null && response.Success == true)
             {
-                MessageBox.Show("An e-mail with a link to reset your password has been sent.", VineConstants.APP_NAME, MessageBoxButton.OK);
+                MessageBox.Show(AppResources.ForgotPasswordSent, VineConstants.APP_NAME, MessageBoxButton.OK);
                 if (NavigationService.CanGoBack)
                 {
                     NavigationService.GoBack();
