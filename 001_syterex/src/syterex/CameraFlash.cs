@@ -1,10 +1,10 @@
 namespace syterex
 {
     /// <summary>
-    /// Values of CaptureViewModel.FlashState: 1 is the torch on (0 is off, 2 is no torch).
+    /// Values of CaptureViewModel.FlashState: the torch is on (0 is off, 2 is no torch).
     /// </summary>
-    public enum CameraFlash
+    public static class CameraFlash
     {
-        Torch = 1,
+        public const int Torch = 1;
     }
 }

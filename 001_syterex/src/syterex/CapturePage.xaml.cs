@@ -48,7 +48,7 @@ namespace syterex
         {
             AppBarHelper.AddMenuItem(ApplicationBar, AppResources.Pin, Click_AppBarPinButton);
             AppBarHelper.AddMenuItem(ApplicationBar, AppResources.Save, Click_AppBarSaveButton);
-            AppBarHelper.AddMenuItem(ApplicationBar, ViewModel.FlashState == (int)CameraFlash.Torch, AppResources.TurnOffFlash,
+            AppBarHelper.AddMenuItem(ApplicationBar, ViewModel.FlashState == CameraFlash.Torch, AppResources.TurnOffFlash,
                                      AppResources.TurnOnFlash, Tap_FlashButton);
 
             // Index 2 is the flash item, because menu items are added in the order Pin, Save,
@@ -208,7 +208,7 @@ namespace syterex
             {
                 if (ApplicationBar.MenuItems.Count > 2)
                 {
-                    AppBarHelper.SetMenuText(ViewModel.FlashState == (int)CameraFlash.Torch, AppResources.TurnOffFlash,
+                    AppBarHelper.SetMenuText(ViewModel.FlashState == CameraFlash.Torch, AppResources.TurnOffFlash,
                                              AppResources.TurnOnFlash);
                 }
             }
