@@ -116,7 +116,7 @@ namespace System.Windows.Media.Imaging
             Data = copy.ToArray();
         }
 
-        internal byte[] Data { get; set; }
+        internal virtual byte[] Data { get; set; }
     }
 
     public class BitmapImage : BitmapSource
@@ -129,6 +129,24 @@ namespace System.Windows.Media.Imaging
         }
 
         public Uri UriSource { get; set; }
+
+        /// <summary>The bytes given, or those of the app's file the URI names.</summary>
+        internal override byte[] Data
+        {
+            get
+            {
+                if (base.Data == null && UriSource != null && !UriSource.IsAbsoluteUri)
+                {
+                    var file = Application.GetResourceStream(UriSource);
+                    if (file != null)
+                        using (file.Stream)
+                            SetSource(file.Stream);
+                }
+                return base.Data;
+            }
+            set { base.Data = value; }
+        }
+
         public BitmapCreateOptions CreateOptions { get; set; }
         public DecodePixelType DecodePixelType { get; set; }
         public int DecodePixelHeight { get; set; }
