@@ -36,11 +36,6 @@ namespace Tests
         /// <summary>What the host printed last: the page, or a message box waiting for its answer.</summary>
         public string Screen { get; private set; }
 
-        public bool AsksMessage
-        {
-            get { return Screen.EndsWith("?"); }
-        }
-
         public string Do(string command)
         {
             _process.StandardInput.WriteLine(command);
