@@ -86,7 +86,7 @@ namespace Server
     }
 
     /// <summary>The routes of the hosts the app's code names.</summary>
-    internal sealed class Api
+    internal sealed partial class Api
     {
         private readonly Store _store;
         private readonly Action<string> _note;
