@@ -8,11 +8,11 @@ namespace Tests
     /// <summary>The sign-up, sign-in and sign-out jobs, through the pages, against the server stand-in.</summary>
     public class AccountJobsTests
     {
-        private static PhoneSession SignedIn(Server.StandInServer server, string store = null)
+        internal static PhoneSession SignedIn(Server.StandInServer server, string store = null, string user = "ann")
         {
             var phone = new PhoneSession(store, server.Url(), "/LoginPage.xaml");
-            phone.Do("type Email ann@example.com");
-            phone.Do("type Password ann-secret-1");
+            phone.Do("type Email " + user + "@example.com");
+            phone.Do("type Password " + user + "-secret-1");
             phone.Do("appbar 0");
             phone.WaitFor("page VineMainPage");
             return phone;

@@ -98,6 +98,8 @@ namespace Microsoft.Phone.Controls
 
     public class MenuItem : Control
     {
+        public object Header { get; set; }
+
         public event RoutedEventHandler Click;
 
         internal override bool OnTap()

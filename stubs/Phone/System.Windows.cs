@@ -350,13 +350,13 @@ namespace System.Windows
             base.OnPropertyChanged(e);
         }
 
-        /// <summary>The data context seen here changed: bindings read it again, and so do the children that inherit it.</summary>
+        /// <summary>The data context seen here changed: bindings read it again, and so do the children that inherit it (and the attached menu).</summary>
         private void OnDataContextChanged()
         {
             foreach (var pair in new Collections.Generic.List<Collections.Generic.KeyValuePair<DependencyProperty, Data.BindingExpression>>(_bindings))
                 if (pair.Key != DataContextProperty)
                     pair.Value.UpdateTarget();
-            foreach (var child in VisualChildren)
+            foreach (var child in System.Linq.Enumerable.Concat(VisualChildren, new[] { (UIElement)Microsoft.Phone.Controls.ContextMenuService.GetContextMenu(this) }))
             {
                 var element = child as FrameworkElement;
                 if (element != null)

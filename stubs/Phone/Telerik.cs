@@ -85,6 +85,20 @@ namespace Telerik.Windows.Controls
         {
         }
 
+        /// <summary>The user pulls the list down past its top.</summary>
+        public void Pull()
+        {
+            if (IsPullToRefreshEnabled && RefreshRequested != null)
+                RefreshRequested(this, EventArgs.Empty);
+        }
+
+        /// <summary>The user scrolls the list to its last item.</summary>
+        public void ScrollToEnd()
+        {
+            if (DataRequested != null)
+                DataRequested(this, EventArgs.Empty);
+        }
+
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new RadDataBoundListBoxItem();

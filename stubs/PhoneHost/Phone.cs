@@ -78,11 +78,21 @@ namespace PhoneHost
             return true;
         }
 
-        /// <summary>The element shown with that name, or else the first one showing that text (a list row has no name).</summary>
+        /// <summary>
+        /// The element shown with that name, or else the first one showing that text (a list row has
+        /// no name); NAME#N is the N-th of them, counted from the top.
+        /// </summary>
         public FrameworkElement Find(string nameOrText)
         {
-            var shown = Shown().OfType<FrameworkElement>().ToList();
-            var found = shown.FirstOrDefault(e => e.Name == nameOrText) ?? shown.FirstOrDefault(e => TextOf(e) == nameOrText);
+            var shown = Shown().OfType<FrameworkElement>().Where(e => e.Visibility == Visibility.Visible).ToList();
+            var hash = nameOrText.LastIndexOf('#');
+            int nth;
+            if (hash < 1 || !int.TryParse(nameOrText.Substring(hash + 1), out nth))
+                nth = 1;
+            else
+                nameOrText = nameOrText.Substring(0, hash);
+            var named = shown.Where(e => e.Name == nameOrText).ToList();
+            var found = (named.Count > 0 ? named : shown.Where(e => TextOf(e) == nameOrText)).Skip(nth - 1).FirstOrDefault();
             if (found == null)
                 throw new ArgumentException("No element named " + nameOrText + " is shown.");
             return found;
@@ -110,6 +120,19 @@ namespace PhoneHost
             Settle();
         }
 
+        /// <summary>Pulls a list down to refresh it, or scrolls it to its end.</summary>
+        public void Scroll(string name, bool pull)
+        {
+            var list = Find(name) as Telerik.Windows.Controls.RadDataBoundListBox;
+            if (list == null)
+                throw new ArgumentException(name + " is not a list.");
+            if (pull)
+                list.Pull();
+            else
+                list.ScrollToEnd();
+            Settle();
+        }
+
         public void PressKey(string name, Key key)
         {
             Find(name).RaiseKey(key);
@@ -120,6 +143,8 @@ namespace PhoneHost
         public void PressAppBar(string textOrIndex)
         {
             var bar = Page.ApplicationBar;
+            if (bar == null)
+                throw new ArgumentException("The page has no app bar.");
             var items = bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).ToList();
             int index;
             var item = int.TryParse(textOrIndex, out index) ? items[index] : items.FirstOrDefault(i => String.Equals(i.Text, textOrIndex, StringComparison.OrdinalIgnoreCase));
@@ -199,6 +224,9 @@ namespace PhoneHost
                     .Select(i => System.Windows.Media.VisualTreeHelper.GetChild(element, i)).OfType<UIElement>().Reverse();
                 foreach (var child in children)
                     stack.Push(child);
+                var menu = ContextMenuService.GetContextMenu(element);
+                if (menu != null && menu.IsOpen)
+                    stack.Push(menu);
                 var popup = element as Popup;
                 if (popup != null && popup.IsOpen && popup.Child != null)
                     stack.Push(popup.Child);
@@ -250,6 +278,13 @@ namespace PhoneHost
                 return new string('*', ((PasswordBox)element).Password.Length);
             if (element is ContentControl && ((ContentControl)element).Content is string)
                 return (string)((ContentControl)element).Content;
+            if (element is MenuItem)
+                return ((MenuItem)element).Header as string;
+            if (element is MediaElement)
+            {
+                var media = (MediaElement)element;
+                return media.Source + " " + media.CurrentState + (media.IsMuted ? " muted" : "");
+            }
             if (element is PivotItem && ((PivotItem)element).Header is string)
                 return (string)((PivotItem)element).Header;
             return null;

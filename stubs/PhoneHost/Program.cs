@@ -9,7 +9,7 @@ namespace PhoneHost
 {
     public static class Program
     {
-        private const string Help = "commands: show | tap NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | back | agent | quit";
+        private const string Help = "commands: show | tap NAME[#N] | pull NAME | scroll NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | back | agent | quit";
 
         public static int Main(string[] args)
         {
@@ -34,11 +34,11 @@ namespace PhoneHost
                     }
                     catch (ArgumentException ex)
                     {
-                        Console.WriteLine(ex.Message);
+                        Console.WriteLine(Environment.GetEnvironmentVariable("HOST_DEBUG") != null ? ex.ToString() : ex.Message);
                     }
                     catch (InvalidOperationException ex)
                     {
-                        Console.WriteLine(ex.Message);
+                        Console.WriteLine(Environment.GetEnvironmentVariable("HOST_DEBUG") != null ? ex.ToString() : ex.Message);
                     }
                     Console.WriteLine(phone.Describe());
                 }
@@ -60,7 +60,11 @@ namespace PhoneHost
                 case "show":
                     break;
                 case "tap":
-                    phone.Tap(words[1]);
+                    phone.Tap(String.Join(" ", words.Skip(1)));
+                    break;
+                case "pull":
+                case "scroll":
+                    phone.Scroll(words[1], words[0] == "pull");
                     break;
                 case "type":
                     phone.Type(words[1], words.Length > 2 ? words[2] : "");

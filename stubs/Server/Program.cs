@@ -208,13 +208,9 @@ namespace Server
             }
 
             string key = call.Context.Request.Headers["vine-session-id"];
-            if (!String.IsNullOrEmpty(key))
-            {
-                string username;
-                if (!_store.Sessions.TryGetValue(key, out username))
-                    return Fail(out reply, 401, 103, "Your session has expired. Please sign in again.");
-                call.User = _store.FindUser(username);
-            }
+            string username = null;
+            var expired = !String.IsNullOrEmpty(key) && !_store.Sessions.TryGetValue(key, out username);
+            call.User = username == null ? null : _store.FindUser(username);
 
             var routes = new List<Tuple<string, Func<Call, Tuple<int, object>>>>
             {
@@ -229,6 +225,15 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/users/(\d+)$", UserTimeline),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /users/(\d+)/notifications(/followRequests)?$", Notifications),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /channels/featured$", Channels),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /posts/(?<id>\d+)$", SinglePost),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^DELETE /posts/(?<id>\d+)$", DeletePost),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST|DELETE) /posts/(?<id>\d+)/likes$", Like),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST /posts/(?<id>\d+)/repost|DELETE /posts/(?<id>\d+)/repost/(?<sub>\d+))$", Repost),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /posts/report/(?<id>\d+)$", ReportPost),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(GET|POST) /posts/(?<id>\d+)/comments$|^DELETE /posts/(?<id>\d+)/comments/(?<sub>\d+)$", Comments),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /posts/(?<id>\d+)/share/(?<kind>twitter|facebook)$", Share),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /(?<of>posts|users)/(?<id>\d+)/(?<kind>likes|reposts|followers|following)$", People),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST|DELETE) /users/(?<id>\d+)/followers$", Follow),
             };
             foreach (var route in routes)
             {
@@ -237,6 +242,8 @@ namespace Server
                     continue;
                 call.Route = match;
                 var open = route.Item2 == SignIn || route.Item2 == SignInWithMicroblog || route.Item2 == SignUp || route.Item2 == ForgotPassword;
+                if (!open && expired)
+                    return Fail(out reply, 401, 103, "Your session has expired. Please sign in again.");
                 if (!open && call.User == null)
                     return Fail(out reply, 401, 100, "You are not signed in.");
                 var result = route.Item2(call);
@@ -369,9 +376,9 @@ namespace Server
                 followerCount = _store.Data.Users.Count(u => u.Following.Contains(user.Username)),
                 followingCount = user.Following.Count,
                 following = call.User.Following.Contains(user.Username) ? 1 : 0,
-                followRequested = 0,
+                followRequested = user.FollowRequests.Contains(call.User.Username) ? 1 : 0,
                 followApprovalPending = 0,
-                blocking = 0,
+                blocking = call.User.Blocked.Contains(user.Username) ? 1 : 0,
                 verified = 0,
                 @private = user.Private ? 1 : 0,
                 explicitContent = user.ExplicitContent ? 1 : 0,
@@ -416,7 +423,7 @@ namespace Server
         private Tuple<int, object> Graph(Call call)
         {
             var shown = call.User.Following.Concat(new[] { call.User.Username }).ToList();
-            return Timeline(call, _store.Data.Posts.Where(p => shown.Contains(p.Username)));
+            return Timeline(call, _store.Data.Posts.Where(p => shown.Contains(p.Username) || p.Reposts.Any(r => shown.Contains(r.Username))));
         }
 
         private Tuple<int, object> UserTimeline(Call call)
@@ -425,14 +432,10 @@ namespace Server
             return Timeline(call, _store.Data.Posts.Where(p => user != null && p.Username == user.Username));
         }
 
-        /// <summary>A page of posts, newest first; nextPage is left out on the last one.</summary>
+        /// <summary>A page of posts, newest first.</summary>
         private Tuple<int, object> Timeline(Call call, IEnumerable<Post> posts)
         {
-            var page = Math.Max(1, int.Parse(call["page"] ?? "1"));
-            var size = int.Parse(call["size"] ?? "20");
-            var all = posts.OrderByDescending(p => p.Created).ToList();
-            var records = all.Skip((page - 1) * size).Take(size).Select(p => Record(p, call.User)).ToList();
-            return Ok(new { count = all.Count, size = size, nextPage = all.Count > page * size ? page + 1 : (int?)null, previousPage = page > 1 ? page - 1 : (int?)null, records = records });
+            return Paged(call, posts.OrderByDescending(p => p.Created), 20, p => Record(p, call.User));
         }
 
         private object Record(Post post, User viewer)
@@ -456,8 +459,10 @@ namespace Server
                 promoted = 0,
                 entities = new object[0],
                 likes = new { count = post.Likes.Count, records = post.Likes.Select(name => new { username = name, likeid = _store.FindUser(name).Id }) },
-                comments = new { count = 0, records = new object[0] },
-                reposts = new { count = 0, records = new object[0] }
+                shareUrl = "https://videoclips.example/v/" + post.Id,
+                myRepostId = post.Reposts.Where(r => r.Username == viewer.Username).Select(r => r.Id).FirstOrDefault(),
+                comments = new { count = post.Comments.Count, records = post.Comments.OrderByDescending(c => c.Created).Take(5).Select(Comment) },
+                reposts = new { count = post.Reposts.Count, records = post.Reposts.Select(r => new { username = r.Username }) }
             };
         }
 

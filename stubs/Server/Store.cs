@@ -23,6 +23,8 @@ namespace Server
         public string MicroblogId { get; set; }
         public string FacebookId { get; set; }
         public List<string> Following { get; set; } = new List<string>();
+        public List<string> Blocked { get; set; } = new List<string>();
+        public List<string> FollowRequests { get; set; } = new List<string>();
     }
 
     public sealed class MicroblogAccount
@@ -42,6 +44,17 @@ namespace Server
         public string VideoUrl { get; set; }
         public DateTime Created { get; set; } = DateTime.UtcNow;
         public List<string> Likes { get; set; } = new List<string>();
+        public List<Reply> Comments { get; set; } = new List<Reply>();
+        public List<Reply> Reposts { get; set; } = new List<Reply>();
+    }
+
+    /// <summary>A comment on a post, or a repost of it (no text).</summary>
+    public sealed class Reply
+    {
+        public long Id { get; set; }
+        public string Username { get; set; }
+        public string Text { get; set; }
+        public DateTime Created { get; set; } = DateTime.UtcNow;
     }
 
     public sealed class Channel
@@ -76,12 +89,22 @@ namespace Server
                 user.Id = NextId();
             foreach (var post in data.Posts.Where(p => p.Id == 0))
                 post.Id = NextId();
+            foreach (var reply in data.Posts.SelectMany(p => p.Comments.Concat(p.Reposts)).Where(r => r.Id == 0))
+                reply.Id = NextId();
         }
 
         public static Store Load(string path)
         {
             var data = path == null ? new Data() : JsonSerializer.Deserialize<Data>(File.ReadAllText(path), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
-            return new Store(data);
+            var store = new Store(data);
+            // The files of a "media" folder beside the data file are served as the media host's /files/NAME.
+            var media = path == null ? null : Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), "media");
+            if (media != null && Directory.Exists(media))
+            {
+                foreach (var file in Directory.GetFiles(media))
+                    store.Media["/files/" + Path.GetFileName(file)] = Tuple.Create(file.EndsWith(".mp4") ? "video/mp4" : "image/png", File.ReadAllBytes(file));
+            }
+            return store;
         }
 
         public Data Data { get; private set; }

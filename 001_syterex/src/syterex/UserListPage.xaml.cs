@@ -226,9 +226,9 @@ namespace syterex
 
         private void addFetchedUserRecords(VineUserListData data, VineBaseServerResponse<VineUserListData> response)
         {
-            // A page with fewer than 20 records is taken as the last one; for example, 13 records
-            // set _maxItemsLoaded and further DataRequested events then fetch nothing.
-            if (response.Data.UserRecords.Count < 20)
+            // A page that names no next page is the last one; further DataRequested events then
+            // fetch nothing.
+            if (!response.Data.NextPage.HasValue)
             {
                 _maxItemsLoaded = true;
             }

@@ -17,6 +17,7 @@ namespace syterex
     public partial class VineCommentPage : PhoneApplicationPage
     {
         private string _postId;
+        private int _pagesLoaded;
         private CommentViewModel _viewModel;
 
         public VineCommentPage()
@@ -60,6 +61,8 @@ namespace syterex
             if (response != null && response.Success == true && response.Data != null)
             {
                 ListOfComments.DataContext = response.Data;
+                _pagesLoaded = 1;
+                OlderComments.Visibility = response.Data.NextPage == null ? Visibility.Collapsed : Visibility.Visible;
                 NetworkFailureIndicator.Visibility = Visibility.Collapsed;
                 ListOfComments.Visibility = Visibility.Visible;
             }
@@ -71,6 +74,38 @@ namespace syterex
 
             ProgressIndicator.IsIndeterminate = false;
             ProgressIndicator.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Appends the next page of older comments; the link stays while the server names a next page.
+        /// </summary>
+        private async void Tap_OlderComments(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            var data = ListOfComments.DataContext as VineUserComments;
+            VineBaseServerResponse<VineUserComments> response = await VineNetworkController.GetComments(_postId, _pagesLoaded + 1, true);
+
+            if (response != null && response.Success == true && response.Data != null && response.Data.Comments != null)
+            {
+                foreach (var comment in response.Data.Comments)
+                    data.Comments.Add(comment);
+                _pagesLoaded++;
+                OlderComments.Visibility = response.Data.NextPage == null ? Visibility.Collapsed : Visibility.Visible;
+            }
+            else
+            {
+                MessageBox.Show(AppResources.NetworkError, VineConstants.APP_NAME, MessageBoxButton.OK);
+            }
+        }
+
+        private async void Tap_DeleteComment(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            var comment = (sender as FrameworkElement).DataContext as VineTimelineComment;
+            VineBaseServerResponse<VineAuthData> response = await VineNetworkController.DeleteComment(_postId, comment.CommentId);
+
+            if (response != null && response.Success == true)
+                (ListOfComments.DataContext as VineUserComments).Comments.Remove(comment);
+            else
+                MessageBox.Show(AppResources.NetworkError, VineConstants.APP_NAME, MessageBoxButton.OK);
         }
 
         private async void Click_PostComment(object sender, EventArgs e)

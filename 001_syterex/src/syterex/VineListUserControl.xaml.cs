@@ -240,14 +240,22 @@ namespace syterex
             page.NavigationService.Navigate(VineConstants.URL_VINE_SHARE_PAGE + "?" + VineConstants.KEY_PLATFORM + "=" + platform, record);
         }
 
+        private async void Menu_Report(object sender, RoutedEventArgs e)
+        {
+            var record = (sender as FrameworkElement).DataContext as VineTimelineRecord;
+            var response = await VineNetworkController.ReportVine(record.PostId.ToString());
+            MessageBox.Show(response != null && response.Success == true ? AppResources.PostReported : AppResources.NetworkError, VineConstants.APP_NAME, MessageBoxButton.OK);
+        }
+
         /// <summary>
-        /// Deletes the post when it is the signed-in user's own, takes it out of the list and
-        /// raises DeletedPost.
+        /// Deletes the post, once confirmed, when it is the signed-in user's own, takes it out of
+        /// the list and raises DeletedPost.
         /// </summary>
         private async void Menu_Delete(object sender, RoutedEventArgs e)
         {
             var record = (sender as FrameworkElement).DataContext as VineTimelineRecord;
-            if (record == null || !record.IsMyPost)
+            if (record == null || !record.IsMyPost
+                || MessageBox.Show(AppResources.DeletePostConfirm, AppResources.ConfirmCaption, MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                 return;
 
             var response = await VineNetworkController.DeletePost(record.PostId.ToString());
