@@ -1,6 +1,9 @@
 // Stand-in of the Windows Phone platform (not a phone): tiles are kept as data for the host to show.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
 
 namespace Microsoft.Phone.Shell
 {
@@ -29,41 +32,106 @@ namespace Microsoft.Phone.Shell
         public IEnumerable<Uri> CycleImages { get; set; }
     }
 
-    /// <summary>The start screen's tiles: the app's own tile first, then the pinned ones.</summary>
+    /// <summary>
+    /// The start screen's tiles: the app's own tile first, then the pinned ones, each with what it
+    /// shows (the data's properties, images as their URIs). The phone keeps them in its own folder.
+    /// </summary>
     public class ShellTile
     {
-        private static readonly List<ShellTile> _tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative)) };
+        private static List<ShellTile> _tiles;
+        private readonly Dictionary<string, string> _shown = new Dictionary<string, string>();
 
         private ShellTile(Uri navigationUri)
         {
             NavigationUri = navigationUri;
         }
 
+        /// <summary>Raised on the UI thread when a tile is pinned: the phone shows the start screen.</summary>
+        public static event EventHandler Created;
+
         public static IEnumerable<ShellTile> ActiveTiles
         {
-            get { lock (_tiles) return _tiles.ToArray(); }
+            get { lock (Tiles) return Tiles.ToArray(); }
         }
 
         public Uri NavigationUri { get; private set; }
 
-        public static void Create(Uri navigationUri, ShellTileData initialData, bool supportsWideTile)
+        /// <summary>What the tile shows, by property name (a list of images as URIs with a space between).</summary>
+        public IDictionary<string, string> Shown
         {
-            lock (_tiles)
+            get { lock (Tiles) return new Dictionary<string, string>(_shown); }
+        }
+
+        private static string FilePath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "PhoneStandIn", "Tiles.json"); }
+        }
+
+        private static List<ShellTile> Tiles
+        {
+            get
             {
-                if (_tiles.Exists(t => t.NavigationUri.ToString() == navigationUri.ToString()))
-                    throw new InvalidOperationException("Tiles can only be created once for each unique Uri.");
-                _tiles.Add(new ShellTile(navigationUri));
+                if (_tiles == null)
+                {
+                    var kept = File.Exists(FilePath) ? JsonSerializer.Deserialize<List<Dictionary<string, string>>>(File.ReadAllText(FilePath))
+                        : new List<Dictionary<string, string>> { new Dictionary<string, string> { { "NavigationUri", "/" } } };
+                    _tiles = kept.Select(k =>
+                    {
+                        var tile = new ShellTile(new Uri(k["NavigationUri"], UriKind.Relative));
+                        foreach (var pair in k.Where(p => p.Key != "NavigationUri"))
+                            tile._shown[pair.Key] = pair.Value;
+                        return tile;
+                    }).ToList();
+                }
+                return _tiles;
             }
         }
 
+        public static void Create(Uri navigationUri, ShellTileData initialData, bool supportsWideTile)
+        {
+            lock (Tiles)
+            {
+                if (_tiles.Exists(t => t.NavigationUri.ToString() == navigationUri.ToString()))
+                    throw new InvalidOperationException("Tiles can only be created once for each unique Uri.");
+                var tile = new ShellTile(navigationUri);
+                _tiles.Add(tile);
+                tile.Update(initialData);
+            }
+            System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                if (Created != null)
+                    Created(null, EventArgs.Empty);
+            });
+        }
+
+        /// <summary>The data's properties that are set replace what the tile shows; the others stay.</summary>
         public void Update(ShellTileData data)
         {
+            lock (Tiles)
+            {
+                foreach (var property in data.GetType().GetProperties())
+                {
+                    var value = property.GetValue(data);
+                    if (value != null)
+                        _shown[property.Name] = value is IEnumerable<Uri> ? String.Join(" ", (IEnumerable<Uri>)value) : value.ToString();
+                }
+                Save();
+            }
         }
 
         public void Delete()
         {
-            lock (_tiles)
+            lock (Tiles)
+            {
                 _tiles.Remove(this);
+                Save();
+            }
+        }
+
+        private static void Save()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(_tiles.Select(t => new Dictionary<string, string>(t._shown) { { "NavigationUri", t.NavigationUri.ToString() } })));
         }
     }
 }
@@ -170,6 +238,18 @@ namespace Microsoft.Phone.Shell
         {
             if (Launching != null)
                 Launching(this, new LaunchingEventArgs());
+        }
+
+        public void RaiseDeactivated()
+        {
+            if (Deactivated != null)
+                Deactivated(this, new DeactivatedEventArgs());
+        }
+
+        public void RaiseActivated()
+        {
+            if (Activated != null)
+                Activated(this, new ActivatedEventArgs());
         }
 
         public void RaiseClosing()

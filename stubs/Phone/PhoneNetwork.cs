@@ -2,7 +2,10 @@
 // SERVICES_SERVER (a URL such as http://127.0.0.1:5000/), every request to https://HOST/path goes
 // to SERVER/HOST/path instead; unset, hosts are reached as written.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Net;
+using System.Net.Http;
 
 namespace Microsoft.Phone.StandIn
 {
@@ -30,7 +33,45 @@ namespace Microsoft.Phone.StandIn
         {
             _server = server;
             if (!_registered)
+            {
                 _registered = WebRequest.RegisterPrefix("https://", new RoutedRequestCreator());
+                DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+                {
+                    if (listener.Name == "HttpHandlerDiagnosticListener")
+                        listener.Subscribe(new Observer<KeyValuePair<string, object>>(Redirect));
+                }));
+            }
+        }
+
+        /// <summary>A request made another way (WebRequest.CreateHttp, HttpClient) is routed as it is sent.</summary>
+        private static void Redirect(KeyValuePair<string, object> sending)
+        {
+            var request = sending.Key == "System.Net.Http.Request" ? sending.Value.GetType().GetProperty("Request").GetValue(sending.Value) as HttpRequestMessage : null;
+            if (request != null)
+                request.RequestUri = Map(request.RequestUri);
+        }
+
+        private sealed class Observer<T> : IObserver<T>
+        {
+            private readonly Action<T> _next;
+
+            public Observer(Action<T> next)
+            {
+                _next = next;
+            }
+
+            public void OnNext(T value)
+            {
+                _next(value);
+            }
+
+            public void OnCompleted()
+            {
+            }
+
+            public void OnError(Exception error)
+            {
+            }
         }
 
         public static Uri Map(Uri uri)

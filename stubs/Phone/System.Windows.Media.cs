@@ -147,7 +147,48 @@ namespace System.Windows.Media.Imaging
             set { base.Data = value; }
         }
 
-        public BitmapCreateOptions CreateOptions { get; set; }
+        /// <summary>None loads the image at once: ImageOpened or ImageFailed follows on the UI thread.</summary>
+        public BitmapCreateOptions CreateOptions
+        {
+            get { return _createOptions; }
+            set
+            {
+                _createOptions = value;
+                if (value == BitmapCreateOptions.None && UriSource != null)
+                    Load();
+            }
+        }
+
+        private BitmapCreateOptions _createOptions = BitmapCreateOptions.BackgroundCreation;
+        private static readonly global::System.Net.Http.HttpClient Client = new global::System.Net.Http.HttpClient();
+
+        /// <summary>The app's file, or the network's reply for an absolute URI.</summary>
+        private void Load()
+        {
+            var dispatcher = Deployment.Current.Dispatcher;
+            var uri = UriSource;
+            global::System.Threading.Tasks.Task.Run(async () =>
+            {
+                byte[] bytes = null;
+                try
+                {
+                    bytes = uri.IsAbsoluteUri ? await Client.GetByteArrayAsync(Microsoft.Phone.StandIn.PhoneNetwork.Map(uri)) : Data;
+                }
+                catch (Exception)
+                {
+                }
+                dispatcher.BeginInvoke(() =>
+                {
+                    if (bytes != null)
+                        Data = bytes;
+                    if (bytes != null && ImageOpened != null)
+                        ImageOpened(this, new RoutedEventArgs());
+                    else if (bytes == null && ImageFailed != null)
+                        ImageFailed(this, new ExceptionRoutedEventArgs());
+                });
+            });
+        }
+
         public DecodePixelType DecodePixelType { get; set; }
         public int DecodePixelHeight { get; set; }
 
@@ -183,7 +224,7 @@ namespace System.Windows.Media.Imaging
         {
             var fe = element as FrameworkElement;
             var value = fe == null ? double.NaN : which == "Width" ? fe.Width : fe.Height;
-            return double.IsNaN(value) ? 1 : (int)value;
+            return double.IsNaN(value) || value < 1 ? 1 : (int)value;
         }
 
         public int[] Pixels { get; private set; }

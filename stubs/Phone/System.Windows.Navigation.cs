@@ -194,6 +194,26 @@ namespace System.Windows.Controls
             return entry;
         }
 
+        /// <summary>The phone shows another screen (the start screen): the page is left, and kept.</summary>
+        public void Leave()
+        {
+            var page = Content as Page;
+            var uri = new Uri("app://external/");
+            if (page == null)
+                return;
+            page.OnNavigatingFrom(new NavigatingCancelEventArgs(uri, NavigationMode.New));
+            page.OnNavigatedFrom(new NavigationEventArgs(uri, NavigationMode.New));
+        }
+
+        /// <summary>Back from the other screen: the kept page is shown again.</summary>
+        public void Return()
+        {
+            var args = new NavigationEventArgs(CurrentSource, NavigationMode.Back);
+            if (Navigated != null)
+                Navigated(this, args);
+            ((Page)Content).OnNavigatedTo(args);
+        }
+
         private void Go(Uri uri, NavigationMode mode, JournalEntry entry)
         {
             var navigating = new NavigatingCancelEventArgs(uri, mode);

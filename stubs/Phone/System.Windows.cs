@@ -431,12 +431,15 @@ namespace System.Windows
 
     public class ResourceDictionary : Dictionary<object, object>
     {
+        /// <summary>The app's dictionary: the phone theme's resources are read through it too.</summary>
+        internal bool Theme { get; set; }
+
         public new object this[object key]
         {
             get
             {
                 object value;
-                return TryGetValue(key, out value) ? value : null;
+                return TryGetValue(key, out value) ? value : Theme && key is string ? Markup.ThemeResources.Get((string)key) : null;
             }
             set { base[key] = value; }
         }
@@ -477,7 +480,7 @@ namespace System.Windows
 
     public class Application
     {
-        private ResourceDictionary _resources = new ResourceDictionary();
+        private ResourceDictionary _resources = new ResourceDictionary { Theme = true };
 
         public Application()
         {

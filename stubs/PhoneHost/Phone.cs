@@ -4,8 +4,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -48,6 +50,7 @@ namespace PhoneHost
         public void Start(string uri = null)
         {
             MessageBox.Host = (text, caption, button) => AnswerMessage == null ? MessageBoxResult.OK : AnswerMessage(text, caption, button);
+            ShellTile.Created += (s, e) => ShowStart();
             new syterex.App();
             PhoneApplicationService.Current.RaiseLaunching();
             var page = "/" + (string)_app.Descendants("DefaultTask").Single().Attribute("NavigationPage");
@@ -132,6 +135,14 @@ namespace PhoneHost
         /// <summary>The Back key; false when it left the app.</summary>
         public bool Back()
         {
+            if (OnStart)
+            {
+                OnStart = false;
+                PhoneApplicationService.Current.RaiseActivated();
+                Frame.Return();
+                Settle();
+                return true;
+            }
             if (Frame.PressBack())
             {
                 Settle();
@@ -163,15 +174,93 @@ namespace PhoneHost
             Settle();
         }
 
-        /// <summary>What the phone does when the periodic task's time comes: the manifest's agent runs once.</summary>
-        public void RunAgent()
+        /// <summary>
+        /// What the phone does when the periodic task's time comes: the manifest's agent runs once, on
+        /// its own (as in its own process: an error it leaves unhandled ends it, not the app), until it
+        /// calls NotifyComplete. Gives how it ended and the tiles.
+        /// </summary>
+        public string RunAgent()
         {
             var agent = _app.Descendants("BackgroundServiceAgent").Single();
+            var task = ScheduledActionService.Find((string)agent.Attribute("Name")) as ScheduledTask;
+            if (task == null)
+                throw new InvalidOperationException("No periodic task " + (string)agent.Attribute("Name") + " is registered.");
             var type = AppDomain.CurrentDomain.Load((string)agent.Attribute("Source")).GetType((string)agent.Attribute("Type"), true);
             var scheduled = (ScheduledTaskAgent)Activator.CreateInstance(type);
-            var task = ScheduledActionService.Find((string)agent.Attribute("Name")) as ScheduledTask ?? new PeriodicTask((string)agent.Attribute("Name"));
-            scheduled.Invoke(task);
-            SettleUntil(() => scheduled.Completed.WaitOne(0), TimeSpan.FromSeconds(60));
+            var context = new AgentContext();
+            context.Post(s => scheduled.Invoke(task), null);
+            var completed = SettleUntil(() => scheduled.Completed.WaitOne(0) || context.Failure != null, TimeSpan.FromSeconds(90));
+            Thread.Sleep(200);
+            return "agent " + task.Name + (context.Failure != null ? " ended by " + context.Failure.GetType().Name + ": " + context.Failure.Message
+                : completed ? " completed" : " did not complete") + Environment.NewLine + Tiles();
+        }
+
+        /// <summary>Where the agent's code runs: on pool threads, its unhandled errors kept.</summary>
+        private sealed class AgentContext : SynchronizationContext
+        {
+            public Exception Failure;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    SetSynchronizationContext(this);
+                    try
+                    {
+                        d(state);
+                    }
+                    catch (Exception ex)
+                    {
+                        Failure = Failure ?? ex;
+                    }
+                });
+            }
+        }
+
+        /// <summary>The start screen the phone shows after a pin; Back returns to the app's page.</summary>
+        public bool OnStart { get; private set; }
+
+        private void ShowStart()
+        {
+            if (OnStart)
+                return;
+            OnStart = true;
+            PhoneApplicationService.Current.RaiseDeactivated();
+            Frame.Leave();
+        }
+
+        /// <summary>The start screen's tiles (address, then what each shows) and the registered background tasks.</summary>
+        public string Tiles()
+        {
+            var text = new StringBuilder("start screen");
+            foreach (var tile in ShellTile.ActiveTiles)
+            {
+                text.AppendLine().Append("  tile ").Append(tile.NavigationUri);
+                foreach (var shown in tile.Shown)
+                    text.AppendLine().Append("    ").Append(shown.Key).Append(": ")
+                        .Append(shown.Key.EndsWith("Image") || shown.Key.EndsWith("Images") ? String.Join(", ", shown.Value.Split(' ').Select(ImageText)) : shown.Value);
+            }
+            var task = ScheduledActionService.Find((string)_app.Descendants("BackgroundServiceAgent").Single().Attribute("Name"));
+            if (task != null)
+                text.AppendLine().Append("  background task: ").Append(task.Name).Append(" - ").Append(task.Description);
+            return text.ToString();
+        }
+
+        /// <summary>An image's URI, with the size of the file it names in the app's store or folder.</summary>
+        private static string ImageText(string uri)
+        {
+            var path = uri.StartsWith("isostore:/") ? uri.Substring("isostore:/".Length) : uri;
+            long size = -1;
+            if (path != uri)
+            {
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                    if (store.FileExists(path))
+                        using (var file = store.OpenFile(path, FileMode.Open, FileAccess.Read))
+                            size = file.Length;
+            }
+            else if (!uri.Contains("://") && File.Exists(Path.Combine(Application.AppFolder, uri.Replace('\\', '/').TrimStart('/'))))
+                size = new FileInfo(Path.Combine(Application.AppFolder, uri.Replace('\\', '/').TrimStart('/'))).Length;
+            return uri + (size < 0 ? " (no file)" : " (" + size + " bytes)");
         }
 
         /// <summary>The elements on screen: the page, then what it holds, skipping what is collapsed.</summary>
@@ -209,6 +298,8 @@ namespace PhoneHost
         public string Describe()
         {
             var text = new StringBuilder();
+            if (OnStart)
+                return Tiles();
             if (Page == null)
                 return "(no page)";
             text.AppendLine("page " + Page.GetType().Name + "  " + Frame.CurrentSource);

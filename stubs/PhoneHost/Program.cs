@@ -9,7 +9,7 @@ namespace PhoneHost
 {
     public static class Program
     {
-        private const string Help = "commands: show | tap NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | back | agent | quit";
+        private const string Help = "commands: show | tap NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | back | tiles | agent | quit";
 
         public static int Main(string[] args)
         {
@@ -55,6 +55,8 @@ namespace PhoneHost
         /// <summary>One command; false when the app was left.</summary>
         private static bool Run(Phone phone, string[] words)
         {
+            if (phone.OnStart && new[] { "tap", "type", "enter", "appbar", "answer", "photo" }.Contains(words[0]))
+                throw new InvalidOperationException("The start screen is shown; back returns to the app.");
             switch (words[0])
             {
                 case "show":
@@ -79,8 +81,11 @@ namespace PhoneHost
                     break;
                 case "back":
                     return phone.Back();
+                case "tiles":
+                    Console.WriteLine(phone.Tiles());
+                    break;
                 case "agent":
-                    phone.RunAgent();
+                    Console.WriteLine(phone.RunAgent());
                     break;
                 default:
                     Console.WriteLine(Help);

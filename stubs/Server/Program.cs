@@ -229,6 +229,8 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/users/(\d+)$", UserTimeline),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /users/(\d+)/notifications(/followRequests)?$", Notifications),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /channels/featured$", Channels),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/channels/(\d+)/(popular|latest)$", ChannelTimeline),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/tags/([^/]+)$", TagTimeline),
             };
             foreach (var route in routes)
             {

@@ -41,6 +41,7 @@ namespace Server
         public string ThumbnailUrl { get; set; }
         public string VideoUrl { get; set; }
         public DateTime Created { get; set; } = DateTime.UtcNow;
+        public int? Channel { get; set; }
         public List<string> Likes { get; set; } = new List<string>();
     }
 
@@ -66,6 +67,8 @@ namespace Server
     public sealed class Store
     {
         public const string DefaultAvatar = "https://media.videoclips.example/avatars/default.png";
+        public const string MediaHost = "https://media.videoclips.example";
+        private const string BlankPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC";
 
         private long _nextId = 1000;
 
@@ -76,6 +79,12 @@ namespace Server
                 user.Id = NextId();
             foreach (var post in data.Posts.Where(p => p.Id == 0))
                 post.Id = NextId();
+            // A post of the data file has no video to take a thumbnail from: it gets a blank one.
+            foreach (var post in data.Posts.Where(p => p.ThumbnailUrl == null))
+            {
+                post.ThumbnailUrl = MediaHost + "/thumbs/" + post.Id + ".png";
+                Media["/thumbs/" + post.Id + ".png"] = Tuple.Create("image/png", Convert.FromBase64String(BlankPng));
+            }
         }
 
         public static Store Load(string path)

@@ -285,7 +285,7 @@ namespace syterex
                             pinData.Title = " "; // leave blank so that image provides text
                             // Tag searches get a leading '#' in the tile text. People searches
                             // show the text as typed.
-                            String imageFileSpec = await Tile.BuildTileImage(Resources,
+                            String imageFileSpec = await Tile.BuildTileImage(Application.Current.Resources,
                                 (SearchPivot.SelectedIndex == 0 ? "" : "#") + SearchText.Text,
                                 GetImageFileSpecFromQuery(SearchText.Text, SearchPivot.SelectedIndex, false),
                                 VineConstants.VINE_SEARCH_PEOPLE_ICONIC_TILE_MEDIUM, false);
@@ -295,7 +295,7 @@ namespace syterex
                             pinData.BackgroundImage = new Uri("isostore:/" + imageFileSpec, UriKind.RelativeOrAbsolute);
 
                             // Update small flip tile
-                            String imageFileSpec2 = await Tile.BuildTileImage(Resources,
+                            String imageFileSpec2 = await Tile.BuildTileImage(Application.Current.Resources,
                                 (SearchPivot.SelectedIndex == 0 ? "" : "#") + SearchText.Text,
                                 GetImageFileSpecFromQuery(SearchText.Text, SearchPivot.SelectedIndex, true),
                                 VineConstants.VINE_SEARCH_PEOPLE_ICONIC_TILE_SMALL, true);

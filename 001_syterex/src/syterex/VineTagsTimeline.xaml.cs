@@ -263,7 +263,7 @@ namespace syterex
 
                 // Tile images are written to isolated storage and referenced through the
                 // isostore:/ scheme.
-                var smallImageFileSpec = await Tile.BuildTileImage(Resources, _tagName, GetImageFileSpecFromTag(_tagName, true),
+                var smallImageFileSpec = await Tile.BuildTileImage(Application.Current.Resources, _tagName, GetImageFileSpecFromTag(_tagName, true),
                     VineConstants.VINE_SEARCH_TAGS_ICONIC_TILE_SMALL, true);
 
                 tileData.SmallBackgroundImage = new Uri("isostore:/" + smallImageFileSpec, UriKind.RelativeOrAbsolute);

@@ -1,0 +1,26 @@
+// Stand-in of the services the app talks to (not the real ones): the timelines of a channel and of a
+// tag, as the live tiles' background agent and the channel and tag pages ask for them.
+using System;
+using System.Linq;
+
+namespace Server
+{
+    internal sealed partial class Api
+    {
+        /// <summary>The posts put in the channel (popular and latest alike, newest first).</summary>
+        private Tuple<int, object> ChannelTimeline(Call call)
+        {
+            var channel = int.Parse(call.Route.Groups[1].Value);
+            if (!_store.Data.Channels.Any(c => c.Id == channel))
+                return Failed(404, 112, "No such channel.");
+            return Timeline(call, _store.Data.Posts.Where(p => p.Channel == channel));
+        }
+
+        /// <summary>The posts whose description names the tag (#tag, in any case).</summary>
+        private Tuple<int, object> TagTimeline(Call call)
+        {
+            var tag = "#" + Uri.UnescapeDataString(call.Route.Groups[1].Value);
+            return Timeline(call, _store.Data.Posts.Where(p => p.Description.Split(' ').Any(w => String.Equals(w, tag, StringComparison.OrdinalIgnoreCase))));
+        }
+    }
+}
