@@ -190,6 +190,7 @@ namespace PhoneHost
             var context = new AgentContext();
             context.Post(s => scheduled.Invoke(task), null);
             var completed = SettleUntil(() => scheduled.Completed.WaitOne(0) || context.Failure != null, TimeSpan.FromSeconds(90));
+            // An error the agent rethrows after NotifyComplete comes a moment later.
             Thread.Sleep(200);
             return "agent " + task.Name + (context.Failure != null ? " ended by " + context.Failure.GetType().Name + ": " + context.Failure.Message
                 : completed ? " completed" : " did not complete") + Environment.NewLine + Tiles();
