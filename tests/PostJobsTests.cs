@@ -82,7 +82,7 @@ namespace Tests
                 phone.Do("tap repost");
                 Gone(phone, "1 repost");
 
-                Assert.Equal(new[] { "unliked: ann post 1003", "reposted: ann post 1003", "liked: ann post 1003", "repost undone: ann post 1003" },
+                Assert.Equal(new[] { "unliked: ann post 1004", "reposted: ann post 1004", "liked: ann post 1004", "repost undone: ann post 1004" },
                     server.Log.Where(l => l.Contains("like") || l.Contains("repost")).Where(l => !l.Contains(" -> ")));
             }
         }
@@ -155,9 +155,9 @@ namespace Tests
                     phone.Do("appbar share");
                     phone.WaitFor("page VineMainPage");
                 }
-                Assert.Contains("post reported: 1003 by ann", server.Log);
-                Assert.Single(server.Log, l => l.StartsWith("post deleted: 1004 by ann"));
-                Assert.Contains("social network post by 7002: Fresh bread (post 1003)", server.Log);
+                Assert.Contains("post reported: 1004 by ann", server.Log);
+                Assert.Single(server.Log, l => l.StartsWith("post deleted: 1005 by ann"));
+                Assert.Contains("social network post by 7002: Fresh bread (post 1004)", server.Log);
             }
         }
 
@@ -215,14 +215,14 @@ namespace Tests
                 string store;
                 using (var phone = AccountJobsTests.SignedIn(server))
                     store = phone.Store;
-                using (var phone = new PhoneSession(store, server.Url(), "/VineViewPostPage.xaml?post_id=1004"))
+                using (var phone = new PhoneSession(store, server.Url(), "/VineViewPostPage.xaml?post_id=1005"))
                 {
                     Assert.StartsWith("page VineViewPostPage", phone.WaitFor("\"Waves\""));
                     Assert.DoesNotContain("Morning at the market", phone.Screen);
                     phone.Do("tap like");
                     phone.WaitFor("\"likes this\"");
                 }
-                Assert.Contains("liked: ann post 1004", server.Log);
+                Assert.Contains("liked: ann post 1005", server.Log);
             }
         }
     }

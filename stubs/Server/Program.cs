@@ -234,6 +234,8 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /posts/(?<id>\d+)/share/(?<kind>twitter|facebook)$", Share),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /(?<of>posts|users)/(?<id>\d+)/(?<kind>likes|reposts|followers|following)$", People),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST|DELETE) /users/(?<id>\d+)/followers$", Follow),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/channels/(\d+)/(popular|latest)$", ChannelTimeline),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/tags/([^/]+)$", TagTimeline),
             };
             foreach (var route in routes)
             {

@@ -43,6 +43,7 @@ namespace Server
         public string ThumbnailUrl { get; set; }
         public string VideoUrl { get; set; }
         public DateTime Created { get; set; } = DateTime.UtcNow;
+        public int? Channel { get; set; }
         public List<string> Likes { get; set; } = new List<string>();
         public List<Reply> Comments { get; set; } = new List<Reply>();
         public List<Reply> Reposts { get; set; } = new List<Reply>();
