@@ -1,4 +1,4 @@
-// Stand-in of the Windows Phone platform (not a phone): XNA's dispatcher and the microphone, which records silence.
+// Stand-in of the Windows Phone platform (not a phone): XNA's dispatcher and the microphone, which hears a steady 440 Hz tone.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -20,7 +20,7 @@ namespace Microsoft.Xna.Framework.Audio
 
     /// <summary>
     /// 16-bit mono PCM at 16 kHz. Once started, the samples recorded so far are the elapsed time's
-    /// worth of silence; BufferReady is raised every BufferDuration on a pool thread.
+    /// worth of a 440 Hz sine tone; BufferReady is raised every BufferDuration on a pool thread.
     /// </summary>
     public sealed class Microphone
     {
@@ -95,7 +95,7 @@ namespace Microsoft.Xna.Framework.Audio
             }
         }
 
-        /// <summary>Fills the buffer with the samples recorded and not yet read (zeros); returns their byte count.</summary>
+        /// <summary>Fills the buffer with the samples recorded and not yet read (little-endian); returns their byte count.</summary>
         public int GetData(byte[] buffer)
         {
             if (buffer == null)
@@ -104,7 +104,13 @@ namespace Microsoft.Xna.Framework.Audio
             {
                 long recorded = GetSampleSizeInBytes(_clock.Elapsed);
                 int count = (int)Math.Min(buffer.Length, Math.Max(0, recorded - _bytesRead)) & ~1;
-                Array.Clear(buffer, 0, count);
+                for (int i = 0; i < count; i += 2)
+                {
+                    long sample = (_bytesRead + i) / 2;
+                    short value = (short)(8000 * Math.Sin(2 * Math.PI * 440 * sample / SampleRate));
+                    buffer[i] = (byte)value;
+                    buffer[i + 1] = (byte)(value >> 8);
+                }
                 _bytesRead += count;
                 return count;
             }

@@ -1,5 +1,7 @@
-// Stand-in of the Windows Phone platform (not a phone): the application settings, kept in the isolated store.
+// Stand-in of the Windows Phone platform (not a phone): the app's isolated store (a folder of this machine, where
+// a backslash in a name is a folder separator, as on the phone) and the application settings kept in it.
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
 
@@ -84,6 +86,122 @@ namespace System.IO.IsolatedStorage
                 }
             }
             return settings;
+        }
+    }
+
+    /// <summary>The phone's store of the app: LocalApplicationData/PhoneStandIn/Store; names are relative to it.</summary>
+    public sealed class IsolatedStorageFile : IDisposable
+    {
+        private IsolatedStorageFile()
+        {
+        }
+
+        internal static string Root
+        {
+            get
+            {
+                var root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "PhoneStandIn", "Store");
+                Directory.CreateDirectory(root);
+                return root;
+            }
+        }
+
+        public static IsolatedStorageFile GetUserStoreForApplication()
+        {
+            return new IsolatedStorageFile();
+        }
+
+        public long AvailableFreeSpace
+        {
+            get { return new DriveInfo(Root).AvailableFreeSpace; }
+        }
+
+        /// <summary>A name of the store as a path of this machine: backslashes and slashes are folder separators.</summary>
+        internal static string Full(string name)
+        {
+            return Path.Combine(Root, name.Replace('\\', '/').TrimStart('/'));
+        }
+
+        public bool FileExists(string path)
+        {
+            return File.Exists(Full(path));
+        }
+
+        public bool DirectoryExists(string path)
+        {
+            return Directory.Exists(Full(path));
+        }
+
+        public void CreateDirectory(string dir)
+        {
+            Directory.CreateDirectory(Full(dir));
+        }
+
+        public void DeleteFile(string file)
+        {
+            File.Delete(Full(file));
+        }
+
+        public void DeleteDirectory(string dir)
+        {
+            Directory.Delete(Full(dir));
+        }
+
+        public void CopyFile(string sourceFileName, string destinationFileName, bool overwrite)
+        {
+            File.Copy(Full(sourceFileName), Full(destinationFileName), overwrite);
+        }
+
+        public DateTimeOffset GetCreationTime(string path)
+        {
+            return File.GetCreationTime(Full(path));
+        }
+
+        /// <summary>The names (without folder) of the files the pattern's folder holds that match its last part.</summary>
+        public string[] GetFileNames(string searchPattern)
+        {
+            return Names(searchPattern, (dir, pattern) => Directory.GetFiles(dir, pattern));
+        }
+
+        public string[] GetDirectoryNames(string searchPattern)
+        {
+            return Names(searchPattern, (dir, pattern) => Directory.GetDirectories(dir, pattern));
+        }
+
+        private static string[] Names(string searchPattern, Func<string, string, string[]> list)
+        {
+            var full = Full(searchPattern);
+            var dir = Path.GetDirectoryName(full);
+            if (!Directory.Exists(dir))
+                return new string[0];
+            return list(dir, Path.GetFileName(full)).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+        }
+
+        public IsolatedStorageFileStream CreateFile(string path)
+        {
+            return OpenFile(path, FileMode.Create, FileAccess.ReadWrite);
+        }
+
+        public IsolatedStorageFileStream OpenFile(string path, FileMode mode)
+        {
+            return OpenFile(path, mode, mode == FileMode.Append ? FileAccess.Write : FileAccess.ReadWrite);
+        }
+
+        public IsolatedStorageFileStream OpenFile(string path, FileMode mode, FileAccess access)
+        {
+            return new IsolatedStorageFileStream(Full(path), mode, access);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class IsolatedStorageFileStream : FileStream
+    {
+        internal IsolatedStorageFileStream(string fullPath, FileMode mode, FileAccess access)
+            : base(fullPath, mode, access, access == FileAccess.Read ? FileShare.Read : FileShare.None)
+        {
         }
     }
 }

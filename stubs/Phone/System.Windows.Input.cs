@@ -22,9 +22,12 @@ namespace System.Windows.Input
 
     public class MouseEventArgs : RoutedEventArgs
     {
+        /// <summary>Where the finger is on the element it touches; there is no layout, so that is the point for any element.</summary>
+        internal Point Position { get; set; }
+
         public Point GetPosition(UIElement relativeTo)
         {
-            return new Point();
+            return Position;
         }
     }
 

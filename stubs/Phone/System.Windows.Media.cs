@@ -189,13 +189,17 @@ namespace System.Windows.Media.Imaging
         public int[] Pixels { get; private set; }
     }
 
-    /// <summary>The phone's JPEG helpers: the bitmap's bytes are written and read as they are.</summary>
+    /// <summary>The phone's JPEG helpers: a bitmap made from encoded bytes writes them as they are, one drawn into is encoded.</summary>
     public static class Extensions
     {
         public static void SaveJpeg(this WriteableBitmap bitmap, Stream targetStream, int targetWidth, int targetHeight, int orientation, int quality)
         {
-            var data = bitmap.Data ?? new byte[0];
-            targetStream.Write(data, 0, data.Length);
+            if (bitmap.Data == null)
+            {
+                JpegEncoder.Encode(bitmap.Pixels, bitmap.PixelWidth, bitmap.PixelHeight, quality, targetStream);
+                return;
+            }
+            targetStream.Write(bitmap.Data, 0, bitmap.Data.Length);
         }
 
         public static void LoadJpeg(this WriteableBitmap bitmap, Stream sourceStream)

@@ -157,6 +157,18 @@ namespace System.Windows
             Bubble(new Input.GestureEventArgs(), e => e.Tap, a => a.Handled);
         }
 
+        /// <summary>A finger put down on this element at a point of it, bubbling.</summary>
+        public void RaisePress(Point position)
+        {
+            Bubble(new Input.MouseButtonEventArgs { Position = position }, e => e.MouseLeftButtonDown, a => a.Handled);
+        }
+
+        /// <summary>The finger lifted from this element, bubbling.</summary>
+        public void RaiseRelease()
+        {
+            Bubble(new Input.MouseButtonEventArgs(), e => e.MouseLeftButtonUp, a => a.Handled);
+        }
+
         /// <summary>A key pressed while this element has the focus.</summary>
         public void RaiseKey(Input.Key key)
         {

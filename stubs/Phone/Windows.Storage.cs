@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Windows.Storage.Streams;
 
@@ -27,16 +26,7 @@ namespace Windows.Storage
 
         public StorageFolder LocalFolder
         {
-            get { return new StorageFolder(StoreRoot()); }
-        }
-
-        private static string StoreRoot()
-        {
-            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-            {
-                var root = typeof(IsolatedStorageFile).GetProperty("RootDirectory", BindingFlags.NonPublic | BindingFlags.Instance);
-                return ((string)root.GetValue(store)).TrimEnd('/', '\\');
-            }
+            get { return new StorageFolder(IsolatedStorageFile.Root); }
         }
     }
 

@@ -94,6 +94,27 @@ namespace PhoneHost
             Settle();
         }
 
+        /// <summary>Puts a finger down on the element (at a point of it) and leaves it there: the UI thread runs on only briefly.</summary>
+        public void Press(string name, Point position)
+        {
+            Find(name).RaisePress(position);
+            Wait(TimeSpan.FromMilliseconds(100));
+        }
+
+        public void Release(string name)
+        {
+            Find(name).RaiseRelease();
+            Settle();
+        }
+
+        /// <summary>Time passes as on the phone: the UI thread runs for that long.</summary>
+        public void Wait(TimeSpan time)
+        {
+            var end = DateTime.UtcNow + time;
+            while (DateTime.UtcNow < end)
+                Deployment.Current.Dispatcher.RunOne(TimeSpan.FromMilliseconds(10));
+        }
+
         /// <summary>Focuses a text or password box, replaces its text, and moves the focus on (as tapping elsewhere does).</summary>
         public void Type(string name, string text)
         {
@@ -222,6 +243,9 @@ namespace PhoneHost
                 text.Append("  ").Append(String.IsNullOrEmpty(fe.Name) ? "-" : fe.Name).Append(" (").Append(element.GetType().Name).Append(")");
                 if (content != null)
                     text.Append(" \"").Append(content.Replace("\n", "\\n")).Append("\"");
+                var progress = element as ProgressBar;
+                if (progress != null && progress.Value > 0)
+                    text.Append(" [" + progress.Value + " of " + progress.Maximum + "]");
                 if (hidden)
                     text.Append(" [hidden]");
                 text.AppendLine();

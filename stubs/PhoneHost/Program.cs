@@ -1,5 +1,6 @@
 // Stand-in of the phone itself (not a phone): the console that starts the app and takes the user's commands.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -9,7 +10,7 @@ namespace PhoneHost
 {
     public static class Program
     {
-        private const string Help = "commands: show | tap NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | back | agent | quit";
+        private const string Help = "commands: show | tap NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | press NAME [X Y] | release NAME | wait SECONDS | answer left|right | photo PATH|cancel | back | agent | quit";
 
         public static int Main(string[] args)
         {
@@ -70,6 +71,16 @@ namespace PhoneHost
                     break;
                 case "appbar":
                     phone.PressAppBar(String.Join(" ", words.Skip(1)));
+                    break;
+                case "press":
+                    var at = words.Length > 2 ? words[2].Split(' ') : new[] { "0", "0" };
+                    phone.Press(words[1], new Point(double.Parse(at[0], CultureInfo.InvariantCulture), double.Parse(at[1], CultureInfo.InvariantCulture)));
+                    break;
+                case "release":
+                    phone.Release(words[1]);
+                    break;
+                case "wait":
+                    phone.Wait(TimeSpan.FromSeconds(double.Parse(words[1], CultureInfo.InvariantCulture)));
                     break;
                 case "answer":
                     phone.AnswerBox(words[1] == "left" ? CustomMessageBoxResult.LeftButton : CustomMessageBoxResult.RightButton);

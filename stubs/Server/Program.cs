@@ -229,6 +229,7 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/users/(\d+)$", UserTimeline),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /users/(\d+)/notifications(/followRequests)?$", Notifications),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /channels/featured$", Channels),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /posts$", CreatePost),
             };
             foreach (var route in routes)
             {
@@ -488,6 +489,8 @@ namespace Server
             reply = null;
             if (call.Method == "PUT")
             {
+                if (_store.Data.RefuseUploads > 0)
+                    return RefuseUpload(call);
                 var path = "/files/" + Guid.NewGuid().ToString("N") + Path.GetExtension(call.Path);
                 _store.Media[path] = Tuple.Create(call.ContentType, call.Body);
                 call.Context.Response.Headers["X-Upload-Key"] = call.Self + "/" + call.Host + path;

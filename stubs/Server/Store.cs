@@ -40,6 +40,8 @@ namespace Server
         public string Description { get; set; } = "";
         public string ThumbnailUrl { get; set; }
         public string VideoUrl { get; set; }
+        public int ChannelId { get; set; }
+        public string SharedTo { get; set; } = "";
         public DateTime Created { get; set; } = DateTime.UtcNow;
         public List<string> Likes { get; set; } = new List<string>();
     }
@@ -60,6 +62,9 @@ namespace Server
         public List<MicroblogAccount> Microblog { get; set; } = new List<MicroblogAccount>();
         public List<Post> Posts { get; set; } = new List<Post>();
         public List<Channel> Channels { get; set; } = new List<Channel>();
+
+        /// <summary>How many uploads the media host refuses before it keeps them again.</summary>
+        public int RefuseUploads { get; set; }
     }
 
     /// <summary>The server's state: the data, the sessions and tokens it gave out, the uploads it keeps.</summary>
