@@ -6,6 +6,7 @@ using System.Windows.Controls;
 namespace Microsoft.Phone.Controls
 {
     using System;
+    using System.Collections.Generic;
 
     /// <summary>A switch: a tap turns it over; each change raises Checked or Unchecked.</summary>
     public class ToggleSwitch : ContentControl
@@ -67,9 +68,19 @@ namespace Microsoft.Phone.Controls
     public class ContextMenu : ItemsControl
     {
         public static readonly DependencyProperty IsOpenProperty =
-            DependencyProperty.Register("IsOpen", typeof(bool), typeof(ContextMenu), new PropertyMetadata(false));
+            DependencyProperty.Register("IsOpen", typeof(bool), typeof(ContextMenu), new PropertyMetadata(false, OnIsOpenChanged));
+
+        /// <summary>The menus open on the screen, for the host to show and touch.</summary>
+        public static readonly List<ContextMenu> Opened = new List<ContextMenu>();
 
         private UIElement _owner;
+
+        private static void OnIsOpenChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
+        {
+            Opened.Remove((ContextMenu)o);
+            if ((bool)e.NewValue)
+                Opened.Add((ContextMenu)o);
+        }
 
         public bool IsOpen
         {
@@ -99,6 +110,8 @@ namespace Microsoft.Phone.Controls
     public class MenuItem : Control
     {
         public event RoutedEventHandler Click;
+
+        public object Header { get; set; }
 
         internal override bool OnTap()
         {

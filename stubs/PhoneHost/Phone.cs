@@ -58,8 +58,10 @@ namespace PhoneHost
         /// <summary>Runs the UI thread's work until none comes for a while (network replies included).</summary>
         public void Settle()
         {
+            // A timer's tick ahead of the work just queued does not end the wait.
             var dispatcher = Deployment.Current.Dispatcher;
-            while (dispatcher.RunOne(TimeSpan.FromMilliseconds(500)) && DateTime.UtcNow - dispatcher.LastWork < TimeSpan.FromMilliseconds(500))
+            var start = DateTime.UtcNow;
+            while (dispatcher.RunOne(TimeSpan.FromMilliseconds(500)) && DateTime.UtcNow - (dispatcher.LastWork > start ? dispatcher.LastWork : start) < TimeSpan.FromMilliseconds(500))
             {
             }
         }
@@ -91,6 +93,18 @@ namespace PhoneHost
         public void Tap(string name)
         {
             Find(name).RaiseTap();
+            Settle();
+        }
+
+        /// <summary>Touch and hold: the context menu of the element (or of the first one holding it that has one) opens.</summary>
+        public void Hold(string name)
+        {
+            DependencyObject element = Find(name);
+            while (element != null && ContextMenuService.GetContextMenu(element) == null)
+                element = System.Windows.Media.VisualTreeHelper.GetParent(element);
+            if (element == null)
+                throw new ArgumentException(name + " has no menu.");
+            ContextMenuService.GetContextMenu(element).IsOpen = true;
             Settle();
         }
 
@@ -198,7 +212,7 @@ namespace PhoneHost
         /// <summary>The elements on screen: the page, then what it holds, skipping what is collapsed.</summary>
         private IEnumerable<UIElement> Shown()
         {
-            var roots = new List<UIElement>();
+            var roots = new List<UIElement>(ContextMenu.Opened);
             if (Page != null)
                 roots.Add(Page);
             var stack = new Stack<UIElement>(roots);
@@ -238,14 +252,14 @@ namespace PhoneHost
                 var fe = element as FrameworkElement;
                 var content = TextOf(element);
                 var hidden = element.Visibility == Visibility.Collapsed;
-                if (fe == null || String.IsNullOrEmpty(fe.Name) && (String.IsNullOrEmpty(content) || hidden))
+                var progress = element as ProgressBar;
+                var value = progress != null && progress.Value > 0 ? " [" + progress.Value + " of " + progress.Maximum + "]" : null;
+                if (fe == null || String.IsNullOrEmpty(fe.Name) && (String.IsNullOrEmpty(content) && value == null || hidden))
                     continue;
                 text.Append("  ").Append(String.IsNullOrEmpty(fe.Name) ? "-" : fe.Name).Append(" (").Append(element.GetType().Name).Append(")");
                 if (content != null)
                     text.Append(" \"").Append(content.Replace("\n", "\\n")).Append("\"");
-                var progress = element as ProgressBar;
-                if (progress != null && progress.Value > 0)
-                    text.Append(" [" + progress.Value + " of " + progress.Maximum + "]");
+                text.Append(value);
                 if (hidden)
                     text.Append(" [hidden]");
                 text.AppendLine();
@@ -274,6 +288,8 @@ namespace PhoneHost
                 return new string('*', ((PasswordBox)element).Password.Length);
             if (element is ContentControl && ((ContentControl)element).Content is string)
                 return (string)((ContentControl)element).Content;
+            if (element is MenuItem && ((MenuItem)element).Header is string)
+                return (string)((MenuItem)element).Header;
             if (element is PivotItem && ((PivotItem)element).Header is string)
                 return (string)((PivotItem)element).Header;
             return null;

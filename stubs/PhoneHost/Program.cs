@@ -10,7 +10,7 @@ namespace PhoneHost
 {
     public static class Program
     {
-        private const string Help = "commands: show | tap NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | press NAME [X Y] | release NAME | wait SECONDS | answer left|right | photo PATH|cancel | back | agent | quit";
+        private const string Help = "commands: show | tap NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | press NAME [X Y] | hold NAME | release NAME | wait SECONDS | answer left|right | photo PATH|cancel | back | agent | quit";
 
         public static int Main(string[] args)
         {
@@ -75,6 +75,9 @@ namespace PhoneHost
                 case "press":
                     var at = words.Length > 2 ? words[2].Split(' ') : new[] { "0", "0" };
                     phone.Press(words[1], new Point(double.Parse(at[0], CultureInfo.InvariantCulture), double.Parse(at[1], CultureInfo.InvariantCulture)));
+                    break;
+                case "hold":
+                    phone.Hold(words[1]);
                     break;
                 case "release":
                     phone.Release(words[1]);
