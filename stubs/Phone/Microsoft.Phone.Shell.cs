@@ -176,6 +176,7 @@ namespace Microsoft.Phone.Shell
         {
             if (Closing != null)
                 Closing(this, new ClosingEventArgs());
+            System.IO.IsolatedStorage.IsolatedStorageSettings.SaveOnClose();
         }
     }
 }

@@ -25,6 +25,13 @@ namespace System.IO.IsolatedStorage
             get { return _applicationSettings ?? (_applicationSettings = Load()); }
         }
 
+        /// <summary>The phone writes the settings back when the app closes.</summary>
+        internal static void SaveOnClose()
+        {
+            if (_applicationSettings != null)
+                _applicationSettings.Save();
+        }
+
         public bool Contains(string key)
         {
             return ContainsKey(key);

@@ -59,6 +59,7 @@ namespace PhoneHost
             switch (words[0])
             {
                 case "show":
+                    phone.Settle();
                     break;
                 case "tap":
                     phone.Tap(words[1]);
