@@ -56,7 +56,7 @@ namespace Tests
                     phone.WaitFor("fresh clip");
 
                     phone.Do("tap VideoPanel#26");
-                    phone.WaitFor("/Media/market.mp4 Playing");
+                    phone.WaitFor("market.mp4 Playing");
                     phone.Do("tap btnMute");
                     Assert.Contains("btnMute (Button) \"unmute\"", phone.Screen);
                     Assert.Contains("market.mp4 Playing muted", phone.Screen);

@@ -256,6 +256,7 @@ namespace Microsoft.Phone.Shell
         {
             if (Closing != null)
                 Closing(this, new ClosingEventArgs());
+            System.IO.IsolatedStorage.IsolatedStorageSettings.SaveOnClose();
         }
     }
 }

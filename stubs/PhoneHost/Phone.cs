@@ -61,8 +61,10 @@ namespace PhoneHost
         /// <summary>Runs the UI thread's work until none comes for a while (network replies included).</summary>
         public void Settle()
         {
+            // A timer's tick ahead of the work just queued does not end the wait.
             var dispatcher = Deployment.Current.Dispatcher;
-            while (dispatcher.RunOne(TimeSpan.FromMilliseconds(500)) && DateTime.UtcNow - dispatcher.LastWork < TimeSpan.FromMilliseconds(500))
+            var start = DateTime.UtcNow;
+            while (dispatcher.RunOne(TimeSpan.FromMilliseconds(500)) && DateTime.UtcNow - (dispatcher.LastWork > start ? dispatcher.LastWork : start) < TimeSpan.FromMilliseconds(500))
             {
             }
         }
@@ -105,6 +107,39 @@ namespace PhoneHost
         {
             Find(name).RaiseTap();
             Settle();
+        }
+
+        /// <summary>Touch and hold: the context menu of the element (or of the first one holding it that has one) opens.</summary>
+        public void Hold(string name)
+        {
+            DependencyObject element = Find(name);
+            while (element != null && ContextMenuService.GetContextMenu(element) == null)
+                element = System.Windows.Media.VisualTreeHelper.GetParent(element);
+            if (element == null)
+                throw new ArgumentException(name + " has no menu.");
+            ContextMenuService.GetContextMenu(element).IsOpen = true;
+            Settle();
+        }
+
+        /// <summary>Puts a finger down on the element (at a point of it) and leaves it there: the UI thread runs on only briefly.</summary>
+        public void Press(string name, Point position)
+        {
+            Find(name).RaisePress(position);
+            Wait(TimeSpan.FromMilliseconds(100));
+        }
+
+        public void Release(string name)
+        {
+            Find(name).RaiseRelease();
+            Settle();
+        }
+
+        /// <summary>Time passes as on the phone: the UI thread runs for that long.</summary>
+        public void Wait(TimeSpan time)
+        {
+            var end = DateTime.UtcNow + time;
+            while (DateTime.UtcNow < end)
+                Deployment.Current.Dispatcher.RunOne(TimeSpan.FromMilliseconds(10));
         }
 
         /// <summary>Focuses a text or password box, replaces its text, and moves the focus on (as tapping elsewhere does).</summary>
@@ -292,7 +327,7 @@ namespace PhoneHost
         /// <summary>The elements on screen: the page, then what it holds, skipping what is collapsed.</summary>
         private IEnumerable<UIElement> Shown()
         {
-            var roots = new List<UIElement>();
+            var roots = new List<UIElement>(ContextMenu.Opened);
             if (Page != null)
                 roots.Add(Page);
             var stack = new Stack<UIElement>(roots);
@@ -337,11 +372,14 @@ namespace PhoneHost
                 var fe = element as FrameworkElement;
                 var content = TextOf(element);
                 var hidden = element.Visibility == Visibility.Collapsed;
-                if (fe == null || String.IsNullOrEmpty(fe.Name) && (String.IsNullOrEmpty(content) || hidden))
+                var progress = element as ProgressBar;
+                var value = progress != null && progress.Value > 0 ? " [" + progress.Value + " of " + progress.Maximum + "]" : null;
+                if (fe == null || String.IsNullOrEmpty(fe.Name) && (String.IsNullOrEmpty(content) && value == null || hidden))
                     continue;
                 text.Append("  ").Append(String.IsNullOrEmpty(fe.Name) ? "-" : fe.Name).Append(" (").Append(element.GetType().Name).Append(")");
                 if (content != null)
                     text.Append(" \"").Append(content.Replace("\n", "\\n")).Append("\"");
+                text.Append(value);
                 if (hidden)
                     text.Append(" [hidden]");
                 text.AppendLine();
@@ -372,10 +410,10 @@ namespace PhoneHost
                 return (string)((ContentControl)element).Content;
             if (element is MenuItem)
                 return ((MenuItem)element).Header as string;
-            if (element is MediaElement)
+            if (element is MediaElement && ((MediaElement)element).Source != null)
             {
                 var media = (MediaElement)element;
-                return media.Source + " " + media.CurrentState + (media.IsMuted ? " muted" : "");
+                return Path.GetFileName(media.Source.LocalPath.Replace('\\', '/')) + " " + media.CurrentState + (media.IsMuted ? " muted" : "");
             }
             if (element is PivotItem && ((PivotItem)element).Header is string)
                 return (string)((PivotItem)element).Header;

@@ -236,6 +236,7 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST|DELETE) /users/(?<id>\d+)/followers$", Follow),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/channels/(\d+)/(popular|latest)$", ChannelTimeline),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/tags/([^/]+)$", TagTimeline),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /posts$", CreatePost),
             };
             foreach (var route in routes)
             {
@@ -495,6 +496,8 @@ namespace Server
             reply = null;
             if (call.Method == "PUT")
             {
+                if (_store.Data.RefuseUploads > 0)
+                    return RefuseUpload(call);
                 var path = "/files/" + Guid.NewGuid().ToString("N") + Path.GetExtension(call.Path);
                 _store.Media[path] = Tuple.Create(call.ContentType, call.Body);
                 call.Context.Response.Headers["X-Upload-Key"] = call.Self + "/" + call.Host + path;

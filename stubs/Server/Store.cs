@@ -42,6 +42,8 @@ namespace Server
         public string Description { get; set; } = "";
         public string ThumbnailUrl { get; set; }
         public string VideoUrl { get; set; }
+        public int ChannelId { get; set; }
+        public string SharedTo { get; set; } = "";
         public DateTime Created { get; set; } = DateTime.UtcNow;
         public int? Channel { get; set; }
         public List<string> Likes { get; set; } = new List<string>();
@@ -74,6 +76,9 @@ namespace Server
         public List<MicroblogAccount> Microblog { get; set; } = new List<MicroblogAccount>();
         public List<Post> Posts { get; set; } = new List<Post>();
         public List<Channel> Channels { get; set; } = new List<Channel>();
+
+        /// <summary>How many uploads the media host refuses before it keeps them again.</summary>
+        public int RefuseUploads { get; set; }
     }
 
     /// <summary>The server's state: the data, the sessions and tokens it gave out, the uploads it keeps.</summary>
