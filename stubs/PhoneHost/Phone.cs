@@ -289,7 +289,7 @@ namespace PhoneHost
             if (element is ContentControl && ((ContentControl)element).Content is string)
                 return (string)((ContentControl)element).Content;
             if (element is MediaElement && ((MediaElement)element).Source != null)
-                return Path.GetFileName(((MediaElement)element).Source.LocalPath.Replace('\\', '/')) + " " + ((MediaElement)element).CurrentState;
+                return Path.GetFileName(((MediaElement)element).Source.OriginalString.Replace('\\', '/')) + " " + ((MediaElement)element).CurrentState;
             if (element is MenuItem && ((MenuItem)element).Header is string)
                 return (string)((MenuItem)element).Header;
             if (element is PivotItem && ((PivotItem)element).Header is string)
