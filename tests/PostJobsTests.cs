@@ -51,15 +51,15 @@ namespace Tests
                     Assert.Contains("\"Waves\"", phone.WaitFor("\"clip 24\""));
                     Assert.Contains("GET api.vineapp.com/timelines/graph?page=2 -> 200", server.Log);
 
-                    AddPost(server, "bob", "fresh clip");
-                    phone.Do("pull ListOfPosts");
-                    phone.WaitFor("fresh clip");
-
-                    phone.Do("tap VideoPanel#26");
+                    phone.Do("tap VideoPanel#25");
                     phone.WaitFor("market.mp4 Playing");
                     phone.Do("tap btnMute");
                     Assert.Contains("btnMute (Button) \"unmute\"", phone.Screen);
                     Assert.Contains("market.mp4 Playing muted", phone.Screen);
+
+                    AddPost(server, "bob", "fresh clip");
+                    phone.Do("pull ListOfPosts");
+                    phone.WaitFor("fresh clip");
                 }
                 using (var phone = new PhoneSession(store, server.Url()))
                     Assert.Contains("btnMute (Button) \"unmute\"", phone.WaitFor("btnMute"));

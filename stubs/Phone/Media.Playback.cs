@@ -116,6 +116,9 @@ namespace System.Windows.Controls
             else
                 return null;
             path = path.Replace('\\', '/');
+            // A file of the store given by its full path is relative to .NET when it starts with "/".
+            if (!File.Exists(path) && !source.IsAbsoluteUri && File.Exists(source.OriginalString.Replace('\\', '/')))
+                return null;
             return File.Exists(path) ? null : path;
         }
 

@@ -327,7 +327,7 @@ namespace PhoneHost
         /// <summary>The elements on screen: the page, then what it holds, skipping what is collapsed.</summary>
         private IEnumerable<UIElement> Shown()
         {
-            var roots = new List<UIElement>(ContextMenu.Opened);
+            var roots = new List<UIElement>();
             if (Page != null)
                 roots.Add(Page);
             var stack = new Stack<UIElement>(roots);
@@ -413,7 +413,7 @@ namespace PhoneHost
             if (element is MediaElement && ((MediaElement)element).Source != null)
             {
                 var media = (MediaElement)element;
-                return Path.GetFileName(media.Source.LocalPath.Replace('\\', '/')) + " " + media.CurrentState + (media.IsMuted ? " muted" : "");
+                return Path.GetFileName(media.Source.OriginalString.Replace('\\', '/')) + " " + media.CurrentState + (media.IsMuted ? " muted" : "");
             }
             if (element is PivotItem && ((PivotItem)element).Header is string)
                 return (string)((PivotItem)element).Header;
