@@ -237,7 +237,20 @@ namespace System.Windows.Media.Imaging
         {
             if (bitmap.Data == null)
             {
-                JpegEncoder.Encode(bitmap.Pixels, bitmap.PixelWidth, bitmap.PixelHeight, quality, targetStream);
+                var rows = new BitMiracle.LibJpeg.SampleRow[bitmap.PixelHeight];
+                for (var y = 0; y < rows.Length; y++)
+                {
+                    var row = new byte[bitmap.PixelWidth * 3];
+                    for (var x = 0; x < bitmap.PixelWidth; x++)
+                    {
+                        var argb = bitmap.Pixels[y * bitmap.PixelWidth + x];
+                        row[x * 3] = (byte)(argb >> 16);
+                        row[x * 3 + 1] = (byte)(argb >> 8);
+                        row[x * 3 + 2] = (byte)argb;
+                    }
+                    rows[y] = new BitMiracle.LibJpeg.SampleRow(row, bitmap.PixelWidth, 8, 3);
+                }
+                new BitMiracle.LibJpeg.JpegImage(rows, BitMiracle.LibJpeg.Colorspace.RGB).WriteJpeg(targetStream, new BitMiracle.LibJpeg.CompressionParameters { Quality = quality });
                 return;
             }
             targetStream.Write(bitmap.Data, 0, bitmap.Data.Length);
