@@ -81,13 +81,25 @@ namespace Microsoft.Phone.Controls
 
     /// <summary>
     /// A browser without a renderer: it fetches each page (through the phone's network) and follows
-    /// redirects with a Navigating event for each.
+    /// redirects with a Navigating event for each; a relative address is a file of the isolated store.
     /// </summary>
     public class WebBrowser : Control
     {
         private static readonly HttpClient Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false });
 
-        public Uri Source { get; set; }
+        private Uri _source;
+        private string _page;
+
+        /// <summary>The address shown; setting it navigates there, as the control does.</summary>
+        public Uri Source
+        {
+            get { return _source; }
+            set
+            {
+                if (value != null)
+                    Navigate(value);
+            }
+        }
 
         public event EventHandler<NavigatingEventArgs> Navigating;
         public event LoadCompletedEventHandler LoadCompleted;
@@ -100,6 +112,21 @@ namespace Microsoft.Phone.Controls
                 Navigating(this, args);
             if (args.Cancel)
                 return;
+            _source = uri;
+            if (!uri.IsAbsoluteUri)
+            {
+                // A relative address names a file of the app's isolated store.
+                using (var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    var path = uri.OriginalString.TrimStart('/');
+                    _page = null;
+                    if (store.FileExists(path))
+                        using (var reader = new System.IO.StreamReader(store.OpenFile(path, System.IO.FileMode.Open)))
+                            _page = reader.ReadToEnd();
+                }
+                Dispatcher.BeginInvoke(() => Loaded(uri, _page == null ? new WebException("404") : null));
+                return;
+            }
             Task.Run(async () =>
             {
                 try
@@ -107,6 +134,7 @@ namespace Microsoft.Phone.Controls
                     using (var response = await Client.GetAsync(PhoneNetwork.Map(uri)))
                     {
                         var location = response.Headers.Location;
+                        var page = await response.Content.ReadAsStringAsync();
                         Dispatcher.BeginInvoke(() =>
                         {
                             if ((int)response.StatusCode / 100 == 3 && location != null)
@@ -114,14 +142,8 @@ namespace Microsoft.Phone.Controls
                                 Navigate(location.IsAbsoluteUri ? location : new Uri(uri, location));
                                 return;
                             }
-                            if (!response.IsSuccessStatusCode)
-                            {
-                                Failed(new WebException(((int)response.StatusCode).ToString()));
-                                return;
-                            }
-                            Source = uri;
-                            if (LoadCompleted != null)
-                                LoadCompleted(this, new NavigationEventArgs(uri));
+                            _page = page;
+                            Loaded(uri, response.IsSuccessStatusCode ? null : new WebException(((int)response.StatusCode).ToString()));
                         });
                     }
                 }
@@ -130,6 +152,20 @@ namespace Microsoft.Phone.Controls
                     Dispatcher.BeginInvoke(() => Failed(ex));
                 }
             });
+        }
+
+        private void Loaded(Uri uri, Exception failure)
+        {
+            if (failure != null)
+                Failed(failure);
+            else if (LoadCompleted != null)
+                LoadCompleted(this, new NavigationEventArgs(uri));
+        }
+
+        /// <summary>The page shown, as its HTML text.</summary>
+        public string SaveToString()
+        {
+            return _page;
         }
 
         private void Failed(Exception ex)

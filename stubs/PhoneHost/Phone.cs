@@ -6,7 +6,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -187,6 +189,24 @@ namespace PhoneHost
             Settle();
         }
 
+        /// <summary>
+        /// Fills the form of the page the shown browser holds with NAME=VALUE&amp;... (its hidden
+        /// fields kept) and sends it, as typing into it and pressing its button does.
+        /// </summary>
+        public void Submit(string fields)
+        {
+            var browser = Shown().OfType<WebBrowser>().LastOrDefault(b => b.Visibility == Visibility.Visible && b.SaveToString() != null);
+            var page = browser == null ? "" : browser.SaveToString();
+            var form = Regex.Match(page, "<form [^>]*action=\"([^\"]+)\"");
+            if (!form.Success)
+                throw new InvalidOperationException("No browser shows a form.");
+            var hidden = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" value=\"([^\"]*)\"")
+                .Select(m => m.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(m.Groups[2].Value)));
+            var typed = fields.Split('&').Select(f => f.Split(new[] { '=' }, 2)).Select(f => f[0] + "=" + Uri.EscapeDataString(f.Length > 1 ? f[1] : ""));
+            browser.Navigate(new Uri(WebUtility.HtmlDecode(form.Groups[1].Value) + "?" + String.Join("&", hidden.Concat(typed))));
+            Settle();
+        }
+
         /// <summary>Answers the newest photo chooser with a picture file, or cancels it.</summary>
         public void ChoosePhoto(string path)
         {
@@ -356,7 +376,8 @@ namespace PhoneHost
             foreach (var box in CustomMessageBox.Open)
                 text.AppendLine("  message box: " + (box.Title ?? box.Caption) + ": " + box.Message + " [" + box.LeftButtonContent + "] [" + box.RightButtonContent + "]");
             foreach (var task in ShownTasks.All)
-                text.AppendLine("  task: " + task.GetType().Name);
+                text.AppendLine("  task: " + task.GetType().Name + (task is Uri ? " " + task : String.Concat(task.GetType().GetProperties()
+                    .Where(p => p.PropertyType == typeof(string)).Select(p => " " + p.Name + ": " + ((string)p.GetValue(task) ?? "").Replace("\n", "\\n")))));
             return text.ToString().TrimEnd();
         }
 
@@ -376,6 +397,12 @@ namespace PhoneHost
             {
                 var media = (MediaElement)element;
                 return media.Source + " " + media.CurrentState + (media.IsMuted ? " muted" : "");
+            }
+            if (element is WebBrowser)
+            {
+                var browser = (WebBrowser)element;
+                var fields = Regex.Matches(browser.SaveToString() ?? "", "<input type=\"(?:text|password)\" name=\"([^\"]+)\"").Select(m => m.Groups[1].Value).ToList();
+                return browser.Source + (fields.Count > 0 ? " form: " + String.Join(" ", fields) : "");
             }
             if (element is PivotItem && ((PivotItem)element).Header is string)
                 return (string)((PivotItem)element).Header;

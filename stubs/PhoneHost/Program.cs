@@ -9,7 +9,7 @@ namespace PhoneHost
 {
     public static class Program
     {
-        private const string Help = "commands: show | tap NAME[#N] | pull NAME | scroll NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | back | tiles | agent | quit";
+        private const string Help = "commands: show | tap NAME[#N] | pull NAME | scroll NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | submit NAME=VALUE&... | back | tiles | agent | quit";
 
         public static int Main(string[] args)
         {
@@ -55,7 +55,7 @@ namespace PhoneHost
         /// <summary>One command; false when the app was left.</summary>
         private static bool Run(Phone phone, string[] words)
         {
-            if (phone.OnStart && new[] { "tap", "type", "enter", "appbar", "answer", "photo" }.Contains(words[0]))
+            if (phone.OnStart && new[] { "tap", "type", "enter", "appbar", "answer", "photo", "submit" }.Contains(words[0]))
                 throw new InvalidOperationException("The start screen is shown; back returns to the app.");
             switch (words[0])
             {
@@ -82,6 +82,9 @@ namespace PhoneHost
                     break;
                 case "photo":
                     phone.ChoosePhoto(words[1] == "cancel" ? null : String.Join(" ", words.Skip(1)));
+                    break;
+                case "submit":
+                    phone.Submit(String.Join(" ", words.Skip(1)));
                     break;
                 case "back":
                     return phone.Back();

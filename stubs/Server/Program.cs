@@ -201,6 +201,10 @@ namespace Server
                 return Microblog(call, out reply);
             if (call.Host.StartsWith("media."))
                 return Media(call, out reply);
+            if (call.Host.EndsWith("facebook.com"))
+                return Facebook(call, out reply);
+            if (call.Host.StartsWith("www."))
+                return Site(call, out reply);
             if (!call.Host.StartsWith("api."))
             {
                 reply = null;
@@ -236,6 +240,9 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST|DELETE) /users/(?<id>\d+)/followers$", Follow),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/channels/(\d+)/(popular|latest)$", ChannelTimeline),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/tags/([^/]+)$", TagTimeline),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/users/(?<id>\d+|me)/likes$", UserLikes),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST|DELETE) /users/(?<me>\d+)/blocked/(?<id>\d+)$", Block),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /users/(?<id>\d+)/complaints$", ReportUser),
             };
             foreach (var route in routes)
             {

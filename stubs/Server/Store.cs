@@ -74,6 +74,7 @@ namespace Server
         public List<MicroblogAccount> Microblog { get; set; } = new List<MicroblogAccount>();
         public List<Post> Posts { get; set; } = new List<Post>();
         public List<Channel> Channels { get; set; } = new List<Channel>();
+        public List<SocialAccount> SocialNetwork { get; set; } = new List<SocialAccount>();
     }
 
     /// <summary>The server's state: the data, the sessions and tokens it gave out, the uploads it keeps.</summary>

@@ -39,6 +39,7 @@ namespace syterex
         private bool _homeLoaded = false;
         private bool _activityLoaded = false;
         private bool _exploreLoaded = false;
+        private readonly ProfileUserControl _ucProfile = new ProfileUserControl();
 
         private VineMainPageViewModel ViewModel
         {
@@ -57,6 +58,10 @@ namespace syterex
             ActivityNetworkFailure.RefreshAction = async () => await ActivityList.PopulateActivityUserControl(VineAuthData.UserId, ViewModel, true);
             ExploreNetworkFailure.RefreshAction = async () => await LoadChannels();
             ProfileNetworkFailure.RefreshAction = async () => await LoadProfile();
+            _ucProfile.NetworkError += (s, e) => ProfileNetworkFailure.Visibility = Visibility.Visible;
+            ProfilePostsAndLikes.NetworkError += (s, e) => ProfileNetworkFailure.Visibility = Visibility.Visible;
+            _ucProfile.RefreshPosts += (s, e) => ShowProfileTab(PostsAndLikesUserControl.Tab.Posts);
+            _ucProfile.RefreshLikes += (s, e) => ShowProfileTab(PostsAndLikesUserControl.Tab.Likes);
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -84,6 +89,7 @@ namespace syterex
             base.OnNavigatingFrom(e);
 
             ListOfHome.StopPlayingVideo = true;
+            ProfilePostsAndLikes.ActivatePage(false);
         }
 
         protected override void OnBackKeyPress(CancelEventArgs e)
@@ -110,12 +116,13 @@ namespace syterex
             var index = (sender as Pivot).SelectedIndex;
 
             ListOfHome.StopPlayingVideo = index != 0;
+            ProfilePostsAndLikes.ActivatePage(index == 3);
             LoadPivotItem(index);
         }
 
         /// <summary>
         /// Home, activity and explore load the first time they are shown (activity again when new
-        /// items exist); the profile is read each time, from the cache when it has one.
+        /// items exist); the profile is read each time.
         /// </summary>
         private async void LoadPivotItem(int index)
         {
@@ -248,26 +255,26 @@ namespace syterex
 
         #region Profile
 
+        /// <summary>
+        /// The own profile: its header over the posts (or likes) list, read again each time it is
+        /// shown.
+        /// </summary>
         private async Task LoadProfile()
         {
-            VineBaseServerResponse<VineProfileData> response = await VineNetworkController.GetMyProfile(false);
+            ProfileNetworkFailure.Visibility = Visibility.Collapsed;
+            await _ucProfile.LoadProfileData(VineAuthData.UserId);
+            if (_ucProfile.UserProfile == null)
+                return;
+            ProfilePostsAndLikes.ListOfVines.ListOfPosts.ListHeaderContent = _ucProfile;
+            ProfilePostsAndLikes.UserId = VineAuthData.UserId;
+            ProfilePostsAndLikes.ListOfVines.ParentLayoutRoot = LayoutRoot;
+            await ProfilePostsAndLikes.PopulatePostsAndLikes();
+        }
 
-            if (response != null && response.Success == true && response.Data != null)
-            {
-                var profile = response.Data;
-                ViewModel.Username = profile.Username;
-                if (!string.IsNullOrEmpty(profile.AvatarUrl))
-                    ViewModel.AvatarUrl = profile.AvatarUrl;
-                ViewModel.Description = profile.Description ?? "";
-                ViewModel.Location = profile.Location ?? "";
-                ViewModel.Followers = profile.FollowerCountDisplay;
-                ViewModel.Following = profile.FollowingCountDisplay;
-                ProfileNetworkFailure.Visibility = Visibility.Collapsed;
-            }
-            else
-            {
-                ProfileNetworkFailure.Visibility = Visibility.Visible;
-            }
+        private async void ShowProfileTab(PostsAndLikesUserControl.Tab tab)
+        {
+            ProfilePostsAndLikes.CurrentTab = tab;
+            await ProfilePostsAndLikes.PopulatePostsAndLikes();
         }
 
         #endregion

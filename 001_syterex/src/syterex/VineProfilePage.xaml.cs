@@ -53,6 +53,7 @@ namespace syterex
             BindingOperations.SetBinding(ProgressIndicator, ProgressBar.IsIndeterminateProperty, uiVisibilityBinding);
             AddAppBarMenuItems();
             Loaded += VineProfilePage_Loaded;
+            ucPostsAndLikes.NetworkError += ucProfile_NetworkError;
         }
 
         #region Apps Bar Related Code
