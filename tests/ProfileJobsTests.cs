@@ -142,6 +142,7 @@ namespace Tests
                 phone.WaitFor("SettingsWebView (WebBrowser) \"https://www.videoapp.example/terms\"");
                 phone.Do("back");
                 Assert.Contains("\"/Assets/Attributions.html\"", phone.Do("tap AttributionLink"));
+                phone.WaitFor("ProgressIndicator (ProgressBar) [hidden]");
                 Assert.Contains("GET www.videoapp.example/terms -> 200", server.Log);
             }
         }

@@ -377,6 +377,14 @@ namespace syterex
 
         void Tap_Attribution(object sender, GestureEventArgs e)
         {
+            // The browser reads a relative address from the isolated store, so the packaged page
+            // is put there first.
+            using (var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                store.CreateDirectory("Assets");
+                using (var file = store.CreateFile(VineConstants.ATTRIBUTION_URL.TrimStart('/')))
+                    Application.GetResourceStream(new Uri(VineConstants.ATTRIBUTION_URL.TrimStart('/'), UriKind.Relative)).Stream.CopyTo(file);
+            }
             this.NavigationService.Navigate(new Uri(VineConstants.URL_SETTINGS_WEB_VIEW_PAGE + "?" + VineConstants.KEY_URL_TYPE + "=" + VineConstants.ATTRIBUTION_URL, UriKind.Relative));
         }
 
