@@ -1,5 +1,5 @@
-// Stand-in of the services the app talks to (not the real ones): the API server, the media host and
-// the microblog's sign-in, on one loopback address. A request for https://HOST/path arrives as
+// Stand-in of the services the app talks to (not the real ones): the API server, the media host,
+// the service's web pages and the microblog's and the social network's sign-in, on one loopback address. A request for https://HOST/path arrives as
 // /HOST/path (the phone's SERVICES_SERVER setting); answers are computed from what the server holds.
 using System;
 using System.Collections.Generic;
