@@ -1,5 +1,5 @@
-// Stand-in of the services the app talks to (not the real ones): the API server, the media host and
-// the microblog's sign-in, on one loopback address. A request for https://HOST/path arrives as
+// Stand-in of the services the app talks to (not the real ones): the API server, the media host,
+// the service's web pages and the microblog's and the social network's sign-in, on one loopback address. A request for https://HOST/path arrives as
 // /HOST/path (the phone's SERVICES_SERVER setting); answers are computed from what the server holds.
 using System;
 using System.Collections.Generic;
@@ -201,6 +201,10 @@ namespace Server
                 return Microblog(call, out reply);
             if (call.Host.StartsWith("media."))
                 return Media(call, out reply);
+            if (call.Host.EndsWith("facebook.com"))
+                return Facebook(call, out reply);
+            if (call.Host.StartsWith("www."))
+                return Site(call, out reply);
             if (!call.Host.StartsWith("api."))
             {
                 reply = null;
@@ -237,6 +241,9 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/channels/(\d+)/(popular|latest)$", ChannelTimeline),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/tags/([^/]+)$", TagTimeline),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /posts$", CreatePost),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/users/(?<id>\d+|me)/likes$", UserLikes),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST|DELETE) /users/(?<me>\d+)/blocked/(?<id>\d+)$", Block),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /users/(?<id>\d+)/complaints$", ReportUser),
             };
             foreach (var route in routes)
             {

@@ -79,6 +79,7 @@ namespace Server
 
         /// <summary>How many uploads the media host refuses before it keeps them again.</summary>
         public int RefuseUploads { get; set; }
+        public List<SocialAccount> SocialNetwork { get; set; } = new List<SocialAccount>();
     }
 
     /// <summary>The server's state: the data, the sessions and tokens it gave out, the uploads it keeps.</summary>
