@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Server
@@ -78,9 +79,8 @@ namespace Server
             await using (var server = await StartAsync(url, Store.Load(data)))
             {
                 Console.WriteLine("serving " + url + " (hosts as the first path segment); Ctrl+C stops");
-                var done = new TaskCompletionSource();
-                Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.TrySetResult(); };
-                await done.Task;
+                // The host stops on Ctrl+C or SIGTERM.
+                await server._app.WaitForShutdownAsync();
             }
         }
     }
