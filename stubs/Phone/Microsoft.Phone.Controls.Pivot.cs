@@ -91,21 +91,26 @@ namespace Microsoft.Phone.Controls
     public class PivotItem : ContentControl
     {
         private object _header;
+        private UIElement _headerElement;
 
-        /// <summary>The header; an element becomes a child of the item, and a tap on it selects the item.</summary>
+        /// <summary>
+        /// The header; an element becomes a child of the item (another value shows as its text, as
+        /// the default header template does), and a tap on it selects the item.
+        /// </summary>
         public object Header
         {
             get { return _header; }
             set
             {
-                var old = _header as UIElement;
+                var old = _headerElement;
                 if (old != null)
                 {
                     old.Tap -= Header_Tap;
                     Release(old);
                 }
                 _header = value;
-                var element = value as UIElement;
+                var element = value as UIElement ?? (value == null ? null : new TextBlock { Text = value.ToString() });
+                _headerElement = element;
                 if (element != null)
                 {
                     Adopt(element);
@@ -125,7 +130,7 @@ namespace Microsoft.Phone.Controls
         {
             get
             {
-                var header = _header as UIElement;
+                var header = _headerElement;
                 return header == null ? base.VisualChildren : new[] { header }.Concat(base.VisualChildren);
             }
         }

@@ -57,15 +57,23 @@ namespace Telerik.Windows.Controls
         /// <summary>What is shown above the items; an element becomes a child of the list.</summary>
         public object ListHeaderContent
         {
-            get { return _header.Content; }
+            get { return _header.Content == NoHeaderContent ? null : _header.Content; }
             set { _header.Content = value; }
         }
 
+        /// <summary>The header's template shows even when the list is given no header content.</summary>
         public DataTemplate ListHeaderTemplate
         {
             get { return _header.ContentTemplate; }
-            set { _header.ContentTemplate = value; }
+            set
+            {
+                if (ListHeaderContent == null)
+                    _header.Content = value == null ? null : NoHeaderContent;
+                _header.ContentTemplate = value;
+            }
         }
+
+        private static readonly object NoHeaderContent = new object();
 
         public event EventHandler RefreshRequested;
         public event EventHandler DataRequested;

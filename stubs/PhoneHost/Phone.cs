@@ -160,6 +160,8 @@ namespace PhoneHost
         /// <summary>The Back key; false when it left the app.</summary>
         public bool Back()
         {
+            if (CloseTask())
+                return true;
             if (OnStart)
             {
                 OnStart = false;
@@ -306,8 +308,8 @@ namespace PhoneHost
                 var pivot = item == null ? null : item.Parent as Pivot;
                 if (pivot != null && pivot.SelectedItem != item)
                 {
-                    if (item.Header is UIElement)
-                        stack.Push((UIElement)item.Header);
+                    if (item.Header != null)
+                        stack.Push((UIElement)System.Windows.Media.VisualTreeHelper.GetChild(item, 0));
                     continue;
                 }
                 var children = Enumerable.Range(0, System.Windows.Media.VisualTreeHelper.GetChildrenCount(element))
@@ -356,8 +358,43 @@ namespace PhoneHost
             foreach (var box in CustomMessageBox.Open)
                 text.AppendLine("  message box: " + (box.Title ?? box.Caption) + ": " + box.Message + " [" + box.LeftButtonContent + "] [" + box.RightButtonContent + "]");
             foreach (var task in ShownTasks.All)
-                text.AppendLine("  task: " + task.GetType().Name);
+                text.AppendLine("  task: " + TaskText(task));
             return text.ToString().TrimEnd();
+        }
+
+        /// <summary>A task with the fields the app filled: the SMS composer, or the mail composer a mailto: link opens.</summary>
+        private static string TaskText(object task)
+        {
+            var sms = task as SmsComposeTask;
+            var uri = task as Uri;
+            if (sms != null)
+                return "SmsComposeTask body \"" + sms.Body.Replace("\r", "").Replace("\n", "\\n") + "\"";
+            if (uri == null || uri.Scheme != "mailto")
+                return task.GetType().Name + (uri == null ? "" : " " + uri);
+            var fields = uri.Query.TrimStart('?').Split('&').Select(f => f.Split(new[] { '=' }, 2)).Where(f => f.Length == 2)
+                .Select(f => f[0] + " \"" + Uri.UnescapeDataString(f[1]).Replace("\r", "").Replace("\n", "\\n") + "\"");
+            return "EmailComposeTask to \"" + Uri.UnescapeDataString(uri.AbsolutePath) + "\" " + String.Join(" ", fields);
+        }
+
+        /// <summary>Back from a compose task the app opened: the user leaves it unsent and is back in the app.</summary>
+        public bool CloseTask()
+        {
+            var task = ShownTasks.All.LastOrDefault(t => t is SmsComposeTask || t is Uri);
+            if (task == null)
+                return false;
+            ShownTasks.All.Remove(task);
+            return true;
+        }
+
+        /// <summary>Puts a contact in the phone's address book.</summary>
+        public void AddContact(string name, string number)
+        {
+            lock (Microsoft.Phone.UserData.Contacts.OnDevice)
+                Microsoft.Phone.UserData.Contacts.OnDevice.Add(new Microsoft.Phone.UserData.Contact
+                {
+                    DisplayName = name,
+                    PhoneNumbers = new[] { new Microsoft.Phone.UserData.ContactPhoneNumber { PhoneNumber = number } }
+                });
         }
 
         private static string TextOf(UIElement element)

@@ -9,7 +9,7 @@ namespace PhoneHost
 {
     public static class Program
     {
-        private const string Help = "commands: show | tap NAME[#N] | pull NAME | scroll NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | back | tiles | agent | quit";
+        private const string Help = "commands: show | tap NAME[#N] | pull NAME | scroll NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | answer left|right | photo PATH|cancel | contact NUMBER NAME | back | tiles | agent | quit";
 
         public static int Main(string[] args)
         {
@@ -82,6 +82,9 @@ namespace PhoneHost
                     break;
                 case "photo":
                     phone.ChoosePhoto(words[1] == "cancel" ? null : String.Join(" ", words.Skip(1)));
+                    break;
+                case "contact":
+                    phone.AddContact(words.Length > 2 ? words[2] : words[1], words[1]);
                     break;
                 case "back":
                     return phone.Back();

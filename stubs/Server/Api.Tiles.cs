@@ -7,13 +7,16 @@ namespace Server
 {
     internal sealed partial class Api
     {
-        /// <summary>The posts put in the channel (popular and latest alike, newest first).</summary>
+        /// <summary>The posts put in the channel: popular ones by their likes, reposts and comments, latest ones newest first.</summary>
         private Tuple<int, object> ChannelTimeline(Call call)
         {
             var channel = int.Parse(call.Route.Groups[1].Value);
             if (!_store.Data.Channels.Any(c => c.Id == channel))
                 return Failed(404, 112, "No such channel.");
-            return Timeline(call, _store.Data.Posts.Where(p => p.Channel == channel));
+            var posts = _store.Data.Posts.Where(p => p.Channel == channel);
+            if (call.Route.Groups[2].Value == "popular")
+                return Paged(call, ByPopularity(posts), 20, p => Record(p, call.User));
+            return Timeline(call, posts);
         }
 
         /// <summary>The posts whose description names the tag (#tag, in any case).</summary>

@@ -197,6 +197,8 @@ namespace Server
 
         private int Route(Call call, out object reply)
         {
+            if (call.Host == "api.twitter.com" && call.Path == "/1.1/friends/ids.json")
+                return MicroblogFriends(call, out reply);
             if (call.Host == "api.twitter.com")
                 return Microblog(call, out reply);
             if (call.Host.StartsWith("media."))
@@ -223,7 +225,7 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /users/(me|\d+)$", UpdateUser),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/graph$", Graph),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/users/(\d+)$", UserTimeline),
-                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /users/(\d+)/notifications(/followRequests)?$", Notifications),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /users/(?<id>\d+)/notifications(?<requests>/followRequests)?$", Notifications),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /channels/featured$", Channels),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /posts/(?<id>\d+)$", SinglePost),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^DELETE /posts/(?<id>\d+)$", DeletePost),
@@ -236,6 +238,11 @@ namespace Server
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(POST|DELETE) /users/(?<id>\d+)/followers$", Follow),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/channels/(\d+)/(popular|latest)$", ChannelTimeline),
                 Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/tags/([^/]+)$", TagTimeline),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^(PUT|DELETE) /users/(?<id>\d+)/followers/requests/(?<other>\d+)$", FollowRequest),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /timelines/(?<kind>popular|trending)$", Feed),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /users/search/(?<query>[^/]+)$", SearchUsers),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^GET /tags/search/(?<query>[^/]+)$", SearchTags),
+                Tuple.Create<string, Func<Call, Tuple<int, object>>>(@"^POST /users/me/following/suggested/contacts/email/list$", MatchContacts),
             };
             foreach (var route in routes)
             {
@@ -466,21 +473,6 @@ namespace Server
                 comments = new { count = post.Comments.Count, records = post.Comments.OrderByDescending(c => c.Created).Take(5).Select(Comment) },
                 reposts = new { count = post.Reposts.Count, records = post.Reposts.Select(r => new { username = r.Username }) }
             };
-        }
-
-        /// <summary>Activity: who follows the user (follow requests are not kept, so that list is empty).</summary>
-        private Tuple<int, object> Notifications(Call call)
-        {
-            var user = _store.FindUser(long.Parse(call.Route.Groups[1].Value));
-            var records = call.Route.Groups[2].Success || user == null ? new List<object>()
-                : _store.Data.Users.Where(u => u.Following.Contains(user.Username)).Select(u => (object)new
-                {
-                    notificationTypeId = 1,
-                    userId = u.Id,
-                    avatarUrl = u.AvatarUrl ?? Store.DefaultAvatar,
-                    created = DateTime.UtcNow
-                }).ToList();
-            return Ok(new { count = records.Count, size = records.Count, records = records });
         }
 
         private Tuple<int, object> Channels(Call call)

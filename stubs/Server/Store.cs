@@ -33,6 +33,8 @@ namespace Server
         public string ScreenName { get; set; }
         public string Name { get; set; }
         public string Password { get; set; }
+        /// <summary>The ids of the microblog accounts this one follows.</summary>
+        public List<string> Friends { get; set; } = new List<string>();
     }
 
     public sealed class Post

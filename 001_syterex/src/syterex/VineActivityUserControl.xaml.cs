@@ -28,6 +28,7 @@ namespace syterex
         public event EventHandler ActivityLoaded;
         public event EventHandler NetworkError;
         private bool _isLoadingActivity = false;
+        private int _activityPages = 1;
 
         public VineActivityUserControl()
         {
@@ -93,6 +94,7 @@ namespace syterex
                 {
                     // INFO: Specifically targeting just ListOfActivity.DataContext.
                     ListOfActivity.DataContext = data;
+                    _activityPages = 1;
                 }
                 if (ActivityLoaded != null)
                     ActivityLoaded(this, null);
@@ -209,9 +211,24 @@ namespace syterex
                 ListOfActivity.StopPullToRefreshLoading(true);
             }
         }
-        private void ListOfActivity_DataRequested(object sender, EventArgs e)
+        /// <summary>
+        /// Load more: the next page of activity joins the end of the list, until all the server
+        /// counts are shown.
+        /// </summary>
+        private async void ListOfActivity_DataRequested(object sender, EventArgs e)
         {
-            this.Dispatcher.BeginInvoke(new Action<RadDataBoundListBox>(t => Task.Delay(3000)), ListOfActivity);
+            var data = ListOfActivity.DataContext as VineActivityData;
+            if (_isLoadingActivity || data == null || data.NetworkFailed || _activityPages * data.Size.GetValueOrDefault() >= data.Count.GetValueOrDefault())
+                return;
+            _isLoadingActivity = true;
+            var response = await VineNetworkController.GetActivity(_userId, true, _activityPages + 1);
+            if (response != null && response.Success == true && response.Data.ActivityRecords != null)
+            {
+                _activityPages++;
+                foreach (var record in response.Data.ActivityRecords)
+                    data.CombinedRecords.Add(record);
+            }
+            _isLoadingActivity = false;
         }
 
         private void ListOfActivity_ItemStateChanged(object sender, ItemStateChangedEventArgs e)

@@ -238,6 +238,13 @@ namespace syterex
                 + "&icon=" + VineExplorePage.UrlEncode(channel.ExploreIconUrl), UriKind.Relative));
         }
 
+        /// <summary>The popular and trending feeds open in the tag timeline page, titled by their name.</summary>
+        private void Tap_Feed(object sender, GestureEventArgs e)
+        {
+            var feed = (sender as TextBlock).Text;
+            NavigationService.Navigate(new Uri(VineConstants.URL_TAGS_TIMELINE_PAGE + "?type=" + feed + "&title=" + feed, UriKind.Relative));
+        }
+
         private static string ToRgb(string color)
         {
             var c = ColorUtilities.ConvertStringToColor(color);

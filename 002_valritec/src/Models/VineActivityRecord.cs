@@ -51,6 +51,23 @@ namespace valritec.Models
             set;
         }
 
+        [JsonProperty("body")]
+        public string Body
+        {
+            get;
+            set;
+        }
+
+        public bool IsFollowRequest
+        {
+            get { return NotificationTypeId == VineConstants.NotificationTypes.FOLLOW_REQUEST; }
+        }
+
+        public bool HasPost
+        {
+            get { return PostId > 0; }
+        }
+
         public string UserProfileUrl
         {
             get { return VineConstants.URL_PROFILE_PAGE + "?" + VineConstants.KEY_USER_ID + "=" + UserId; }

@@ -90,7 +90,7 @@ namespace valritec.Utilities
         /// <param name="userId">The user id</param>
         /// <param name="forceRefresh">Whether to force a refresh</param>
         /// <returns>The activity</returns>
-        public static async Task<VineBaseServerResponse<VineActivityData>> GetActivity(string userId, bool forceRefresh = false)
+        public static async Task<VineBaseServerResponse<VineActivityData>> GetActivity(string userId, bool forceRefresh = false, int pageNumber = 1)
         {
             // Empty or whitespace ids are rejected as well as null, since they would build a
             // malformed notifications URL.
@@ -107,7 +107,7 @@ namespace valritec.Utilities
                 ActivityTimelineUpdated = false;
             }
 
-            var activityUrl = BASE_URL + USERS_URL + "/" + userId + NOTIFICATIONS_URL;
+            var activityUrl = BASE_URL + USERS_URL + "/" + userId + NOTIFICATIONS_URL + (pageNumber > 1 ? "?" + PARAM_PAGE + "=" + pageNumber : "");
             var results = await IssueGetRequest<VineActivityData>(new Uri(activityUrl), true, forceRefresh);
             return results;
         }

@@ -30,7 +30,7 @@ namespace jallevo.Utilities
         /// </summary>
         public async Task<bool> IsTwitterConnected()
         {
-            var response = await VineNetworkController.GetMyProfile(false);
+            var response = await VineNetworkController.GetMyProfile(true);
             return (response != null && response.Success == true && response.Data != null) ? response.Data.TwitterConnected : false;
         }
 

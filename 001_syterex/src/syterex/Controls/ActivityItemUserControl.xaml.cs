@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using syterex.Utilities;
 using valritec.Models;
+using valritec.Utilities;
 using jallevo;
 using jallevo.Resources;
 
@@ -63,6 +64,26 @@ namespace syterex.Controls
                 parentPage.NavigationService.Navigate(new Uri(val.UserProfileUrl, UriKind.Relative));
                 e.Handled = true;
             }
+        }
+
+        /// <summary>
+        /// Approves or declines the follow request of the row, then the activity list is read
+        /// again without it.
+        /// </summary>
+        private async void Tap_Approve(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            e.Handled = true;
+            VineActivityRecord val = (sender as FrameworkElement).DataContext as VineActivityRecord;
+            await VineNetworkController.ApproveFollowRequest(val.UserId.ToString());
+            await (PageUtilities.GetDependencyObjectFromVisualTree(this, typeof(VineActivityUserControl)) as VineActivityUserControl).LoadActivity();
+        }
+
+        private async void Tap_Decline(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            e.Handled = true;
+            VineActivityRecord val = (sender as FrameworkElement).DataContext as VineActivityRecord;
+            await VineNetworkController.DeclineFollowRequest(val.UserId.ToString());
+            await (PageUtilities.GetDependencyObjectFromVisualTree(this, typeof(VineActivityUserControl)) as VineActivityUserControl).LoadActivity();
         }
     }
 }
