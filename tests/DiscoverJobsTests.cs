@@ -1,0 +1,192 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Server;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Activity, explore and channels, tags, search and find people, through the pages.</summary>
+    public class DiscoverJobsTests
+    {
+        private static void AddPosts(StandInServer server, string user, string text, int count, int? channel = null)
+        {
+            for (var i = 1; i <= count; i++)
+                server.Store.Data.Posts.Add(new Post { Id = server.Store.NextId(), Username = user, Description = text + " " + i, Channel = channel, Created = DateTime.UtcNow.AddMinutes(-i) });
+        }
+
+        /// <summary>Looks again until the screen shows that line (not hidden).</summary>
+        private static void Until(PhoneSession phone, string line)
+        {
+            var end = DateTime.UtcNow.AddSeconds(30);
+            while (!phone.Screen.Split('\n').Any(l => l.Trim() == line))
+            {
+                Assert.True(DateTime.UtcNow < end, phone.Screen);
+                phone.Do("show");
+            }
+        }
+
+        [Fact]
+        public async Task ActivityShowsWhatOthersDidOpensItAnswersRequestsAndLoadsMore()
+        {
+            await using (var server = await Services.StartAsync())
+            {
+                for (var i = 1; i <= 20; i++)
+                    server.Store.Data.Users.Add(new User { Id = server.Store.NextId(), Username = "fan" + i, Following = { "eve" } });
+                using (var phone = AccountJobsTests.SignedIn(server, null, "eve"))
+                {
+                    Until(phone, "NewActivityMarker (TextBlock) \"new\"");
+                    phone.Do("tap ActivityHeader");
+                    Assert.Contains("FollowRequestsHeader (TextBlock) \"follow requests\"", phone.WaitFor("dan wants to follow you"));
+                    Assert.Contains("\"new\" [hidden]", phone.Screen);
+                    Assert.Equal(21, phone.Screen.Split('\n').Count(l => l.Contains("ActivityText")));
+                    Assert.DoesNotContain("fay mentioned you", phone.Screen);
+                    phone.Do("scroll ListOfActivity");
+                    phone.WaitFor("fay mentioned you: Sunset walk with @eve #sunset");
+                    Assert.Contains("GET api.vineapp.com/users/2001/notifications?page=2 -> 200", server.Log);
+
+                    phone.Do("tap ApproveButton");
+                    Until(phone, "ActivityText (TextBlock) \"dan followed you\"");
+                    Assert.DoesNotContain("wants to follow you", phone.Screen);
+                    phone.Do("tap PostButton");
+                    Assert.Contains("Evening light #sunset", phone.WaitFor("page VineViewPostPage"));
+                    phone.Do("back");
+                    phone.Do("tap AvatarImg");
+                    phone.WaitFor("page VineProfilePage");
+                    phone.Do("back");
+
+                    server.Store.Data.Posts.First(p => p.Id == 2101).Likes.Add("ann");
+                    phone.Do("tap HomeHeader");
+                    phone.Do("tap btnSearch");
+                    phone.Do("back");
+                    Until(phone, "NewActivityMarker (TextBlock) \"new\"");
+                    phone.Do("tap ActivityHeader");
+                    Assert.Contains("\"new\" [hidden]", phone.WaitFor("ann liked your post"));
+                }
+                Assert.Contains("follow request approved: dan -> eve", server.Log);
+            }
+        }
+
+        [Fact]
+        public async Task AChannelOfExploreShowsItsPopularAndRecentPostsPagesAndMutes()
+        {
+            await using (var server = await Services.StartAsync())
+            {
+                AddPosts(server, "dan", "tune", 21, 2);
+                using (var phone = AccountJobsTests.SignedIn(server))
+                {
+                    phone.Do("tap ExploreHeader");
+                    phone.WaitFor("\"Music\"");
+                    phone.Do("tap Music");
+                    var popular = phone.WaitFor("\"tune 1\"");
+                    Assert.True(popular.IndexOf("Evening light") < popular.IndexOf("tune 1"));
+                    phone.Do("tap RecentTitle");
+                    Assert.DoesNotContain("Evening light", phone.WaitFor("ListOfRecent"));
+                    phone.Do("scroll ListOfPosts");
+                    Assert.Contains("\"tune 21\"", phone.WaitFor("Evening light"));
+                    Assert.Contains("(unmute)", phone.Do("appbar mute"));
+                }
+                Assert.Contains("GET api.vineapp.com/timelines/channels/2/latest?page=2 -> 200", server.Log);
+            }
+        }
+
+        [Fact]
+        public async Task ATagResultAndTheExploreFeedsOpenTheTagTimeline()
+        {
+            await using (var server = await Services.StartAsync())
+            using (var phone = AccountJobsTests.SignedIn(server))
+            {
+                phone.Do("tap btnSearch");
+                phone.Do("type SearchText #sun");
+                phone.Do("enter SearchText");
+                phone.Do("tap tags");
+                phone.Do("tap #sunset");
+                var tag = phone.WaitFor("Evening light");
+                Assert.Contains("tagName (TextBlock) \"#sunset\"", tag);
+                Assert.Contains("Sunset walk with @eve #sunset", tag);
+                Assert.DoesNotContain("Waves", tag);
+                phone.Do("back");
+                phone.Do("back");
+                phone.Do("tap ExploreHeader");
+                phone.Do("tap popular");
+                Assert.Contains("tagName (TextBlock) \"popular\"", phone.WaitFor("\"Waves\""));
+                phone.Do("back");
+                phone.Do("tap trending");
+                Assert.Contains("tagName (TextBlock) \"trending\"", phone.WaitFor("\"Waves\""));
+                Assert.Contains("GET api.vineapp.com/timelines/trending?page=1 -> 200", server.Log);
+            }
+        }
+
+        [Fact]
+        public async Task SearchFindsUsersAndOpensTheProfileAndAnEmptyQueryAsksNothing()
+        {
+            await using (var server = await Services.StartAsync())
+            using (var phone = AccountJobsTests.SignedIn(server))
+            {
+                phone.Do("tap btnSearch");
+                phone.Do("type SearchText FA");
+                phone.Do("enter SearchText");
+                phone.WaitFor("\"fay\"");
+                phone.Do("tap fay");
+                Assert.Contains("user_id=2002", phone.WaitFor("page VineProfilePage"));
+                phone.Do("back");
+                var asked = server.Log.Count(l => l.StartsWith("GET api.vineapp.com/users/search/"));
+                phone.Do("type SearchText");
+                Assert.Contains("ListOfUsers (LongListSelector) [hidden]", phone.Do("enter SearchText"));
+                Assert.Equal(asked, server.Log.Count(l => l.StartsWith("GET api.vineapp.com/users/search/")));
+            }
+        }
+
+        [Fact]
+        public async Task FindPeopleMatchesContactsAndMicroblogFriendsFollowsAndInvites()
+        {
+            await using (var server = await Services.StartAsync())
+            using (var phone = AccountJobsTests.SignedIn(server))
+            {
+                phone.Do("tap btnFindPeople");
+                phone.Do("contact +1-555-0108 Fay Field");
+                phone.Do("contact 555 0199 Nobody");
+                phone.Do("tap ConnectToContactsButton");
+                phone.WaitFor("\"fay\"");
+                phone.Do("tap FollowButton");
+                phone.WaitFor("FollowingButton (TextBlock) \"following\"\n");
+
+                phone.Do("tap headerTwitter");
+                phone.Do("tap ConnectToTwitterButton");
+                phone.Do("type Email carol");
+                phone.Do("type Password carol-pass");
+                phone.Do("appbar 0");
+                Assert.Contains("\"eve\"", phone.WaitFor("\"bob\""));
+
+                phone.Do("tap headerSearch");
+                Assert.Contains("task: SmsComposeTask body \"Follow me here:\\nvine://user/1001", phone.Do("tap invite by text message"));
+                phone.Do("back");
+                Assert.Contains("task: EmailComposeTask to \"\" subject \"Follow me\" body \"Follow me here:", phone.Do("tap invite by email"));
+                Assert.DoesNotContain("SmsComposeTask", phone.Screen);
+                Assert.Contains("followed: ann follows fay", server.Log);
+                Assert.Contains("microblog friends of @carol on the service: bob, eve", server.Log);
+            }
+        }
+
+        [Fact]
+        public async Task NoMatchesAreSaidAndAFailedActivityOffersARetry()
+        {
+            var server = await Services.StartAsync();
+            using (var phone = AccountJobsTests.SignedIn(server))
+            {
+                phone.Do("tap btnFindPeople");
+                phone.Do("contact 555 0199 Nobody");
+                Assert.Contains("No contacts found.", phone.Do("tap ConnectToContactsButton"));
+                phone.Do("ok");
+                phone.Do("back");
+                phone.Do("tap btnSearch");
+                phone.Do("type SearchText zz");
+                Assert.Contains("No people found.", phone.Do("enter SearchText"));
+                phone.Do("back");
+                await server.DisposeAsync();
+                phone.Do("tap ActivityHeader");
+                Until(phone, "ActivityNetworkFailure (LoadFailureIndicatorControl)");
+            }
+        }
+    }
+}
