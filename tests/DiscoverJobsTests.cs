@@ -91,20 +91,23 @@ namespace Tests
         }
 
         [Fact]
-        public async Task ATagResultAndTheExploreFeedsOpenTheTagTimeline()
+        public async Task ACaptionTagATagResultAndTheExploreFeedsOpenTheTagTimeline()
         {
             await using (var server = await Services.StartAsync())
-            using (var phone = AccountJobsTests.SignedIn(server))
+            using (var phone = AccountJobsTests.SignedIn(server, null, "fay"))
             {
+                phone.WaitFor("\"#sunset\"");
+                phone.Do("tap #sunset#2");
+                var tag = phone.WaitFor("Sunset walk");
+                Assert.Contains("tagName (TextBlock) \"#sunset\"", tag);
+                Assert.DoesNotContain("Waves", tag);
+                phone.Do("back");
                 phone.Do("tap btnSearch");
                 phone.Do("type SearchText #sun");
                 phone.Do("enter SearchText");
                 phone.Do("tap tags");
                 phone.Do("tap #sunset");
-                var tag = phone.WaitFor("Evening light");
-                Assert.Contains("tagName (TextBlock) \"#sunset\"", tag);
-                Assert.Contains("Sunset walk with @eve #sunset", tag);
-                Assert.DoesNotContain("Waves", tag);
+                Assert.Contains("Evening light", phone.WaitFor("tagName (TextBlock) \"#sunset\""));
                 phone.Do("back");
                 phone.Do("back");
                 phone.Do("tap ExploreHeader");
@@ -113,6 +116,7 @@ namespace Tests
                 phone.Do("back");
                 phone.Do("tap trending");
                 Assert.Contains("tagName (TextBlock) \"trending\"", phone.WaitFor("\"Waves\""));
+                Assert.Contains("GET api.vineapp.com/timelines/tags/sunset?page=1 -> 200", server.Log);
                 Assert.Contains("GET api.vineapp.com/timelines/trending?page=1 -> 200", server.Log);
             }
         }

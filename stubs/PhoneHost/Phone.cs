@@ -403,6 +403,8 @@ namespace PhoneHost
                 return ((TextBlock)element).Text;
             if (element is TextBox)
                 return ((TextBox)element).Text;
+            if (element is RichTextBox)
+                return ((RichTextBox)element).Xaml.Length == 0 ? "" : RichTextBox.Text(XElement.Parse(((RichTextBox)element).Xaml));
             if (element is PasswordBox)
                 return new string('*', ((PasswordBox)element).Password.Length);
             if (element is ContentControl && ((ContentControl)element).Content is string)

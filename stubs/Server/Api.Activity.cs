@@ -106,6 +106,12 @@ namespace Server
             return Ok(null);
         }
 
+        /// <summary>The #tags of a text, where they stand in it.</summary>
+        private static object[] Entities(string text)
+        {
+            return Regex.Matches(text, @"#(\w+)").Select(m => (object)new { type = "tag", title = m.Groups[1].Value, range = new[] { m.Index, m.Index + m.Length } }).ToArray();
+        }
+
         /// <summary>Most liked, reposted and commented first, then newest.</summary>
         private static IEnumerable<Post> ByPopularity(IEnumerable<Post> posts)
         {

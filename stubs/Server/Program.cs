@@ -466,7 +466,7 @@ namespace Server
                 verified = 0,
                 explicitContent = 0,
                 promoted = 0,
-                entities = new object[0],
+                entities = Entities(post.Description),
                 likes = new { count = post.Likes.Count, records = post.Likes.Select(name => new { username = name, likeid = _store.FindUser(name).Id }) },
                 shareUrl = "https://videoclips.example/v/" + post.Id,
                 myRepostId = post.Reposts.Where(r => r.Username == viewer.Username).Select(r => r.Id).FirstOrDefault(),
