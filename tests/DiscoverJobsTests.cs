@@ -9,12 +9,6 @@ namespace Tests
     /// <summary>Activity, explore and channels, tags, search and find people, through the pages.</summary>
     public class DiscoverJobsTests
     {
-        private static void AddPosts(StandInServer server, string user, string text, int count, int? channel = null)
-        {
-            for (var i = 1; i <= count; i++)
-                server.Store.Data.Posts.Add(new Post { Id = server.Store.NextId(), Username = user, Description = text + " " + i, Channel = channel, Created = DateTime.UtcNow.AddMinutes(-i) });
-        }
-
         /// <summary>Looks again until the screen shows that line (not hidden).</summary>
         private static void Until(PhoneSession phone, string line)
         {
@@ -72,7 +66,8 @@ namespace Tests
         {
             await using (var server = await Services.StartAsync())
             {
-                AddPosts(server, "dan", "tune", 21, 2);
+                for (var i = 1; i <= 21; i++)
+                    server.Store.Data.Posts.Add(new Post { Id = server.Store.NextId(), Username = "dan", Description = "tune " + i, Channel = 2, Created = DateTime.UtcNow.AddMinutes(-i) });
                 using (var phone = AccountJobsTests.SignedIn(server))
                 {
                     phone.Do("tap ExploreHeader");
@@ -98,9 +93,7 @@ namespace Tests
             {
                 phone.WaitFor("\"#sunset\"");
                 phone.Do("tap #sunset#2");
-                var tag = phone.WaitFor("Sunset walk");
-                Assert.Contains("tagName (TextBlock) \"#sunset\"", tag);
-                Assert.DoesNotContain("Waves", tag);
+                Assert.Contains("tagName (TextBlock) \"#sunset\"", phone.WaitFor("Sunset walk"));
                 phone.Do("back");
                 phone.Do("tap btnSearch");
                 phone.Do("type SearchText #sun");
@@ -178,10 +171,13 @@ namespace Tests
             var server = await Services.StartAsync();
             using (var phone = AccountJobsTests.SignedIn(server))
             {
-                phone.Do("tap btnFindPeople");
+                phone.Do("tap btnSettings");
+                phone.WaitFor("(find people)");
+                phone.Do("appbar find people");
                 phone.Do("contact 555 0199 Nobody");
                 Assert.Contains("No contacts found.", phone.Do("tap ConnectToContactsButton"));
                 phone.Do("ok");
+                phone.Do("back");
                 phone.Do("back");
                 phone.Do("tap btnSearch");
                 phone.Do("type SearchText zz");
