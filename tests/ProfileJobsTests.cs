@@ -44,7 +44,7 @@ namespace Tests
                     profile.WaitFor("ButtonText (TextBlock) \"Follow\"");
                     Assert.Contains("User blocked.", Confirmed(profile, "block"));
                     Assert.Contains("User reported.", Confirmed(profile, "report"));
-                    Assert.Contains("Body: Check out bob's profile:\\nvine://user/1002", profile.Do("appbar share"));
+                    Assert.Contains("body \"Check out bob's profile:\\nvine://user/1002", profile.Do("appbar share"));
                     Assert.Contains("(unmute)", profile.Do("appbar mute"));
                     profile.Do("tap followers");
                     profile.WaitFor("page UserListPage");

@@ -10,7 +10,7 @@ namespace PhoneHost
 {
     public static class Program
     {
-        private const string Help = "commands: show | tap NAME[#N] | pull NAME | scroll NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | press NAME [X Y] | hold NAME | release NAME | wait SECONDS | answer left|right | photo PATH|cancel | submit NAME=VALUE&... | back | tiles | agent | quit";
+        private const string Help = "commands: show | tap NAME[#N] | pull NAME | scroll NAME | type NAME TEXT | enter NAME | appbar TEXT-OR-INDEX | press NAME [X Y] | hold NAME | release NAME | wait SECONDS | answer left|right | photo PATH|cancel | contact NUMBER NAME | submit NAME=VALUE&... | back | tiles | agent | quit";
 
         public static int Main(string[] args)
         {
@@ -100,6 +100,8 @@ namespace PhoneHost
                     break;
                 case "submit":
                     phone.Submit(String.Join(" ", words.Skip(1)));
+                case "contact":
+                    phone.AddContact(words.Length > 2 ? words[2] : words[1], words[1]);
                     break;
                 case "back":
                     return phone.Back();
