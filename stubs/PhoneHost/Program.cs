@@ -100,6 +100,7 @@ namespace PhoneHost
                     break;
                 case "submit":
                     phone.Submit(String.Join(" ", words.Skip(1)));
+                    break;
                 case "contact":
                     phone.AddContact(words.Length > 2 ? words[2] : words[1], words[1]);
                     break;
