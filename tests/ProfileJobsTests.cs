@@ -142,7 +142,8 @@ namespace Tests
                 phone.Do("back");
                 phone.Do("tap AboutHeader");
                 Assert.Contains("Version 1.0.0.0", phone.Screen);
-                Assert.Contains("task: Uri mailto:feedback@", phone.Do("tap FeedbackLink"));
+                Assert.Contains("task: EmailComposeTask to \"feedback@", phone.Do("tap FeedbackLink"));
+                phone.Do("back");
                 phone.Do("tap TermsLink");
                 phone.WaitFor("SettingsWebView (WebBrowser) \"https://www.videoapp.example/terms\"");
                 phone.Do("back");

@@ -431,7 +431,7 @@ namespace PhoneHost
                 return task.GetType().Name + (uri == null ? "" : " " + uri);
             var fields = uri.Query.TrimStart('?').Split('&').Select(f => f.Split(new[] { '=' }, 2)).Where(f => f.Length == 2)
                 .Select(f => f[0] + " \"" + Uri.UnescapeDataString(f[1]).Replace("\r", "").Replace("\n", "\\n") + "\"");
-            return "EmailComposeTask to \"" + Uri.UnescapeDataString(uri.AbsolutePath) + "\" " + String.Join(" ", fields);
+            return "EmailComposeTask to \"" + Uri.UnescapeDataString(uri.OriginalString.Substring(7).Split('?')[0]) + "\" " + String.Join(" ", fields);
         }
 
         /// <summary>Back from a compose task the app opened: the user leaves it unsent and is back in the app.</summary>
