@@ -136,9 +136,10 @@ namespace Tests
                 }
                 Assert.Contains(server.Log, l => l.StartsWith("upload refused"));
 
-                using (var phone = new PhoneSession(store, server.Url(), "/UploadStatusPage.xaml"))
+                using (var phone = new PhoneSession(store, server.Url()))
                 {
-                    Assert.Contains("JobStatus (TextBlock) \"Upload failed\"", phone.Screen);
+                    phone.WaitFor("UploadFailedBanner (TextBlock) \"upload failed\"\n");
+                    Assert.Contains("JobStatus (TextBlock) \"Upload failed\"", phone.Do("tap UploadFailedBanner"));
                     phone.Do("tap RetryButton");
                     for (var i = 0; i < 60 && !server.Log.Any(l => l.StartsWith("post created") && l.Contains("Second try")); i++)
                         phone.Do("wait 0.5");

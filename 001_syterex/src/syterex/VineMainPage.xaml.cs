@@ -54,6 +54,7 @@ namespace syterex
             HomeProgressIndicator.SetBinding(ProgressBar.VisibilityProperty, new Binding("IsBusy") { Source = ListOfHome, Converter = new BoolToVisibilityConverter() });
             HomeProgressIndicator.SetBinding(ProgressBar.IsIndeterminateProperty, new Binding("IsBusy") { Source = ListOfHome });
 
+            UploadFailedBanner.DataContext = syterex.Models.VideoDataManager.Instance;
             HomeNetworkFailure.RefreshAction = () => RefreshHome(ListOfHome, new VineListUserControl.RefreshDataEventArgs { ForceRefresh = true });
             ActivityNetworkFailure.RefreshAction = async () => await ActivityList.PopulateActivityUserControl(VineAuthData.UserId, ViewModel, true);
             ExploreNetworkFailure.RefreshAction = async () => await LoadChannels();
@@ -102,6 +103,11 @@ namespace syterex
             }
 
             base.OnBackKeyPress(e);
+        }
+
+        private void Tap_UploadFailedBanner(object sender, GestureEventArgs e)
+        {
+            NavigationService.Navigate(new Uri(VineConstants.URL_UPLOAD_STATUS_PAGE, UriKind.Relative));
         }
 
         private void MainAppBar_AppBarChanged(object sender, EventArgs e)
