@@ -18,16 +18,19 @@ namespace Tests
             return phone;
         }
 
+        /// <summary>The phone's store after signing in, to start the app again signed in.</summary>
+        internal static string SignedInStore(Server.StandInServer server)
+        {
+            using (var phone = SignedIn(server))
+                return phone.Store;
+        }
+
         [Fact]
         public async Task AStoredSessionStartsAtTheHomeFeed()
         {
             await using (var server = await Services.StartAsync())
             {
-                string store;
-                using (var phone = SignedIn(server))
-                    store = phone.Store;
-
-                using (var phone = new PhoneSession(store, server.Url()))
+                using (var phone = new PhoneSession(SignedInStore(server), server.Url()))
                 {
                     phone.WaitFor("Morning at the market");
                     Assert.StartsWith("page VineMainPage", phone.Screen);

@@ -114,7 +114,7 @@ namespace Tests
                 phone.WaitFor("Sunset walk");
                 Assert.StartsWith("page VineMainPage", phone.Screen);
                 var post = server.Store.Data.Posts.Single(p => p.Description == "Sunset walk");
-                Assert.Equal(1, post.ChannelId);
+                Assert.Equal(1, post.Channel);
                 Assert.Equal(clip, server.Store.Media[new System.Uri(post.VideoUrl).AbsolutePath.Replace("/media.videoclips.example", "")].Item2);
                 Assert.Empty(Files(phone, "out-*.jpg"));
             }

@@ -12,12 +12,7 @@ namespace Tests
         /// <summary>Looks again until the screen shows that line (not hidden).</summary>
         private static void Until(PhoneSession phone, string line)
         {
-            var end = DateTime.UtcNow.AddSeconds(30);
-            while (!phone.Screen.Split('\n').Any(l => l.Trim() == line))
-            {
-                Assert.True(DateTime.UtcNow < end, phone.Screen);
-                phone.Do("show");
-            }
+            phone.WaitFor(screen => screen.Split('\n').Any(l => l.Trim() == line), "show the line " + line);
         }
 
         [Fact]

@@ -45,11 +45,17 @@ namespace Tests
         /// <summary>Looks at the screen again until it shows the text (replies from the network may take a moment).</summary>
         public string WaitFor(string text)
         {
+            return WaitFor(screen => screen.Contains(text), "show \"" + text + "\"");
+        }
+
+        /// <summary>Looks at the screen again until the condition holds of it.</summary>
+        public string WaitFor(Func<string, bool> condition, string what)
+        {
             var end = DateTime.UtcNow.AddSeconds(30);
-            while (!Screen.Contains(text))
+            while (!condition(Screen))
             {
                 if (DateTime.UtcNow > end)
-                    throw new TimeoutException("The screen did not show \"" + text + "\":\n" + Screen);
+                    throw new TimeoutException("The screen did not " + what + ":\n" + Screen);
                 Do("show");
             }
             return Screen;

@@ -18,12 +18,7 @@ namespace Tests
         /// <summary>Looks again until the screen no longer shows the text.</summary>
         private static void Gone(PhoneSession phone, string text)
         {
-            var end = DateTime.UtcNow.AddSeconds(30);
-            while (Count(phone.Screen, text) > 0)
-            {
-                Assert.True(DateTime.UtcNow < end, "The screen still shows " + text + ":\n" + phone.Screen);
-                phone.Do("show");
-            }
+            phone.WaitFor(screen => Count(screen, text) == 0, "drop " + text);
         }
 
         private static Post AddPost(StandInServer server, string user, string text, int minutesAgo = 0)
@@ -212,10 +207,7 @@ namespace Tests
         {
             await using (var server = await Services.StartAsync())
             {
-                string store;
-                using (var phone = AccountJobsTests.SignedIn(server))
-                    store = phone.Store;
-                using (var phone = new PhoneSession(store, server.Url(), "/VineViewPostPage.xaml?post_id=1005"))
+                using (var phone = new PhoneSession(AccountJobsTests.SignedInStore(server), server.Url(), "/VineViewPostPage.xaml?post_id=1005"))
                 {
                     Assert.StartsWith("page VineViewPostPage", phone.WaitFor("\"Waves\""));
                     Assert.DoesNotContain("Morning at the market", phone.Screen);

@@ -18,12 +18,6 @@ namespace Tests
             return result;
         }
 
-        private static string SignedInStore(StandInServer server)
-        {
-            using (var phone = AccountJobsTests.SignedIn(server))
-                return phone.Store;
-        }
-
         [Fact]
         public async Task AProfilePagesItsPostsAndLikesAndItsMenuActs()
         {
@@ -32,7 +26,7 @@ namespace Tests
                 for (var i = 1; i <= 21; i++)
                     server.Store.Data.Posts.Add(new Post { Id = server.Store.NextId(), Username = "bob", Description = "clip " + i, Created = DateTime.UtcNow.AddMinutes(-i) });
                 server.Store.Data.Posts[1].Likes.Add("bob");
-                using (var profile = new PhoneSession(SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=1002"))
+                using (var profile = new PhoneSession(AccountJobsTests.SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=1002"))
                 {
                     profile.WaitFor("\"clip 20\"");
                     profile.Do("scroll ListOfPosts");
@@ -176,7 +170,7 @@ namespace Tests
         public async Task AnUnknownProfileShowsTheFailureIndicator()
         {
             await using (var server = await Services.StartAsync())
-            using (var profile = new PhoneSession(SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=9999"))
+            using (var profile = new PhoneSession(AccountJobsTests.SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=9999"))
             {
                 profile.WaitFor("NetworkFailureIndicator (LoadFailureIndicatorControl)" + Environment.NewLine);
                 Assert.Contains("ucPostsAndLikes (PostsAndLikesUserControl) [hidden]", profile.Screen);

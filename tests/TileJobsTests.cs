@@ -7,18 +7,6 @@ namespace Tests
     /// <summary>Pin to Start from the pages, and the background agent's live tiles, against the server stand-in.</summary>
     public class TileJobsTests
     {
-        private static string SignedInStore(Server.StandInServer server)
-        {
-            using (var phone = new PhoneSession(null, server.Url(), "/LoginPage.xaml"))
-            {
-                phone.Do("type Email ann@example.com");
-                phone.Do("type Password ann-secret-1");
-                phone.Do("appbar 0");
-                phone.WaitFor("page VineMainPage");
-                return phone.Store;
-            }
-        }
-
         private static void Pin(PhoneSession phone, string shown, string tile)
         {
             phone.WaitFor(shown);
@@ -32,7 +20,7 @@ namespace Tests
         {
             await using (var server = await Services.StartAsync())
             {
-                var store = SignedInStore(server);
+                var store = AccountJobsTests.SignedInStore(server);
                 var pages = new[]
                 {
                     Tuple.Create("/VineProfilePage.xaml?user_id=" + server.Store.FindUser("bob").Id, "followers", "Title: bob"),
@@ -69,7 +57,7 @@ namespace Tests
             await using (var server = await Services.StartAsync())
             {
                 var bob = server.Store.FindUser("bob").Id;
-                using (var phone = new PhoneSession(SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=" + bob))
+                using (var phone = new PhoneSession(AccountJobsTests.SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=" + bob))
                 {
                     Pin(phone, "followers", "background task: syterex_scheduler");
                     var screen = phone.Do("agent");
@@ -87,7 +75,7 @@ namespace Tests
         {
             await using (var server = await Services.StartAsync())
             {
-                var store = SignedInStore(server);
+                var store = AccountJobsTests.SignedInStore(server);
                 using (var phone = new PhoneSession(store, new Uri("http://127.0.0.1:9/"), "/CapturePage.xaml"))
                 {
                     var screen = phone.Do("agent");

@@ -341,8 +341,8 @@ namespace PhoneHost
                         using (var file = store.OpenFile(path, FileMode.Open, FileAccess.Read))
                             size = file.Length;
             }
-            else if (!uri.Contains("://") && File.Exists(Path.Combine(Application.AppFolder, uri.Replace('\\', '/').TrimStart('/'))))
-                size = new FileInfo(Path.Combine(Application.AppFolder, uri.Replace('\\', '/').TrimStart('/'))).Length;
+            else if (!uri.Contains("://") && File.Exists(path = Path.Combine(Application.AppFolder, uri.Replace('\\', '/').TrimStart('/'))))
+                size = new FileInfo(path).Length;
             return uri + (size < 0 ? " (no file)" : " (" + size + " bytes)");
         }
 

@@ -35,11 +35,11 @@ namespace PhoneHost
                     }
                     catch (ArgumentException ex)
                     {
-                        Console.WriteLine(Environment.GetEnvironmentVariable("HOST_DEBUG") != null ? ex.ToString() : ex.Message);
+                        Console.WriteLine(ex.Message);
                     }
                     catch (InvalidOperationException ex)
                     {
-                        Console.WriteLine(Environment.GetEnvironmentVariable("HOST_DEBUG") != null ? ex.ToString() : ex.Message);
+                        Console.WriteLine(ex.Message);
                     }
                     Console.WriteLine(phone.Describe());
                 }

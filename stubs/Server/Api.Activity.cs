@@ -106,6 +106,12 @@ namespace Server
             return Ok(null);
         }
 
+        /// <summary>The #tags of a text, without the #, in lower case.</summary>
+        private static IEnumerable<string> Tags(string text)
+        {
+            return Regex.Matches(text, @"#(\w+)").Select(m => m.Groups[1].Value.ToLowerInvariant());
+        }
+
         /// <summary>The #tags of a text, where they stand in it.</summary>
         private static object[] Entities(string text)
         {
@@ -142,8 +148,7 @@ namespace Server
         private Tuple<int, object> SearchTags(Call call)
         {
             var query = Uri.UnescapeDataString(call.Route.Groups["query"].Value);
-            var tags = _store.Data.Posts.SelectMany(p => Regex.Matches(p.Description, @"#(\w+)").Select(m => m.Groups[1].Value.ToLowerInvariant()))
-                .Distinct().OrderBy(t => t).ToList();
+            var tags = _store.Data.Posts.SelectMany(p => Tags(p.Description)).Distinct().OrderBy(t => t).ToList();
             return Paged(call, tags.Where(t => t.Contains(query.ToLowerInvariant())).ToList(), 20, t => new { tagId = tags.IndexOf(t) + 1, tag = t });
         }
 

@@ -22,8 +22,8 @@ namespace Server
         /// <summary>The posts whose description names the tag (#tag, in any case).</summary>
         private Tuple<int, object> TagTimeline(Call call)
         {
-            var tag = "#" + Uri.UnescapeDataString(call.Route.Groups[1].Value);
-            return Timeline(call, _store.Data.Posts.Where(p => p.Description.Split(' ').Any(w => String.Equals(w, tag, StringComparison.OrdinalIgnoreCase))));
+            var tag = Uri.UnescapeDataString(call.Route.Groups[1].Value).ToLowerInvariant();
+            return Timeline(call, _store.Data.Posts.Where(p => Tags(p.Description).Contains(tag)));
         }
     }
 }

@@ -12,6 +12,7 @@ namespace Server
             if (String.IsNullOrEmpty(call["videoUrl"]) || String.IsNullOrEmpty(call["thumbnailUrl"]))
                 return Failed(400, 112, "A post needs a video and a thumbnail.");
             int channel;
+            var shared = (call["shareToTwitter"] == "true" ? "microblog " : "") + (call["shareToFacebook"] == "true" ? "social network" : "");
             var post = new Post
             {
                 Id = _store.NextId(),
@@ -19,12 +20,11 @@ namespace Server
                 Description = call["description"] ?? "",
                 VideoUrl = call["videoUrl"],
                 ThumbnailUrl = call["thumbnailUrl"],
-                ChannelId = int.TryParse(call["channelId"], out channel) ? channel : 0,
-                SharedTo = (call["shareToTwitter"] == "true" ? "microblog " : "") + (call["shareToFacebook"] == "true" ? "social network" : "")
+                Channel = int.TryParse(call["channelId"], out channel) ? channel : (int?)null
             };
             _store.Data.Posts.Add(post);
-            _note("post created: " + post.Id + " by " + post.Username + " \"" + post.Description + "\" channel " + post.ChannelId
-                + " video " + post.VideoUrl + " thumbnail " + post.ThumbnailUrl + (post.SharedTo.Length > 0 ? " shared to " + post.SharedTo.Trim() : ""));
+            _note("post created: " + post.Id + " by " + post.Username + " \"" + post.Description + "\" channel " + post.Channel
+                + " video " + post.VideoUrl + " thumbnail " + post.ThumbnailUrl + (shared.Length > 0 ? " shared to " + shared.Trim() : ""));
             return Ok(new { postId = post.Id.ToString() });
         }
 

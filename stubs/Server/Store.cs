@@ -44,8 +44,6 @@ namespace Server
         public string Description { get; set; } = "";
         public string ThumbnailUrl { get; set; }
         public string VideoUrl { get; set; }
-        public int ChannelId { get; set; }
-        public string SharedTo { get; set; } = "";
         public DateTime Created { get; set; } = DateTime.UtcNow;
         public int? Channel { get; set; }
         public List<string> Likes { get; set; } = new List<string>();
