@@ -34,9 +34,9 @@ namespace Tests
         }
 
         /// <summary>Records a clip, encodes it and goes on to the share page; the clip's bytes as the encoder wrote them.</summary>
-        private static byte[] Shared(PhoneSession phone, string caption)
+        private static byte[] Shared(PhoneSession phone, string caption, double seconds = 2.5)
         {
-            Record(phone, 2.5);
+            Record(phone, seconds);
             phone.Do("tap DoneButton");
             phone.WaitFor(" Playing\"");
             var clip = File.ReadAllBytes(Files(phone, "out-*.mp4").Single(f => new FileInfo(f).Length > 0));
@@ -53,6 +53,11 @@ namespace Tests
             {
                 Assert.DoesNotContain("GridOverlay (Grid) [hidden]", phone.Do("tap GridButton"));
                 Assert.Contains("GridOverlay (Grid) [hidden]", phone.Do("tap GridButton"));
+                phone.Do("tap TargetButton");
+                Assert.DoesNotContain("FocusCircle (Border) [hidden]", phone.Do("press PreviewRect 240 240"));
+                phone.Do("release PreviewRect");
+                phone.Do("wait 1.2");
+                Assert.Contains("FocusCircle (Border) [hidden]", phone.Do("tap TargetButton"));
                 Assert.Contains("(turn off flash)", phone.Do("appbar turn on flash"));
                 Assert.Contains("(turn on flash (off))", phone.Do("tap CameraSwapButton"));
                 Record(phone, 1);
@@ -78,11 +83,14 @@ namespace Tests
             await using (var server = await Services.StartAsync())
             using (var phone = Capturing(server))
             {
-                Record(phone, 1.5);
+                Record(phone, 0.3);
+                Record(phone, 0.6);
                 phone.Do("appbar save draft");
                 phone.WaitFor("DraftsButtonCount (TextBlock) \"1\"");
                 var progress = phone.Screen.Split("CaptureProgress (ProgressBar) ")[1].Split('\n')[0];
                 Assert.Equal(4, Files(phone, "draft_*00.*").Length);
+                // The microphone's tone has no run of silent samples.
+                Assert.DoesNotContain(new string('0', 16), System.Convert.ToHexString(File.ReadAllBytes(Files(phone, "draft_audio00.pcm").Single())));
 
                 phone.Do("tap DraftsButton");
                 phone.WaitFor("Last updated");
@@ -104,7 +112,7 @@ namespace Tests
             await using (var server = await Services.StartAsync())
             using (var phone = Capturing(server))
             {
-                var clip = Shared(phone, "Sunset walk");
+                var clip = Shared(phone, "Sunset walk", 4);
                 phone.Do("tap AddChannelButton");
                 phone.WaitFor("Comedy");
                 phone.Do("tap Comedy");
@@ -116,6 +124,9 @@ namespace Tests
                 var post = server.Store.Data.Posts.Single(p => p.Description == "Sunset walk");
                 Assert.Equal(1, post.Channel);
                 Assert.Equal(clip, server.Store.Media[new System.Uri(post.VideoUrl).AbsolutePath.Replace("/media.videoclips.example", "")].Item2);
+                Assert.True(clip.Length > 30000000);
+                Assert.Contains("PUT media.videoclips.example/upload/videos/upload.mp4 -> 200", server.Log);
+                Assert.StartsWith("vine-" + System.DateTime.Now.ToString("ddMMyy_HH"), Path.GetFileName(Directory.GetFiles(Path.Combine(phone.Store, "PhoneStandIn", "Pictures", "Camera Roll")).Single()));
                 Assert.Empty(Files(phone, "out-*.jpg"));
             }
         }

@@ -26,7 +26,8 @@ namespace Tests
                 {
                     Until(phone, "NewActivityMarker (TextBlock) \"new\"");
                     phone.Do("tap ActivityHeader");
-                    Assert.Contains("FollowRequestsHeader (TextBlock) \"follow requests\"", phone.WaitFor("dan wants to follow you"));
+                    var screen = phone.WaitFor("dan wants to follow you");
+                    Assert.True(screen.IndexOf("dan wants to follow you") < screen.IndexOf("followed you"));
                     Assert.Contains("\"new\" [hidden]", phone.Screen);
                     Assert.Equal(21, phone.Screen.Split('\n').Count(l => l.Contains("ActivityText")));
                     Assert.DoesNotContain("fay mentioned you", phone.Screen);
@@ -34,16 +35,15 @@ namespace Tests
                     phone.WaitFor("fay mentioned you: Sunset walk with @eve #sunset");
                     Assert.Contains("GET api.vineapp.com/users/2001/notifications?page=2 -> 200", server.Log);
 
-                    phone.Do("tap ApproveButton");
-                    Until(phone, "ActivityText (TextBlock) \"dan followed you\"");
-                    Assert.DoesNotContain("wants to follow you", phone.Screen);
-                    phone.Do("tap PostButton");
+                    var rows = phone.Screen.Split('\n').Where(l => l.Contains("ActivityText")).ToList();
+                    phone.Do("tap PostButton#" + (rows.FindIndex(l => l.Contains("fay liked your post")) + 1));
                     Assert.Contains("Evening light #sunset", phone.WaitFor("page VineViewPostPage"));
                     phone.Do("back");
                     phone.Do("tap AvatarImg");
                     phone.WaitFor("page VineProfilePage");
                     phone.Do("back");
 
+                    // Newer activity is marked new while a follow request is still pending.
                     server.Store.Data.Posts.First(p => p.Id == 2101).Likes.Add("ann");
                     phone.Do("tap HomeHeader");
                     phone.Do("tap btnSearch");
@@ -51,6 +51,10 @@ namespace Tests
                     Until(phone, "NewActivityMarker (TextBlock) \"new\"");
                     phone.Do("tap ActivityHeader");
                     Assert.Contains("\"new\" [hidden]", phone.WaitFor("ann liked your post"));
+
+                    phone.Do("tap ApproveButton");
+                    Until(phone, "ActivityText (TextBlock) \"dan followed you\"");
+                    Assert.DoesNotContain("wants to follow you", phone.Screen);
                 }
                 Assert.Contains("follow request approved: dan -> eve", server.Log);
             }

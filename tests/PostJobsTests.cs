@@ -168,6 +168,7 @@ namespace Tests
                     market.Likes.Add("fan" + i);
                 }
                 server.Store.FindUser("fan1").Blocked.Add("ann");
+                server.Store.FindUser("fan1").Private = true;
                 string store;
                 using (var phone = AccountJobsTests.SignedIn(server))
                 {
@@ -186,6 +187,7 @@ namespace Tests
                     Assert.Contains("network error", phone.Screen);
                     phone.Do("ok");
                     Assert.Equal(14, Count(phone.Screen, "FollowButton (TextBlock) \"+\""));
+                    Assert.Contains("RequestedButton (TextBlock) \"requested\" [hidden]", phone.Screen.Split("\"fan1\"")[1].Split("\"fan2\"")[0]);
                     phone.Do("tap FollowButton#2");
                     Assert.Contains("FollowingButton (TextBlock) \"following\"", phone.WaitFor("\"following\""));
                     phone.Do("tap FollowingButton");

@@ -69,6 +69,8 @@ namespace Tests
                     profile.Do("tap actionButton");
                     profile.WaitFor("ButtonText (TextBlock) \"Requested\"");
                 }
+                using (var profile = new PhoneSession(store, server.Url(), "/VineProfilePage.xaml?user_id=2001"))
+                    profile.WaitFor("ButtonText (TextBlock) \"Requested\"");
                 Assert.Contains("follow requested: ann -> eve", server.Log);
             }
         }
@@ -86,6 +88,7 @@ namespace Tests
                     store = phone.Store;
                     phone.Do("tap btnSettings");
                     phone.WaitFor("\"Harbour\"");
+                    phone.Do("type Username ann_q");
                     phone.Do("type Description Boats and gulls");
                     phone.Do("type Phone 555-0101");
                     phone.Do("tap PrivateToggleSwitch");
@@ -95,7 +98,8 @@ namespace Tests
                     phone.Do("appbar save");
                     phone.WaitFor("page VineMainPage");
                 }
-                var ann = server.Store.FindUser("ann");
+                var ann = server.Store.FindUser("ann_q");
+                Assert.Contains(server.Store.Data.Posts, p => p.Description == "Waves" && p.Username == "ann_q");
                 Assert.True(ann.Private && ann.ExplicitContent && ann.Phone == "555-0101");
                 Assert.StartsWith(server.Address, ann.AvatarUrl);
                 using (var phone = new PhoneSession(store, server.Url()))

@@ -24,7 +24,7 @@ namespace Tests
                 var pages = new[]
                 {
                     Tuple.Create("/VineProfilePage.xaml?user_id=" + server.Store.FindUser("bob").Id, "followers", "Title: bob"),
-                    Tuple.Create("/VineExplorePage.xaml?channel=1&name=Comedy&navRGB=00A478&titleRGB=FFFFFF&icon=", "Boats in the #harbour", "Title: Comedy"),
+                    Tuple.Create("/VineExplorePage.xaml?channel=1&name=Comedy&navRGB=00A478&titleRGB=FFFFFF&icon=/files/comedy.png", "Boats in the #harbour", ".jpeg (1206 bytes)\n    Title: Comedy"),
                     Tuple.Create("/VineTagsTimeline.xaml?tag=harbour", "Boats in the #harbour", "TagImage.jpg (69 bytes)\n    Title: #harbour"),
                     Tuple.Create("/CapturePage.xaml", "(pin to start)", "Title: Capture\n    BackgroundImage: \\Assets\\Tiles\\Capture_Medium.png (69 bytes)")
                 };
@@ -56,16 +56,17 @@ namespace Tests
         {
             await using (var server = await Services.StartAsync())
             {
-                var bob = server.Store.FindUser("bob").Id;
-                using (var phone = new PhoneSession(AccountJobsTests.SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=" + bob))
+                // The data names no thumbnail for fay's post: the server gives it the media folder's placeholder.
+                var fay = server.Store.FindUser("fay").Id;
+                using (var phone = new PhoneSession(AccountJobsTests.SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=" + fay))
                 {
                     Pin(phone, "followers", "background task: syterex_scheduler");
                     var screen = phone.Do("agent");
 
                     Assert.Contains("agent syterex_scheduler completed", screen);
                     Assert.Contains("BackTitle: Vine - bob\n    BackContent: Morning at the market", screen);
-                    Assert.Matches(@"CycleImages: isostore:/Shared/ShellContent/Vine/" + bob + @"/[0-9A-F]{40}\.jpeg \(69 bytes\)\n    Title: bob", screen);
-                    Assert.Contains("GET media.videoclips.example/files/market.png -> 200", server.Log);
+                    Assert.Matches(@"CycleImages: isostore:/Shared/ShellContent/Vine/" + fay + @"/[0-9A-F]{40}\.jpeg \(69 bytes\)\n    Title: fay", screen);
+                    Assert.Contains("GET media.videoclips.example/files/placeholder.png -> 200", server.Log);
                 }
             }
         }

@@ -1,5 +1,7 @@
 // Stand-in of the Windows Phone platform (not a phone): storyboards and animations as plain data; no frames are run.
 using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Markup;
 
 namespace System.Windows.Media.Animation
@@ -12,7 +14,7 @@ namespace System.Windows.Media.Animation
     {
     }
 
-    /// <summary>An animation runs no frames here: Begin completes it at once, on the UI thread.</summary>
+    /// <summary>An animation runs no frames here: Begin completes it on the UI thread once its last key frame's time has passed.</summary>
     [ContentProperty("Children")]
     public class Storyboard : Timeline
     {
@@ -27,11 +29,12 @@ namespace System.Windows.Media.Animation
 
         public void Begin()
         {
-            Dispatcher.BeginInvoke(() =>
+            var duration = Children.OfType<DoubleAnimationUsingKeyFrames>().SelectMany(a => a.KeyFrames).Select(f => f.KeyTime).DefaultIfEmpty().Max();
+            Task.Delay(duration).ContinueWith(_ => Dispatcher.BeginInvoke(() =>
             {
                 if (Completed != null)
                     Completed(this, EventArgs.Empty);
-            });
+            }));
         }
     }
 
@@ -46,6 +49,7 @@ namespace System.Windows.Media.Animation
     public abstract class DoubleKeyFrame : DependencyObject
     {
         public double Value { get; set; }
+        public TimeSpan KeyTime { get; set; }
     }
 
     public class EasingDoubleKeyFrame : DoubleKeyFrame

@@ -8,7 +8,7 @@ namespace System.Windows
     public enum Visibility { Visible, Collapsed }
     public enum TextTrimming { None, WordEllipsis }
     public enum FlowDirection { LeftToRight }
-    public enum VerticalAlignment { Top, Center, Bottom }
+    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
 
     public struct Thickness
     {
@@ -220,6 +220,8 @@ namespace System.Windows
             DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty HeightProperty =
             DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
+        public static readonly DependencyProperty VerticalAlignmentProperty =
+            DependencyProperty.Register("VerticalAlignment", typeof(VerticalAlignment), typeof(FrameworkElement), new PropertyMetadata(VerticalAlignment.Stretch));
 
         private readonly Collections.Generic.Dictionary<DependencyProperty, Data.BindingExpression> _bindings = new Collections.Generic.Dictionary<DependencyProperty, Data.BindingExpression>();
         private ResourceDictionary _resources;
@@ -277,6 +279,12 @@ namespace System.Windows
         {
             get { return (Thickness)GetValue(MarginProperty); }
             set { SetValue(MarginProperty, value); }
+        }
+
+        public VerticalAlignment VerticalAlignment
+        {
+            get { return (VerticalAlignment)GetValue(VerticalAlignmentProperty); }
+            set { SetValue(VerticalAlignmentProperty, value); }
         }
 
         public double Width

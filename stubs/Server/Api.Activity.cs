@@ -179,8 +179,8 @@ namespace Server
         /// </summary>
         private int MicroblogFriends(Call call, out object reply)
         {
-            string username;
-            var user = _store.Sessions.TryGetValue((string)call.Context.Request.Headers["vine-session-id"] ?? "", out username) ? _store.FindUser(username) : null;
+            long userId;
+            var user = _store.Sessions.TryGetValue((string)call.Context.Request.Headers["vine-session-id"] ?? "", out userId) ? _store.FindUser(userId) : null;
             var account = user == null ? null : _store.Data.Microblog.FirstOrDefault(a => a.Id == user.MicroblogId);
             if (account == null)
             {

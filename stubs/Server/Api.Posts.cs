@@ -142,8 +142,9 @@ namespace Server
         /// <summary>A user in a list, with the signed-in user's follow state (flat and as its "user" object).</summary>
         private object Person(User user, User viewer)
         {
-            var following = viewer.Following.Contains(user.Username) ? 1 : 0;
+            // A pending request reads as following and requested together, as the app's models take it.
             var requested = user.FollowRequests.Contains(viewer.Username) ? 1 : 0;
+            var following = viewer.Following.Contains(user.Username) ? 1 : requested;
             var avatar = user.AvatarUrl ?? Store.DefaultAvatar;
             return new
             {

@@ -39,6 +39,8 @@ namespace Server
             var builder = WebApplication.CreateBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);
+            // The media host takes an upload of any size.
+            builder.WebHost.ConfigureKestrel(options => options.Limits.MaxRequestBodySize = null);
             var app = builder.Build();
             var server = new StandInServer(app, store, url);
             var api = new Api(store, server.Note);
@@ -201,7 +203,8 @@ namespace Server
                 return MicroblogFriends(call, out reply);
             if (call.Host == "api.twitter.com")
                 return Microblog(call, out reply);
-            if (call.Host.StartsWith("media."))
+            // The service's base host serves the channel icons, which the channels name by a path of the media host.
+            if (call.Host.StartsWith("media.") || call.Host == "videoapp.example")
                 return Media(call, out reply);
             if (call.Host.EndsWith("facebook.com"))
                 return Facebook(call, out reply);
@@ -214,9 +217,9 @@ namespace Server
             }
 
             string key = call.Context.Request.Headers["vine-session-id"];
-            string username = null;
-            var expired = !String.IsNullOrEmpty(key) && !_store.Sessions.TryGetValue(key, out username);
-            call.User = username == null ? null : _store.FindUser(username);
+            long userId = 0;
+            var expired = !String.IsNullOrEmpty(key) && !_store.Sessions.TryGetValue(key, out userId);
+            call.User = _store.FindUser(userId);
 
             var routes = new List<Tuple<string, Func<Call, Tuple<int, object>>>>
             {
@@ -392,7 +395,7 @@ namespace Server
                 phoneNumber = self ? user.Phone : null,
                 followerCount = _store.Data.Users.Count(u => u.Following.Contains(user.Username)),
                 followingCount = user.Following.Count,
-                following = call.User.Following.Contains(user.Username) ? 1 : 0,
+                following = call.User.Following.Contains(user.Username) || user.FollowRequests.Contains(call.User.Username) ? 1 : 0,
                 followRequested = user.FollowRequests.Contains(call.User.Username) ? 1 : 0,
                 followApprovalPending = 0,
                 blocking = call.User.Blocked.Contains(user.Username) ? 1 : 0,
@@ -413,10 +416,13 @@ namespace Server
             if (target != "me" && target != call.User.Id.ToString())
                 return Failed(403, 111, "Only your own account can be changed.");
             var user = call.User;
+            var taken = call["username"] == null ? null : _store.FindUser(call["username"]);
+            if (taken != null && taken != user)
+                return Failed(400, 106, "That user name is taken.");
             if (call["avatarUrl"] != null)
                 user.AvatarUrl = call["avatarUrl"];
             if (call["username"] != null)
-                user.Username = call["username"];
+                _store.Rename(user, call["username"]);
             if (call["description"] != null)
                 user.Description = call["description"];
             if (call["location"] != null)

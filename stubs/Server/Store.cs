@@ -86,6 +86,7 @@ namespace Server
     public sealed class Store
     {
         public const string DefaultAvatar = "https://media.videoclips.example/avatars/default.png";
+        public const string MediaFiles = "https://media.videoclips.example/files/";
 
         private long _nextId = 1000;
 
@@ -96,6 +97,12 @@ namespace Server
                 user.Id = NextId();
             foreach (var post in data.Posts.Where(p => p.Id == 0))
                 post.Id = NextId();
+            // The service's posts always carry a thumbnail and a video: the media folder's placeholders where the data names none.
+            foreach (var post in data.Posts)
+            {
+                post.ThumbnailUrl = post.ThumbnailUrl ?? MediaFiles + "placeholder.png";
+                post.VideoUrl = post.VideoUrl ?? MediaFiles + "placeholder.mp4";
+            }
             foreach (var reply in data.Posts.SelectMany(p => p.Comments.Concat(p.Reposts)).Where(r => r.Id == 0))
                 reply.Id = NextId();
         }
@@ -116,8 +123,8 @@ namespace Server
 
         public Data Data { get; private set; }
 
-        /// <summary>Session key → user name.</summary>
-        public Dictionary<string, string> Sessions { get; } = new Dictionary<string, string>();
+        /// <summary>Session key → user id.</summary>
+        public Dictionary<string, long> Sessions { get; } = new Dictionary<string, long>();
 
         /// <summary>Microblog access token → account id (and its secret).</summary>
         public Dictionary<string, Tuple<string, string>> MicroblogTokens { get; } = new Dictionary<string, Tuple<string, string>>();
@@ -143,8 +150,29 @@ namespace Server
         public string OpenSession(User user)
         {
             var key = Guid.NewGuid().ToString("N");
-            Sessions[key] = user.Username;
+            Sessions[key] = user.Id;
             return key;
+        }
+
+        /// <summary>A user's new name; the follows, blocks, requests, posts, likes and replies that name the user move with it.</summary>
+        public void Rename(User user, string name)
+        {
+            var old = user.Username;
+            Func<string, string> moved = n => String.Equals(n, old, StringComparison.OrdinalIgnoreCase) ? name : n;
+            foreach (var other in Data.Users)
+            {
+                other.Following = other.Following.Select(moved).ToList();
+                other.Blocked = other.Blocked.Select(moved).ToList();
+                other.FollowRequests = other.FollowRequests.Select(moved).ToList();
+            }
+            foreach (var post in Data.Posts)
+            {
+                post.Username = moved(post.Username);
+                post.Likes = post.Likes.Select(moved).ToList();
+                foreach (var reply in post.Comments.Concat(post.Reposts))
+                    reply.Username = moved(reply.Username);
+            }
+            user.Username = name;
         }
     }
 }

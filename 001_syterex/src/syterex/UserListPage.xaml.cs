@@ -121,13 +121,15 @@ namespace syterex
 
                 VineBaseServerResponse<VineAuthData> response = null;
                 int currentFollowingValue = 0;
+                int? currentFollowRequestedValue = null;
                 VineUser user = (sender as FrameworkElement).DataContext as VineUser;
                 bool shouldFollowOrUnfollow = false;
 
                 if (user != null)
                 {
-                    // Kept so that a failed request can put the old Following value back.
+                    // Kept so that a failed request can put the old Following and FollowRequested values back.
                     currentFollowingValue = user.Following;
+                    currentFollowRequestedValue = user.FollowRequested;
 
                     // While a follow request is pending the tap does nothing and no request is
                     // sent.
@@ -164,8 +166,8 @@ namespace syterex
                 }
                 else
                 {
-                    // Only Following is restored here; FollowRequested keeps the value set before
-                    // the request.
+                    // FollowRequested goes first: setting Following raises the flags that read both.
+                    user.FollowRequested = currentFollowRequestedValue;
                     user.Following = currentFollowingValue;
                     MessageBox.Show(AppResources.NetworkError, VineConstants.APP_NAME, MessageBoxButton.OK);
                 }
@@ -186,8 +188,8 @@ namespace syterex
 
             VineUserListData data = ListOfUsers.DataContext as VineUserListData;
 
-            // Three stops on paging: no NextPage from the server, the page cap set by
-            // VINE_USERS_MAX_PAGES, or an earlier page that came back short. _pagesLoaded starts
+            // Three stops on paging: no NextPage on the first page, the page cap set by
+            // VINE_USERS_MAX_PAGES, or a later page that named no next page. _pagesLoaded starts
             // at 1 because FetchData always loads page 1.
             if (data.NextPage.HasValue && _pagesLoaded < VineConstants.VINE_USERS_MAX_PAGES && !_maxItemsLoaded)
             {

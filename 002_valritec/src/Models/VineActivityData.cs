@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace valritec.Models
@@ -62,8 +63,8 @@ namespace valritec.Models
         }
 
         /// <summary>
-        /// Uses CombinedRecords[0] as the newest, so the list must be sorted newest first; an empty
-        /// list yields the fixed fallback date.
+        /// The latest Created of CombinedRecords, whose follow requests come first; an empty list
+        /// yields the fixed fallback date.
         /// </summary>
         public DateTime NewestDatetime
         {
@@ -71,7 +72,7 @@ namespace valritec.Models
             {
                 var newestDateTime = new DateTime(2013, 8, 28, 8, 30, 0);
                 if (CombinedRecords.Count > 0)
-                    newestDateTime = CombinedRecords[0].Created;
+                    newestDateTime = CombinedRecords.Max(r => r.Created);
                 return newestDateTime;
             }
         }

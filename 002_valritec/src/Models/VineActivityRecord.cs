@@ -63,11 +63,6 @@ namespace valritec.Models
             get { return NotificationTypeId == VineConstants.NotificationTypes.FOLLOW_REQUEST; }
         }
 
-        public bool HasPost
-        {
-            get { return PostId > 0; }
-        }
-
         public string UserProfileUrl
         {
             get { return VineConstants.URL_PROFILE_PAGE + "?" + VineConstants.KEY_USER_ID + "=" + UserId; }

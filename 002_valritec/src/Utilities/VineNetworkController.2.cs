@@ -445,7 +445,7 @@ namespace valritec.Utilities
             // Only the extension of the local file is kept. For example, "clip.mp4" is uploaded as
             // "upload.mp4", and a name with no extension is uploaded as "upload".
             string fileName = String.Format("upload{0}", Path.GetExtension(videoFilename));
-            return await VineNetworkController.UploadMediaFromFile("videos", "application/octet-stream", videoFilename, fileName, cancellationToken);
+            return await VineNetworkController.UploadMediaFromFile(UPLOAD_VIDEO_URL, "application/octet-stream", videoFilename, fileName, cancellationToken);
         }
 
 

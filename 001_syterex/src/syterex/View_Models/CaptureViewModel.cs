@@ -872,7 +872,7 @@ namespace syterex.View_Models
                 // At 16 kHz with 16-bit mono samples, audio is 32 bytes per millisecond, so 500 ms
                 // is 16000 bytes.
                 int maxBytes = 32 * maxTime;
-                bytesRead = Math.Min(maxBytes, _audioBuffer.Length);
+                bytesRead = Math.Min(maxBytes, bytesRead);
             }
 
             if (_captureData != null && bytesRead > 0)
@@ -1419,7 +1419,7 @@ namespace syterex.View_Models
                     StorageFolder cameraRoll = KnownFolders.CameraRoll;
                     // The file name comes from the local time with a 12-hour clock, and a file
                     // with the same name is replaced.
-                    StorageFile file = await cameraRoll.CreateFileAsync("vine-" + DateTime.Now.ToString("ddMMyy_hhmmss") + ".mp4", CreationCollisionOption.ReplaceExisting);
+                    StorageFile file = await cameraRoll.CreateFileAsync("vine-" + DateTime.Now.ToString("ddMMyy_HHmmss") + ".mp4", CreationCollisionOption.ReplaceExisting);
                     using (Windows.Storage.Streams.IRandomAccessStream output = await file.OpenAsync(FileAccessMode.ReadWrite))
                     {
                         Stream outputStream = output.AsStreamForWrite();
