@@ -1417,7 +1417,7 @@ namespace syterex.View_Models
                 using (Stream source = store.OpenFile(VideoDataManager.Instance.CurrentJob.VideoFilename, FileMode.Open, FileAccess.Read))
                 {
                     StorageFolder cameraRoll = KnownFolders.CameraRoll;
-                    // The file name comes from the local time with a 12-hour clock, and a file
+                    // The file name comes from the local time with a 24-hour clock, and a file
                     // with the same name is replaced.
                     StorageFile file = await cameraRoll.CreateFileAsync("vine-" + DateTime.Now.ToString("ddMMyy_HHmmss") + ".mp4", CreationCollisionOption.ReplaceExisting);
                     using (Windows.Storage.Streams.IRandomAccessStream output = await file.OpenAsync(FileAccessMode.ReadWrite))
