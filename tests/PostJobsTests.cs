@@ -129,7 +129,7 @@ namespace Tests
                     phone.Do("tap share on microblog");
                     phone.Do("appbar share");
                     Assert.Contains("Unable to post", phone.WaitFor("?"));
-                    phone.Do("ok");
+                    Assert.Contains("app bar: [share]", phone.Do("ok"));
                     phone.Do("back");
 
                     phone.Do("tap MenuButton#2");
@@ -182,6 +182,13 @@ namespace Tests
                     phone.Do("scroll ListOfUsers");
                     Assert.Single(server.Log, l => l.Contains("/likes?page=2&size=10"));
                     Assert.DoesNotContain(server.Log, l => l.Contains("/likes?page=3"));
+                    // Back from a row's profile the list holds page 1 again, and pages on from there.
+                    phone.Do("tap fan3");
+                    phone.WaitFor("page VineProfilePage");
+                    phone.Do("back");
+                    Gone(phone, "\"fan14\"");
+                    phone.Do("scroll ListOfUsers");
+                    phone.WaitFor("\"fan14\"");
 
                     phone.Do("tap FollowButton");
                     Assert.Contains("network error", phone.Screen);

@@ -90,6 +90,9 @@ namespace Tests
                     phone.WaitFor("\"Harbour\"");
                     phone.Do("type Username ann_q");
                     phone.Do("type Description Boats and gulls");
+                    phone.Do("type Phone 555-0101-555-0101-555");
+                    Assert.Contains("at most 20 characters", phone.Do("appbar save"));
+                    Assert.Contains("Overlay (Grid) [hidden]", phone.Do("ok"));
                     phone.Do("type Phone 555-0101");
                     phone.Do("tap PrivateToggleSwitch");
                     phone.Do("tap SensitivePostsToggleSwitch");

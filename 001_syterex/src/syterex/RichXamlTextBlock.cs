@@ -106,7 +106,7 @@ namespace syterex
 
             // This is a rich text block; we need to find and replace @username hyperlinks and #hashtag hyperlinks
 
-            if (contextObj.Entities != null)
+            if (contextObj != null && contextObj.Entities != null)
             {
                 StringBuilder sb = new StringBuilder();
                 // Start is a UTF-16 index just past the last entity consumed. Text before the

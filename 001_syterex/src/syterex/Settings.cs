@@ -88,7 +88,7 @@ namespace syterex
         internal static void ToggleMuteState()
         {
             // save to persisted data
-            _muteState = !_muteState;
+            _muteState = !MUTE_STATE;
             var settings = IsolatedStorageSettings.ApplicationSettings;
             if (settings.Contains(VineConstants.KEY_SETTINGSDATA_MUTE))
                 settings[VineConstants.KEY_SETTINGSDATA_MUTE] = _muteState;

@@ -90,6 +90,9 @@ namespace syterex
             {
                 ListOfUsers.DataContext = response.Data;
                 dataSet = true;
+                // The list holds page 1 again, so paging starts over.
+                _pagesLoaded = 1;
+                _maxItemsLoaded = false;
             }
 
             viewModel.IsBusy = false;

@@ -241,7 +241,7 @@ namespace syterex
 
             if (container != null)
             {
-                if (e.State == ItemState.Recycled)
+                if (e.State == ItemState.Realizing)
                 {
                     foreach (var img in container.ChildrenOfType<Image>())
                     {
@@ -268,7 +268,7 @@ namespace syterex
                     }
                 }
 
-                if (e.State == ItemState.Realizing)
+                if (e.State == ItemState.Recycled)
                 {
                     foreach (Image img in container.ChildrenOfType<Image>())
                     {

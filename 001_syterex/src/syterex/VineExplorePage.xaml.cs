@@ -257,7 +257,7 @@ namespace syterex
             // ForceRefresh decides whether a cached result may be used.
             VineBaseServerResponse<VineTimelineData> response = await VineNetworkController.GetChannelTimeline<VineTimelineData>(_channel, true, 1, args.ForceRefresh);
 
-            if (response != null && response.Success == true)
+            if (response != null && response.Success == true && response.Data != null)
             {
                 // A successful reply with no records gets an empty collection so the list binds to
                 // something instead of null.

@@ -14,6 +14,8 @@ namespace syterex
 {
     public partial class VineLaunchPage : PhoneApplicationPage
     {
+        private bool _localizationAdjusted = false;
+
         public VineLaunchPage()
         {
             InitializeComponent();
@@ -30,9 +32,13 @@ namespace syterex
             while (NavigationService.CanGoBack)
                 NavigationService.RemoveBackEntry();
 
-            // Runs again on every visit; swapping the runs twice on a second visit restores the
-            // original word order.
-            PerformLocalizationAdjustments();
+            // Runs on the first visit only; swapping the runs again on a later visit would restore
+            // the original word order.
+            if (!_localizationAdjusted)
+            {
+                PerformLocalizationAdjustments();
+                _localizationAdjusted = true;
+            }
 
             // update the profile manager that the user is no longer logged in
             ProfileManager.Instance.UserLoggedOut();

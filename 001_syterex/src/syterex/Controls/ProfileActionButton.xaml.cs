@@ -43,9 +43,10 @@ namespace syterex.Controls
                 c.FindPeoplePath.Visibility = Visibility.Collapsed;
 
                 // This reads the state from the DataContext view model, not from the FollowState
-                // property. The two can differ if they are bound to different sources.
+                // property. The two can differ if they are bound to different sources; without
+                // such a view model the property's own state is used.
                 var usr = (c.DataContext as VineProfilePageViewModel);
-                SetFollowButtonAppearance(c, usr.FollowState);
+                SetFollowButtonAppearance(c, usr != null ? usr.FollowState : c.FollowState);
             }
         }
 

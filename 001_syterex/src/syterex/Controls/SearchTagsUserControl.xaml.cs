@@ -64,6 +64,9 @@ namespace syterex.Controls
                 if (results != null && results.Success == true)
                     _processingClick = false;
             }
+
+            // A failed or unanswered request also ends the processing, so later taps are taken.
+            _processingClick = false;
         }
         #endregion
     }

@@ -249,12 +249,18 @@ namespace syterex.Managers
             }
             catch (Exception)
             {
+                // A copy cut short leaves a partial file: it is deleted, so it is neither returned
+                // nor served from the cache later.
+                if (tempFilePath != null)
+                {
+                    await DeleteCachedMedia(uriString);
+                    tempFilePath = null;
+                }
             }
             // Not awaited: the caller gets its URI without waiting for cleanup, which runs after
             // every download, successful or not.
             CleanupMediaFolder();
-            // Null means the request failed before a local file was created; a file created before
-            // a failed copy still yields its path.
+            // Null means the download failed.
             if (tempFilePath != null)
             {
                 return new Uri(tempFilePath, UriKind.RelativeOrAbsolute);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GalaSoft.MvvmLight;
 using syterex.Models;
 using System.Threading.Tasks;
@@ -179,13 +180,15 @@ namespace syterex.View_Models
 
         /// <summary>
         /// Removing the entry behind this page before going back returns two pages, skipping the
-        /// one that led here. With no back entry nothing happens.
+        /// one that led here. With one back entry it goes back one page; with none nothing
+        /// happens.
         /// </summary>
         public void DismissPage(PhoneApplicationPage page)
         {
             if (page.NavigationService.CanGoBack)
             {
-                page.NavigationService.RemoveBackEntry();
+                if (page.NavigationService.BackStack.Count() > 1)
+                    page.NavigationService.RemoveBackEntry();
                 page.NavigationService.GoBack();
             }
         }

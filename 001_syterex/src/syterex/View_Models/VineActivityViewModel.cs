@@ -46,6 +46,8 @@ namespace syterex.View_Models
             {
                 _networkFailed = value;
                 RaisePropertyChanged("NetworkFailed");
+                // HasActivities reads this flag.
+                RaisePropertyChanged("HasActivities");
             }
         }
     }

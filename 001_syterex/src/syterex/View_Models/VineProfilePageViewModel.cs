@@ -72,10 +72,8 @@ namespace syterex.View_Models
                 return _profileData;
             }
 
-            // Replacing the payload raises a change for each wrapped property so every binding
-            // refreshes. FollowRequested, IsCurrentUser, HiddenFromCurrentUser, ShowDescription
-            // and ShowLocation are not in the list, so their bindings keep the old values until
-            // something else notifies them.
+            // Replacing the payload raises a change for each wrapped and derived property so every
+            // binding refreshes.
             set
             {
                 this._profileData = value;
@@ -97,6 +95,11 @@ namespace syterex.View_Models
                 RaisePropertyChanged("Private");
                 RaisePropertyChanged("FollowApprovalPending");
                 RaisePropertyChanged("FollowState");
+                RaisePropertyChanged("FollowRequested");
+                RaisePropertyChanged("IsCurrentUser");
+                RaisePropertyChanged("HiddenFromCurrentUser");
+                RaisePropertyChanged("ShowDescription");
+                RaisePropertyChanged("ShowLocation");
             }
         }
 
