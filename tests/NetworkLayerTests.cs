@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using valritec.Models;
@@ -50,22 +51,34 @@ namespace Tests
         }
 
         [Fact]
-        public async Task RelativePathsAndPathParametersReachTheApiHost()
+        public async Task RelativePathsPathParametersAndBodiesReachTheApiHost()
         {
             await using (var server = await Services.StartAsync())
             {
                 server.RouteHere();
                 try
                 {
+                    await VineNetworkController.CreateAccount("gus", "gus@example.com", "gus-secret-1", "+1 555 0109", "Pier clips", "Pier");
                     var signIn = await VineNetworkController.EmailAuthenticate("ann@example.com", "ann-secret-1");
                     var forgot = await VineNetworkController.ForgotPassword("bob@example.com");
                     var channels = await VineNetworkController.GetChannelList(true);
+                    var bobs = server.Store.Data.Posts.First(p => p.Username == "bob");
+                    var repost = await VineNetworkController.Revine(bobs.Id.ToString());
+                    await VineNetworkController.RemoveRePost(bobs.Id.ToString(), repost.Data.RepostId.ToString());
+                    await VineNetworkController.Block(VineAuthData.UserId, server.Store.FindUser("dan").Id.ToString());
+                    await VineNetworkController.Post("https://media.videoclips.example/files/a.mp4", "https://media.videoclips.example/files/a.png", @"C:\clips\new ""one""");
+                    await VineNetworkController.Post(new MemoryStream(new byte[] { 1 }), "https://media.videoclips.example/files/b.mp4", @"left\right");
 
+                    Assert.Equal(new[] { "+1 555 0109", "Pier clips", "Pier" }, new[] { server.Store.FindUser("gus").Phone, server.Store.FindUser("gus").Description, server.Store.FindUser("gus").Location });
                     Assert.True(signIn.Success);
                     Assert.Equal("ann", VineAuthData.Username);
                     Assert.True(forgot.Success);
                     Assert.Contains("password reset mail sent to bob@example.com", server.Log);
                     Assert.Equal(new[] { "Comedy", "Music" }, channels.Data.Records.Select(c => c.Channel));
+                    Assert.Empty(bobs.Reposts);
+                    Assert.Contains(bobs, server.Store.Data.Posts);
+                    Assert.Equal(new[] { "dan" }, server.Store.FindUser("ann").Blocked);
+                    Assert.Equal(new[] { @"C:\clips\new ""one""", @"left\right" }, server.Store.Data.Posts.Where(p => p.Username == "ann").Select(p => p.Description).TakeLast(2));
                 }
                 finally
                 {

@@ -11,7 +11,7 @@ namespace Tests
             {""postId"":1,""userId"":7,""username"":""ann"",""description"":""hi @bob"",""created"":""{0}"",
              ""likes"":{""count"":1500,""records"":[]},""comments"":{""count"":1,""records"":[]},""reposts"":{""count"":0,""records"":[]},
              ""entities"":[{""type"":""user"",""id"":8,""title"":""bob"",""range"":[3,7]}]},
-            {""postId"":2,""userId"":8,""username"":""bob"",""created"":""{1}"",
+            {""postId"":2,""userId"":8,""username"":""bob"",""avatarUrl"":null,""created"":""{1}"",
              ""likes"":{""count"":1,""records"":[{""username"":""ann"",""likeid"":5}]},""comments"":{""count"":0,""records"":[]},""reposts"":{""count"":0,""records"":[]}}]}}";
 
         [Fact]
@@ -32,6 +32,10 @@ namespace Tests
             Assert.Equal("likes this", records[1].LikeSuffix);
             Assert.Equal("2d", records[1].GetTimestamp);
             Assert.Equal("", records[1].CommentsCountDisplay);
+
+            // A user without an avatar may come with "avatarUrl": null.
+            Assert.Equal("bob", JsonConvert.DeserializeObject<VineUserListData>(@"{""records"":[{""username"":""bob"",""avatarUrl"":null}]}").UserRecords[0].Username);
+            Assert.Equal("bob", JsonConvert.DeserializeObject<VineProfileData>(@"{""username"":""bob"",""avatarUrl"":null}").Username);
         }
     }
 }

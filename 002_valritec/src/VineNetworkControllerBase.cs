@@ -157,6 +157,8 @@ namespace valritec
                         if (webResponse != null)
                             webResponse.Dispose();
                     }
+                    // Clears an error left by an earlier failed attempt, as the GET path does.
+                    lastException = null;
                     break;
                 }
                 catch(Exception ex)
@@ -166,8 +168,6 @@ namespace valritec
                 }
             }
 
-            // Unlike the GET path, lastException is not cleared on success, so an error from an
-            // earlier attempt is still passed on even when a later attempt returned a result.
             if (lastException is WebException)
                 CheckIfUnauthorized(lastException as WebException, url.ToString());
             else if (lastException as Exception != null)
@@ -459,7 +459,8 @@ namespace valritec
             {
                 var timer = new Timer(state =>
                 {
-                    tcs.TrySetException(new TimeoutException("Request was not executed before the app timeout."));
+                    if (tcs.TrySetException(new TimeoutException("Request was not executed before the app timeout.")))
+                        request.Abort();
                 }, null, timeout, new TimeSpan(-1));
                 try
                 {
@@ -469,6 +470,10 @@ namespace valritec
                 catch (Exception ex)
                 {
                     tcs.TrySetException(ex);
+                }
+                finally
+                {
+                    timer.Dispose();
                 }
             });
             

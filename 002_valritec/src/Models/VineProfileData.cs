@@ -73,12 +73,10 @@ namespace valritec.Models
             {
                 return this._avatarUrl;
             }
-            // Throws NullReferenceException on a null value, so a JSON null for "avatarUrl" fails
-            // deserialization.
             set
             {
                 // Any URL ending in "default.png" is replaced by the bundled local avatar image.
-                if (value.EndsWith("default.png"))
+                if (value != null && value.EndsWith("default.png"))
                 {
                     this._avatarUrl = "\\Assets\\Graphic Images\\avatar_default.png";
                     return;

@@ -51,7 +51,7 @@ namespace valritec.Models
             }
             set
             {
-                if (value.EndsWith("default.png"))
+                if (value != null && value.EndsWith("default.png"))
                 {
                     this._avatarUrl = "\\Assets\\Graphic Images\\avatar_default.png";
                     return;

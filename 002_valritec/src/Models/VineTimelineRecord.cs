@@ -163,9 +163,8 @@ namespace valritec.Models
             }
             set
             {
-                // Any server avatar ending in "default.png" is replaced by the bundled image. A
-                // null value throws here.
-                if (value.EndsWith("default.png"))
+                // Any server avatar ending in "default.png" is replaced by the bundled image.
+                if (value != null && value.EndsWith("default.png"))
                 {
                     _avatarUrl = "\\Assets\\Graphic Images\\avatar_default.png";
                 }
@@ -289,7 +288,10 @@ namespace valritec.Models
                 this._likes = value;
                 // These derived values read Likes, so they refresh when it is replaced.
                 this.RaisePropertyChanged("LikesDisplay");
+                this.RaisePropertyChanged("LikesCountDisplay");
                 this.RaisePropertyChanged("HasLikes");
+                this.RaisePropertyChanged("HasLikesOrComments");
+                this.RaisePropertyChanged("HasLikesAndComments");
                 this.RaisePropertyChanged("LikeSuffix");
                 this.RaisePropertyChanged("LikesVine");
             }
@@ -400,8 +402,7 @@ namespace valritec.Models
                 }
                 else
                 {
-                    // Shows 60 minus the elapsed seconds. Example: 10 seconds gives 50.
-                    tmp = string.Format(AppResources.SecondsTimestamp, 60 - fromPostTime.Seconds);
+                    tmp = string.Format(AppResources.SecondsTimestamp, fromPostTime.Seconds);
                 }
                 return tmp;
             }

@@ -41,8 +41,8 @@ namespace valritec.Models
             }
             set
             {
-                // Same default-avatar swap as the timeline record; a null value throws.
-                if (value.EndsWith("default.png"))
+                // Same default-avatar swap as the timeline record.
+                if (value != null && value.EndsWith("default.png"))
                 {
                     _avatarUrl = "\\Assets\\Graphic Images\\avatar_default.png";
                 }
@@ -125,9 +125,10 @@ namespace valritec.Models
             }
             set
             {
-                // Does not notify IsFollowingState, which also reads FollowRequested.
                 this.FollowRequested = (value) ? 1 : 0;
                 this.RaisePropertyChanged("IsFollowingRequested");
+                // IsFollowingState also reads FollowRequested.
+                this.RaisePropertyChanged("IsFollowingState");
             }
         }
         public bool CanFollow

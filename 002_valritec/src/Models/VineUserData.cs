@@ -26,8 +26,8 @@ namespace valritec.Models
             }
             set
             {
-                // Swaps the server's default avatar for the bundled one; a null value throws.
-                if(value.EndsWith("default.png"))
+                // Swaps the server's default avatar for the bundled one.
+                if(value != null && value.EndsWith("default.png"))
                 {
                     _avatarUrl = "\\Assets\\Graphic Images\\avatar_default.png";
                 }

@@ -325,7 +325,16 @@ namespace valritec.Utilities
                                 using (var fileStream = store.OpenFile(string.Format(path + GetFileName(downloadUrl), id), FileMode.Create, FileAccess.ReadWrite))
                                 using (var stream = response.GetResponseStream())
                                 {
-                                    stream.CopyTo(fileStream);
+                                    try
+                                    {
+                                        stream.CopyTo(fileStream);
+                                    }
+                                    catch (Exception)
+                                    {
+                                        // A partial file would be taken for a cached image, so it is removed.
+                                        fileStream.Dispose();
+                                        store.DeleteFile(string.Format(path + GetFileName(downloadUrl), id));
+                                    }
                                 }
                             }
                             catch (Exception)
@@ -342,13 +351,14 @@ namespace valritec.Utilities
 
                         using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                         {
+                            // Relative URLs are read as app resources after dropping their first
+                            // character; a missing one throws before the file is created.
+                            var uri = new Uri(downloadUrl.Substring(1), UriKind.Relative);
+                            StreamResourceInfo s = Application.GetResourceStream(uri);
+                            using (var resourceStream = s.Stream)
                             using (var fileStream = store.CreateFile(string.Format(path + GetFileName(downloadUrl), id)))
                             {
-                                // Relative URLs are read as app resources after dropping their
-                                // first character.
-                                var uri = new Uri(downloadUrl.Substring(1), UriKind.Relative);
-                                StreamResourceInfo s = Application.GetResourceStream(uri);
-                                s.Stream.CopyTo(fileStream);
+                                resourceStream.CopyTo(fileStream);
                             }
                             threadFinish.Set();
                         }

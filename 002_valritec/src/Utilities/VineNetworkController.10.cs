@@ -28,10 +28,9 @@ namespace valritec.Utilities
         public async static Task<VineBaseServerResponse<VineMediaResponse>> Post(string videoUrl, string thumbnailUrl, string description = "", int channelId = -1, bool postToTwitter = false, bool postToFacebook = false)
         {
             var createRequest = new VineUploadRequest();
-            // Slashes are pre-escaped as "\/" so the body carries escaped slashes once the doubled
-            // backslashes are collapsed below.
-            createRequest.VideoUrl = videoUrl.Replace("/", @"\/");
-            createRequest.ThumbnailUrl = thumbnailUrl.ToString().Replace("/", @"\/");
+            // Slashes go into the body escaped as "\/"; that is done after serializing, below.
+            createRequest.VideoUrl = videoUrl;
+            createRequest.ThumbnailUrl = thumbnailUrl.ToString();
             // The channel id is sent as a string; the default of -1 becomes "-1".
             createRequest.ChannelId = string.Format("{0}", channelId);
             createRequest.Description = description;
@@ -54,10 +53,9 @@ namespace valritec.Utilities
 
             if (userPostData != null)
             {
-                // Json.NET escapes the backslash added by the slash replacement, so "a\/b"
-                // serializes as "a\\/b"; collapsing doubled backslashes restores "a\/b" in the
-                // body. This also collapses any doubled backslash from the description.
-                userPostData = userPostData.Replace(@"\\", @"\");
+                // Json.NET leaves slashes as they are, so "a/b" serializes as "a/b" and becomes
+                // "a\/b" here; a slash only stands inside a JSON string, so the body stays valid.
+                userPostData = userPostData.Replace("/", @"\/");
                 var encoding = new UTF8Encoding();
                 return await IssuePostRequest<VineMediaResponse>(BASE_URL + POST_URL, new ByteArrayContent(encoding.GetBytes(userPostData)), "application/json; charset=utf-8");
             }
@@ -84,8 +82,8 @@ namespace valritec.Utilities
                 ResetCachedGraph();
 
                 var createRequest = new VineUploadRequest();
-                createRequest.VideoUrl = videoUrl.Replace("/", @"\/");
-                createRequest.ThumbnailUrl = thumbnailFilename.ToString().Replace("/", @"\/");
+                createRequest.VideoUrl = videoUrl;
+                createRequest.ThumbnailUrl = thumbnailFilename.ToString();
                 createRequest.ChannelId = string.Format("{0}", channelId);
                 createRequest.Description = description;
 
@@ -93,7 +91,7 @@ namespace valritec.Utilities
 
                 if (userPostData != null)
                 {
-                    userPostData = userPostData.Replace(@"\\", @"\");
+                    userPostData = userPostData.Replace("/", @"\/");
                     var encoding = new UTF8Encoding();
                     return await IssuePostRequest<VineMediaResponse>(BASE_URL + POST_URL, new ByteArrayContent(encoding.GetBytes(userPostData)), "application/json; charset=utf-8");
                 }

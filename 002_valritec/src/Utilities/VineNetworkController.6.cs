@@ -140,9 +140,9 @@ namespace valritec.Utilities
         /// <param name="blockedUserId">The user id that is being blocked</param>
         public static async Task<VineBaseServerResponse<VineAuthData>> Block(string myUserId, string blockedUserId)
         {
-            // Blocking is sent as a DELETE to the blocked-users path of the current user, with the
+            // Blocking is sent as a POST to the blocked-users path of the current user, with the
             // blocked id appended directly to that path.
-            var result = await Delete<VineAuthData>(BASE_URL + USERS_URL + "/" + myUserId + BLOCKED_URL + blockedUserId);
+            var result = await IssuePostRequest<VineAuthData>(BASE_URL + USERS_URL + "/" + myUserId + BLOCKED_URL + blockedUserId, null);
 
             return result;
         }
@@ -154,15 +154,16 @@ namespace valritec.Utilities
         /// Removes a repost from a post
         /// </summary>
         /// <param name="postId">The post id that you want to remove repost for</param>
+        /// <param name="repostId">The id of the current user's repost of that post</param>
         /// <returns>The result of the request</returns>
-        public static async Task<VineBaseServerResponse<VineAuthData>> RemoveRePost(string postId)
+        public static async Task<VineBaseServerResponse<VineAuthData>> RemoveRePost(string postId, string repostId)
         {
             // Cached data is reset and the activity flag set before the delete is awaited, so even
             // if the request fails the next reads go to the server rather than showing the removed
             // repost.
             ResetCachedGraph();
             ActivityTimelineUpdated = true;
-            var results = await Delete<VineAuthData>(BASE_URL + POSTS_URL + postId);
+            var results = await Delete<VineAuthData>(BASE_URL + POSTS_URL + postId + REPOST_URL + "/" + repostId);
             return results;
         }
 

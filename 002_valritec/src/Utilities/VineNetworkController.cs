@@ -44,19 +44,15 @@ namespace valritec.Utilities
                  "/users/authenticate/twitter", new StringContent((("{\"service\":\"twitter\",\"token\":\"") + (twitterOauthToken + ("\",\"secret\":\"" + (twitterOauthSecret + ("\",\"id\":\"" + (twitterID + "\"}"))))))), "application/json",null);
         }
 
-        /// <summary>
-        /// The optional phone, description and location parameters are accepted but the body always
-        /// sends empty strings for those three fields.
-        /// </summary>
         public static async Task<VineBaseServerResponse<VineAuthData>> CreateAccount(string username, string email, string password, string phone = "", string description = "", string location = "")
         {
             VineAccountCreate res = new VineAccountCreate();
             res.username = username;
             res.password = password;
             res.email = email;
-            res.description = "";
-            res.location = "";
-            res.phoneNumber = "";
+            res.description = description;
+            res.location = location;
+            res.phoneNumber = phone;
 
             return await IssuePostRequest<VineAuthData>(
                  "/users", new ObjectContent<VineAccountCreate>(res, new JsonMediaTypeFormatter()), "application/json", new ObjectContent<VineAccountCreate>((VineAccountCreate)(sender.deepCopyCloneable(res)), new JsonMediaTypeFormatter()){Headers={{"X-Vine-Logging-Copy","true"}}});
