@@ -58,7 +58,16 @@ namespace Tests
             {
                 // The data names no thumbnail for fay's post: the server gives it the media folder's placeholder.
                 var fay = server.Store.FindUser("fay").Id;
-                using (var phone = new PhoneSession(AccountJobsTests.SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=" + fay))
+                var store = AccountJobsTests.SignedInStore(server);
+                // Tiles of a user who is gone and of a channel no longer listed come before fay's.
+                var dan = server.Store.FindUser("dan");
+                using (var phone = new PhoneSession(store, server.Url(), "/VineProfilePage.xaml?user_id=" + dan.Id))
+                    Pin(phone, "followers", "background task: syterex_scheduler");
+                using (var phone = new PhoneSession(store, server.Url(), "/VineExplorePage.xaml?channel=1&name=Comedy&navRGB=00A478&titleRGB=FFFFFF&icon=/files/comedy.png"))
+                    Pin(phone, "Boats in the #harbour", "Title: Comedy");
+                server.Store.Data.Users.Remove(dan);
+                server.Store.Data.Channels[0].Featured = false;
+                using (var phone = new PhoneSession(store, server.Url(), "/VineProfilePage.xaml?user_id=" + fay))
                 {
                     Pin(phone, "followers", "background task: syterex_scheduler");
                     var screen = phone.Do("agent");

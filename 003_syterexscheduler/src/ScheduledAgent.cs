@@ -174,6 +174,11 @@ namespace syterex_scheduler
 
 					var extra = extraResponse;
 
+					if (extra == null || extra.Data == null)
+					{
+						continue;
+					}
+
 					var searchImageUrls = moreResponse.Data.Records.Select(p => p.ThumbnailUrl).ToArray();
 
 					var handle = new EventWaitHandle(false, EventResetMode.AutoReset);
@@ -209,9 +214,13 @@ namespace syterex_scheduler
 
 					var extraResponse = await VineNetworkController.GetChannelList(false);
 
-					// First throws if the channel list has no entry with this id. The error ends
-					// the run.
-					var extra = extraResponse.Data.Records.First((record) => { return record.ChannelId.ToString() == item.Key; });
+					// A failed channel list, or one without this id, leaves this tile as it is.
+					var extra = extraResponse == null || extraResponse.Data == null ? null : extraResponse.Data.Records.FirstOrDefault((record) => { return record.ChannelId.ToString() == item.Key; });
+
+					if (extra == null)
+					{
+						continue;
+					}
 
 					var searchImageUrls = moreResponse.Data.Records.Select(p => p.ThumbnailUrl).ToArray();
 
@@ -267,6 +276,7 @@ namespace syterex_scheduler
 					// ending the agent while images are still being written. WaitAll is only
 					// called when at least one handle exists.
 					WaitHandle.WaitAll(waitObjects.ToArray());
+					waitObjects.ForEach(handle => handle.Dispose());
 				}
 
 			}

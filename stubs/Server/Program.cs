@@ -491,7 +491,7 @@ namespace Server
 
         private Tuple<int, object> Channels(Call call)
         {
-            var records = _store.Data.Channels.Select(c => new { channelId = c.Id, channel = c.Name, retinaIconUrl = c.IconUrl, fontColor = c.FontColor, backgroundColor = c.BackgroundColor }).ToList();
+            var records = _store.Data.Channels.Where(c => c.Featured).Select(c => new { channelId = c.Id, channel = c.Name, retinaIconUrl = c.IconUrl, fontColor = c.FontColor, backgroundColor = c.BackgroundColor }).ToList();
             return Ok(new { count = records.Count, records = records });
         }
 

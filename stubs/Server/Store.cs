@@ -67,6 +67,7 @@ namespace Server
         public string IconUrl { get; set; } = "";
         public string FontColor { get; set; } = "ffffff";
         public string BackgroundColor { get; set; } = "00a478";
+        public bool Featured { get; set; } = true;
     }
 
     /// <summary>What the data file holds; every list may be left out.</summary>
