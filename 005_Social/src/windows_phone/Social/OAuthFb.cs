@@ -101,12 +101,16 @@ namespace windows_phone.Social
         {
             // A new client is made per request, and the response status is not checked; an error
             // body is returned as if it were data.
-            var httpClient = new HttpClient();
-            // Ten seconds; when exceeded, GetAsync throws and AuthorizeUser reports InvalidLogin.
-            httpClient.Timeout = new TimeSpan(0, 0, 0, 10); //10 seconds
-            var response = await httpClient.GetAsync(url);
-            var post_data = await response.Content.ReadAsStringAsync();
-            return post_data;
+            using (var httpClient = new HttpClient())
+            {
+                // Ten seconds; when exceeded, GetAsync throws and AuthorizeUser reports InvalidLogin.
+                httpClient.Timeout = new TimeSpan(0, 0, 0, 10); //10 seconds
+                using (var response = await httpClient.GetAsync(url))
+                {
+                    var post_data = await response.Content.ReadAsStringAsync();
+                    return post_data;
+                }
+            }
         }
 
         internal override void xAuthSignIn(string userName, string password)
