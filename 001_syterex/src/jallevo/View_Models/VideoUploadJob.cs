@@ -326,7 +326,7 @@ namespace jallevo.View_Models
 
             VineBaseServerResponse<VineMediaResponse> response =
                 requestResponse as VineBaseServerResponse<VineMediaResponse>;
-            if (response != null)
+            if (response != null && State != VideoUploadState.Cancelled)
             {
                 // Success is nullable, so a missing value counts as a failure.
                 if (response.Success != null && response.Success.Value)

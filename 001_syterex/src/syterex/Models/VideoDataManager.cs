@@ -195,19 +195,21 @@ namespace syterex.Models
         {
             // The thumbnail file is fully written and closed before StartUpload runs. Needs
             // CurrentJob and ThumbnailImage set. Errors here are not returned to the caller
-            // because the method is async void.
+            // because the method is async void. The job is kept, since CurrentJob may be submitted
+            // or replaced during the copy.
+            VideoUploadJob job = _currentJob;
             using (Stream thumbStream = ImageUtilities.ConvertToJpeg(VideoDataManager.Instance.ThumbnailImage))
             {
                 using (IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     using (IsolatedStorageFileStream thumbFileStream =
-                        isolatedStorage.CreateFile(_currentJob.ThumbnailFilename))
+                        isolatedStorage.CreateFile(job.ThumbnailFilename))
                     {
                         await thumbStream.CopyToAsync(thumbFileStream);
                     }
                 }
             }
-            _currentJob.StartUpload();
+            job.StartUpload();
         }
 
         public void SubmitCurrentJob()
