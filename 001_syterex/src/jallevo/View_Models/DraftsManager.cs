@@ -486,6 +486,7 @@ namespace jallevo.View_Models
             await SafeFileDelete(GetFilename(DraftFileType.AudioData, index));
             await SafeFileDelete(GetFilename(DraftFileType.ThumbnailImage, index));
             await SafeFileDelete(GetFilename(DraftFileType.LastImage, index));
+            await SafeFileDelete(GetFilename(DraftFileType.RawVideoFrames, index));
 
             // Not awaited, so Drafts may not yet reflect the deletion when this task completes.
             UpdateDrafts();

@@ -81,12 +81,12 @@ namespace jallevo.View_Models {
         /// All four files must exist; a draft missing any one of them is not loaded.
         /// </summary>
         private bool CheckIfNecessaryFilesExist() {
-            IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
-
-            return (iso.FileExists(DraftsManager.Instance.GetFilename(DraftFileType.VideoData, Index)) &&
-                iso.FileExists(DraftsManager.Instance.GetFilename(DraftFileType.AudioData, Index)) &&
-                iso.FileExists(DraftsManager.Instance.GetFilename(DraftFileType.LastImage, Index)) &&
-                iso.FileExists(DraftsManager.Instance.GetFilename(DraftFileType.ThumbnailImage, Index)));
+            using (IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication()) {
+                return (iso.FileExists(DraftsManager.Instance.GetFilename(DraftFileType.VideoData, Index)) &&
+                    iso.FileExists(DraftsManager.Instance.GetFilename(DraftFileType.AudioData, Index)) &&
+                    iso.FileExists(DraftsManager.Instance.GetFilename(DraftFileType.LastImage, Index)) &&
+                    iso.FileExists(DraftsManager.Instance.GetFilename(DraftFileType.ThumbnailImage, Index)));
+            }
         }
 
         /// <summary>
