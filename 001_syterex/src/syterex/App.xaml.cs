@@ -105,7 +105,14 @@ namespace syterex
                         await _audioVideoCaptureDevice.SetPreviewResolutionAsync(new Windows.Foundation.Size(CaptureViewModel.MAX_BITMAP_WIDTH, CaptureViewModel.MAX_BITMAP_HEIGHT));
                     }
                     catch (Exception ex)
-                    { }
+                    {
+                        // A device whose preview resolution could not be set is not handed out.
+                        if (_audioVideoCaptureDevice != null)
+                        {
+                            _audioVideoCaptureDevice.Dispose();
+                            _audioVideoCaptureDevice = null;
+                        }
+                    }
                 }
             }
             finally

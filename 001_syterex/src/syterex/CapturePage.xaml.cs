@@ -68,9 +68,7 @@ namespace syterex
 
         protected override async void OnNavigatedTo(NavigationEventArgs e)
         {
-            // These subscriptions are paired with OnNavigatedFrom. The DraftsManager handler is
-            // removed there, but the ViewModel handler is not, so each non-Refresh arrival adds
-            // another ViewModel subscription.
+            // These subscriptions are paired with OnNavigatedFrom, which removes both handlers.
             DraftsManager.Instance.PropertyChanged += DraftsManager_PropertyChanged;
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 
@@ -217,6 +215,7 @@ namespace syterex
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             DraftsManager.Instance.PropertyChanged -= DraftsManager_PropertyChanged;
+            ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             Messenger.Default.Unregister(this);
 
             // Going back abandons any in-progress video job. A forward navigation, such as moving

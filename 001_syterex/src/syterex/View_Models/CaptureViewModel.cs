@@ -1440,6 +1440,7 @@ namespace syterex.View_Models
             }
             catch (Exception)
             {
+                MessageBox.Show(AppResources.SaveToCameraRollFailed, VineConstants.APP_NAME, MessageBoxButton.OK);
             }
         }
 
