@@ -100,7 +100,7 @@ namespace syterex
                 }
             }
 
-            SearchText.Text.TrimStart(new char[] { ' ', '#' });
+            SearchText.Text = SearchText.Text.TrimStart(new char[] { ' ', '#' });
             SetPinMenuItem();
         }
 
@@ -187,7 +187,7 @@ namespace syterex
             }
             
             // Search aggressively for tags
-            if (SearchText.Text.Length < 3)
+            if (searchQuery.Length < 3)
             {
                 TagsFrownyFaceImage.Visibility = Visibility.Collapsed;
                 viewModel.TagErrorMessage = AppResources.ShortSearch;
@@ -276,8 +276,8 @@ namespace syterex
                     }
                     else
                     {
-                        // Any failure while building the images or creating the tile is swallowed.
-                        // The menu is still refreshed afterwards.
+                        // A failure while building the images or creating the tile is reported
+                        // with the same message. The menu is still refreshed afterwards.
                         try
                         {
                             // Update flip tile front
@@ -288,7 +288,7 @@ namespace syterex
                             String imageFileSpec = await Tile.BuildTileImage(Application.Current.Resources,
                                 (SearchPivot.SelectedIndex == 0 ? "" : "#") + SearchText.Text,
                                 GetImageFileSpecFromQuery(SearchText.Text, SearchPivot.SelectedIndex, false),
-                                VineConstants.VINE_SEARCH_PEOPLE_ICONIC_TILE_MEDIUM, false);
+                                SearchPivot.SelectedIndex == 0 ? VineConstants.VINE_SEARCH_PEOPLE_ICONIC_TILE_MEDIUM : VineConstants.VINE_SEARCH_TAGS_ICONIC_TILE_MEDIUM, false);
                             // The file spec returned by BuildTileImage is resolved under the
                             // isostore: scheme, so the image must be saved in the app's isolated
                             // storage.
@@ -298,7 +298,7 @@ namespace syterex
                             String imageFileSpec2 = await Tile.BuildTileImage(Application.Current.Resources,
                                 (SearchPivot.SelectedIndex == 0 ? "" : "#") + SearchText.Text,
                                 GetImageFileSpecFromQuery(SearchText.Text, SearchPivot.SelectedIndex, true),
-                                VineConstants.VINE_SEARCH_PEOPLE_ICONIC_TILE_SMALL, true);
+                                SearchPivot.SelectedIndex == 0 ? VineConstants.VINE_SEARCH_PEOPLE_ICONIC_TILE_SMALL : VineConstants.VINE_SEARCH_TAGS_ICONIC_TILE_SMALL, true);
                             pinData.SmallBackgroundImage = new Uri("isostore:/" + imageFileSpec2, UriKind.RelativeOrAbsolute);
 
                             // Create the pinned Tile
@@ -306,6 +306,7 @@ namespace syterex
                         }
                         catch
                         {
+                            MessageBox.Show(AppResources.TooManyTiles, VineConstants.APP_NAME, MessageBoxButton.OK);
                         }
                     }
                 }
