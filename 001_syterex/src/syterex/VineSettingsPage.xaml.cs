@@ -266,8 +266,9 @@ namespace syterex
             if (e.TaskResult == TaskResult.OK && e.TaskResult == TaskResult.OK && e.ChosenPhoto != null)
             {
                 var writableBmp = PictureDecoder.DecodeJpeg(e.ChosenPhoto);
-                // The preview is shown before the upload, so it stays even if the upload fails,
-                // because the response is not checked.
+                // The preview is shown before the upload; a failed upload puts the old image back
+                // and tells the user.
+                var oldSource = imgProfile.Source;
                 imgProfile.Source = writableBmp;
 
                 Stream stream = ImageUtilities.ConvertToJpeg(writableBmp);
@@ -275,6 +276,11 @@ namespace syterex
                 ViewModel.IsBusy = true;
                 var avatarResponse = await VineNetworkController.UpdateAvatar(stream);
                 ViewModel.IsBusy = false;
+                if (avatarResponse == null || avatarResponse.Success != true)
+                {
+                    imgProfile.Source = oldSource;
+                    MessageBox.Show(AppResources.SettingsUpdateError, VineConstants.APP_NAME, MessageBoxButton.OK);
+                }
             }
         }
         #endregion
@@ -539,8 +545,8 @@ namespace syterex
         }
 
         /// <summary>
-        /// The label shows Connected before the server confirms; the connected flag is reloaded
-        /// from ProfileManager only on success.
+        /// The label shows Connected before the server confirms and goes back to NotConnected if it
+        /// fails; the connected flag is reloaded from ProfileManager only on success.
         /// </summary>
         async void objPlatformFacebook_UserAuthorized(object sender, UserAuthorizedEventArgs e)
         {
@@ -552,10 +558,12 @@ namespace syterex
             }
             else if (updateResponse != null)
             {
+                this.FacebookId.Text = AppResources.NotConnected;
                 MessageBox.Show(String.Format(AppResources.UnableToConnectToSocial, "Facebook"), VineConstants.APP_NAME, MessageBoxButton.OK);
             }
             else
             {
+                this.FacebookId.Text = AppResources.NotConnected;
                 MessageBox.Show(AppResources.NoResponseFromServerError, VineConstants.APP_NAME, MessageBoxButton.OK);
             }
             this.ViewModel.IsBusy = false;

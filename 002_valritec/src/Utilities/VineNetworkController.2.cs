@@ -427,8 +427,10 @@ namespace valritec.Utilities
         public static async Task<VineBaseServerResponse<VineMediaResponse>> UpdateAvatar(System.IO.Stream result)
         {
             // The upload has to finish first, because the URL it returns is what the avatar
-            // request sends.
+            // request sends. A failed upload sends nothing and gives null.
             string avatarUrl = await VineNetworkControllerBase.UploadMediaFromStream("avatars", "avatar.jpg", result);
+            if (avatarUrl == null)
+                return null;
 
             // The avatar endpoint is templated with the cached current user id, not with an id
             // passed by the caller.
