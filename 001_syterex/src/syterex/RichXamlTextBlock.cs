@@ -173,11 +173,12 @@ namespace syterex
             try
             {
                 // If the markup fails to parse, the exception is caught here and does not reach
-                // the binding.
+                // the binding; the box is emptied rather than keeping the previous item's text.
                 richTextBlock.Xaml = String.Format("{0}{1}{2}", _xamlStart, usernameHref + newValue, _xamlEnd);
             }
             catch (Exception)
             {
+                richTextBlock.Xaml = String.Format("{0}{1}", _xamlStart, _xamlEnd);
             }
         }
 

@@ -193,8 +193,8 @@ namespace syterex
             // at 1 because FetchData always loads page 1.
             if (data.NextPage.HasValue && _pagesLoaded < VineConstants.VINE_USERS_MAX_PAGES && !_maxItemsLoaded)
             {
-                // The counter moves before the request and is not rolled back on failure, so a
-                // failed page is skipped and the next scroll asks for the one after it.
+                // The counter moves before the request and is rolled back on failure, so the
+                // next scroll asks for the failed page again.
                 ++_pagesLoaded;
 
                 VineBaseServerResponse<VineUserListData> response = null;
@@ -219,6 +219,10 @@ namespace syterex
                 if (response?.Success == true && response?.Data != null)
                 {
                     addFetchedUserRecords(data, response);
+                }
+                else
+                {
+                    --_pagesLoaded;
                 }
                 ListOfUsers.InvalidateArrange();
             }

@@ -343,6 +343,8 @@ namespace syterex
                 return;
             }
 
+            _processingClick = true;
+
             try
             {
                 // The setter shows the progress bar on the contacts tab.

@@ -102,14 +102,13 @@ namespace syterex
 
             // load in profile detail
             _userID = NavigationContext.QueryString[VineConstants.KEY_USER_ID];
-            await LoadData(true);
-            // The retry action is set only after the first load has been awaited. A network
-            // failure raised during that first load shows the indicator before a refresh action
-            // exists.
+            // The retry action is set before the first load, so a network failure raised during
+            // that load shows an indicator that can already retry.
             NetworkFailureIndicator.RefreshAction = () =>
             {
                 FailureIndicator_RefreshRequested();
             };
+            await LoadData(true);
 
             base.OnNavigatedTo(e);
         }

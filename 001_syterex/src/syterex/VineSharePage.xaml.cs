@@ -87,8 +87,9 @@ namespace syterex
 	            // Assumes the back stack is not empty; First throws on an empty stack.
 	            ReferrerUrl = NavigationService.BackStack.First().Source.ToString();
 
-	            // Runs before _tweetLength is set further down, so on the first visit the counter
-	            // is computed against 0.
+	            // Space left for the user's text after the share URL and one separating space, e.g. a
+	            // 23-character URL leaves 140 - 24 = 116. Set before the counter is first computed.
+	            _tweetLength = 140 - (vine.ShareUrl.Length + 1); // Add one space
 	            ToggleShareButton();
 
 				Description.Focus ();
@@ -99,12 +100,6 @@ namespace syterex
 	            }
 			}
 
-            // Space left for the user's text after the share URL and one separating space, e.g. a
-            // 23-character URL leaves 140 - 24 = 116.
-            if (vine != null)
-            {
-                _tweetLength = 140 - (vine.ShareUrl.Length + 1); // Add one space
-            }
             (ApplicationBar.Buttons[0] as ApplicationBarIconButton).Text = AppResources.Share;
             
 			base.OnNavigatedTo(e);

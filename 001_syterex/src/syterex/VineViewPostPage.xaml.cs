@@ -46,6 +46,7 @@ namespace syterex
                 if (vineFetchData.Data != null && vineFetchData.Data.Records == null)
                 {
                     vineFetchData.Data.Records = new System.Collections.ObjectModel.ObservableCollection<VineTimelineRecord>();
+                    ListOVines.DataContext = vineFetchData.Data;
                 }
                 else
                 {

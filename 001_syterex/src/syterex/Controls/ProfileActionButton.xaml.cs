@@ -38,7 +38,7 @@ namespace syterex.Controls
         private static void OnIsFollowButtonChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ProfileActionButton c = d as ProfileActionButton;
-            if (c != null)
+            if (c != null && c.IsFollowButton)
             {
                 c.FindPeoplePath.Visibility = Visibility.Collapsed;
 

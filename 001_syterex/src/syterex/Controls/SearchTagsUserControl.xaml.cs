@@ -49,12 +49,14 @@ namespace syterex.Controls
             if (!val.IsFollowing)
             {
                 // The local value is changed before the server call, so the item shows the new
-                // state while the request is pending.
+                // state while the request is pending, and put back if the server refuses it.
                 val.Following = 1;
                 VineBaseServerResponse<VineAuthData> results = await VineNetworkController.FollowUser(val.UserId.ToString());
 
                 if (results != null && results.Success == true)
                     _processingClick = false;
+                else
+                    val.Following = 0;
             }
             else
             {
@@ -63,6 +65,8 @@ namespace syterex.Controls
 
                 if (results != null && results.Success == true)
                     _processingClick = false;
+                else
+                    val.Following = 1;
             }
         }
         #endregion

@@ -39,6 +39,7 @@ namespace syterex.Utilities
                     // Blocks this worker thread rather than the UI thread until the avatar file
                     // exists, because the tile must not point at an image that is missing.
                     WaitHandle.WaitAll(new WaitHandle[] { bgImageThreadFinishEvent });
+                    bgImageThreadFinishEvent.Dispose();
 
                     // The directory constants are format strings filled with id. Only the cycle
                     // image follows scale; the small image always uses the unscaled avatar
