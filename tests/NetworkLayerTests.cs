@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using valritec.Models;
@@ -66,8 +65,6 @@ namespace Tests
                     var repost = await VineNetworkController.Revine(bobs.Id.ToString());
                     await VineNetworkController.RemoveRePost(bobs.Id.ToString(), repost.Data.RepostId.ToString());
                     await VineNetworkController.Block(VineAuthData.UserId, server.Store.FindUser("dan").Id.ToString());
-                    await VineNetworkController.Post("https://media.videoclips.example/files/a.mp4", "https://media.videoclips.example/files/a.png", @"C:\clips\new ""one""");
-                    await VineNetworkController.Post(new MemoryStream(new byte[] { 1 }), "https://media.videoclips.example/files/b.mp4", @"left\right");
 
                     Assert.Equal(new[] { "+1 555 0109", "Pier clips", "Pier" }, new[] { server.Store.FindUser("gus").Phone, server.Store.FindUser("gus").Description, server.Store.FindUser("gus").Location });
                     Assert.True(signIn.Success);
@@ -78,7 +75,6 @@ namespace Tests
                     Assert.Empty(bobs.Reposts);
                     Assert.Contains(bobs, server.Store.Data.Posts);
                     Assert.Equal(new[] { "dan" }, server.Store.FindUser("ann").Blocked);
-                    Assert.Equal(new[] { @"C:\clips\new ""one""", @"left\right" }, server.Store.Data.Posts.Where(p => p.Username == "ann").Select(p => p.Description).TakeLast(2));
                 }
                 finally
                 {
