@@ -37,6 +37,14 @@ namespace Tests
                     phone.Do("enter SearchText");
                     Pin(phone, "(pin to start)", "tile /VineSearchPage.xaml?searchPerson=bob\n    SmallBackgroundImage: isostore:/Shared/ShellContent/Vine/bob/PersonImageSearchSmall.jpg (69 bytes)");
                 }
+                using (var phone = new PhoneSession(store, server.Url(), "/VineSearchPage.xaml"))
+                {
+                    phone.Do("type SearchText bob&ann");
+                    phone.Do("enter SearchText");
+                    Pin(phone, "(pin to start)", "tile /VineSearchPage.xaml?searchPerson=bob%26ann\n");
+                }
+                using (var phone = new PhoneSession(store, server.Url(), "/VineSearchPage.xaml?searchPerson=bob%26ann"))
+                    Assert.Contains("SearchText (TextBox) \"bob&ann\"", phone.Screen);
 
                 using (var phone = new PhoneSession(store, server.Url(), "/VineTagsTimeline.xaml?tag=harbour"))
                 {
@@ -48,6 +56,9 @@ namespace Tests
                     Assert.Contains("(pin to start)", phone.Screen);
                     Assert.DoesNotContain("tile /VineTagsTimeline", phone.Do("tiles"));
                 }
+                // A tag without posts pins too, without a cycle image.
+                using (var phone = new PhoneSession(store, server.Url(), "/VineTagsTimeline.xaml?tag=nothing"))
+                    Pin(phone, "No results found.", "tile /VineTagsTimeline.xaml?tag=nothing\n");
             }
         }
 

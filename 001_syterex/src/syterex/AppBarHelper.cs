@@ -165,12 +165,14 @@ namespace syterex
                                 bmp.Blit(new Rect(new Point(64, 44), new Size(64, 64)), bmpBackground, new Rect(new Point(0, 0), new Size(64, 64)));
                                 bmp.SaveJpeg(stream, 192, 192, 0, 100);
                             }
+                            // The tile names the scaled avatar, so it is set once that file is written.
+                            TileUtilities.SetTile(tileId, AppResources.VineTilePrefix + tileName, tileBgImageUrl, pageName, scale);
                         };
                 }
 
-                // This is queued on the dispatcher and runs separately from ImageOpened, so the
-                // scaled avatar file may not be written yet when SetTile runs.
-                page.Dispatcher.BeginInvoke(() => { TileUtilities.SetTile(tileId, AppResources.VineTilePrefix + tileName, tileBgImageUrl, pageName, scale); });
+                // Without scaling the tile is queued on the dispatcher; with it ImageOpened sets it.
+                if (!scale)
+                    page.Dispatcher.BeginInvoke(() => { TileUtilities.SetTile(tileId, AppResources.VineTilePrefix + tileName, tileBgImageUrl, pageName, scale); });
             }
 
             // This runs after a pin or an unpin, so the menu caption reflects whether the tile

@@ -327,7 +327,7 @@ namespace syterex
             // items.
             keyName = keyNames[SearchPivot.SelectedIndex];
 
-            return VineConstants.URL_SEARCH_PAGE + "?" + keyName + "=" + SearchText.Text;
+            return VineConstants.URL_SEARCH_PAGE + "?" + keyName + "=" + Uri.EscapeDataString(SearchText.Text);
         }
 
         private static string GetImageFileSpecFromQuery(string query, int pivotIndex, bool small)

@@ -270,12 +270,16 @@ namespace syterex
 
                 var timelineData = ListOVines.DataContext as VineTimelineData;
 
-                // The cycle image is the thumbnail of the first post currently listed.
-                var firstImage = timelineData.Records.First().ThumbnailUrl;
+                // The cycle image is the thumbnail of the first post currently listed; while none
+                // is listed (loading, failed or empty) the tile has no cycle image.
+                if (timelineData != null && timelineData.Records != null && timelineData.Records.Count > 0)
+                {
+                    var firstImage = timelineData.Records.First().ThumbnailUrl;
 
-                var imageFileSpec = await Tile.BuildTileImage(Resources, null, GetImageFileSpecFromTag(_tagName, false), firstImage, false);
+                    var imageFileSpec = await Tile.BuildTileImage(Resources, null, GetImageFileSpecFromTag(_tagName, false), firstImage, false);
 
-                tileData.CycleImages = new[] { new Uri("isostore:/" + imageFileSpec, UriKind.RelativeOrAbsolute) };
+                    tileData.CycleImages = new[] { new Uri("isostore:/" + imageFileSpec, UriKind.RelativeOrAbsolute) };
+                }
 
                 LiveTileHelper.CreateOrUpdateTile(tileData, tileSource, false);
             }
