@@ -26,7 +26,8 @@ namespace Tests
                 for (var i = 1; i <= 21; i++)
                     server.Store.Data.Posts.Add(new Post { Id = server.Store.NextId(), Username = "bob", Description = "clip " + i, Created = DateTime.UtcNow.AddMinutes(-i) });
                 server.Store.Data.Posts[1].Likes.Add("bob");
-                using (var profile = new PhoneSession(AccountJobsTests.SignedInStore(server), server.Url(), "/VineProfilePage.xaml?user_id=1002"))
+                var store = AccountJobsTests.SignedInStore(server);
+                using (var profile = new PhoneSession(store, server.Url(), "/VineProfilePage.xaml?user_id=1002"))
                 {
                     profile.WaitFor("\"clip 20\"");
                     profile.Do("scroll ListOfPosts");
@@ -42,6 +43,12 @@ namespace Tests
                     Assert.Contains("(unmute)", profile.Do("appbar mute"));
                     profile.Do("tap followers");
                     profile.WaitFor("page UserListPage");
+                }
+                using (var profile = new PhoneSession(store, server.Url(), "/VineProfilePage.xaml?user_id=999999"))
+                {
+                    profile.WaitFor("(Button) \"try again\"\n");
+                    foreach (var item in new[] { "pin to start", "block", "share" })
+                        Assert.StartsWith("page VineProfilePage", profile.Do("appbar " + item));
                 }
                 Assert.Contains("GET api.vineapp.com/timelines/users/1002?page=2 -> 200", server.Log);
                 foreach (var line in new[] { "unfollowed: ann no longer follows bob", "blocked: ann -> bob", "user reported: bob by ann" })

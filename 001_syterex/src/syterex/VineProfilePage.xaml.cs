@@ -193,12 +193,17 @@ namespace syterex
 
         private void Pin_Click(object sender, EventArgs e)
         {
-            // Uses UserProfile, so this throws if the profile failed to load.
+            // The tile needs the loaded profile's name and avatar.
+            if (_ucProfile.UserProfile == null)
+                return;
             AppBarHelper.Tap_Pin(this, _userID,_ucProfile.UserProfile.Username, false, _ucProfile.UserProfile.AvatarUrl);
         }
 
         private async void BlockPerson_Click(object sender, EventArgs e)
         {
+            // Blocked reads the loaded profile.
+            if (_ucProfile.UserProfile == null)
+                return;
             // An already blocked user is unblocked straight away with no confirmation. Only a
             // block asks the user first.
             if(Blocked)
@@ -282,13 +287,15 @@ namespace syterex
         }
         private void Share_Click(object sender, EventArgs e)
         {
+            // The message names the loaded profile's user.
+            if (_ucProfile.UserProfile == null)
+                return;
             var composeTask = new SmsComposeTask();
 
             var smsBody = new StringBuilder();
             smsBody.Append(AppResources.CheckOut);
-            // Uses UserProfile, so this throws if the profile failed to load. The message is made
-            // of the intro text, the username, a profile link built from the id, a separator line,
-            // and the app download link.
+            // The message is made of the intro text, the username, a profile link built from the
+            // id, a separator line, and the app download link.
             smsBody.Append(_ucProfile.UserProfile.Username);
             smsBody.AppendLine(AppResources.OnVine);
 

@@ -404,8 +404,8 @@ namespace syterex.View_Models
                     return FollowStateEnum.NotFollowing;
             }
 
-            // Writes both flags, each raising its own change; no change is raised for FollowState
-            // itself, and values outside the enum leave both flags unchanged.
+            // Writes both flags, each raising its own change, then raises FollowState itself;
+            // values outside the enum leave both flags unchanged.
             set
             {
                 switch (value)
@@ -425,6 +425,7 @@ namespace syterex.View_Models
                         this.FollowRequested = false;
                         break;
                 }
+                RaisePropertyChanged("FollowState");
             }
         }
 
