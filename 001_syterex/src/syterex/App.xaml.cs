@@ -49,9 +49,10 @@ namespace syterex
         #region Singleton Hardware Camera Device
 
         /// <summary>
-        /// Guards _audioVideoCaptureDevice across the open, switch and release paths.
+        /// Guards _audioVideoCaptureDevice across the open, switch and release paths. Not
+        /// reentrant and not tied to a thread, so it holds across the open's awaits.
         /// </summary>
-        static object lockObject = new object();
+        static SemaphoreSlim lockObject = new SemaphoreSlim(1, 1);
         static AudioVideoCaptureDevice _audioVideoCaptureDevice;
         public static AudioVideoCaptureDevice XLAudioVideoCaptureDevice
         {
@@ -69,7 +70,7 @@ namespace syterex
         {
             try
             {
-                Monitor.Enter(lockObject);
+                lockObject.Wait();
                 if (_audioVideoCaptureDevice == null)
                     return false;
 
@@ -77,7 +78,7 @@ namespace syterex
             }
             finally
             {
-                Monitor.Exit(lockObject);
+                lockObject.Release();
             }
         }
 
@@ -85,7 +86,7 @@ namespace syterex
         {
             try
             {
-                Monitor.Enter(lockObject);
+                await lockObject.WaitAsync();
 
                 // The open device is disposed only when a different sensor is asked for
                 // explicitly. A null argument keeps whatever sensor is already open.
@@ -100,9 +101,10 @@ namespace syterex
                     try
                     {
                         // When no sensor is given, the back camera is opened. Capture and preview
-                        // both use the CaptureViewModel maximum bitmap size.
-                        _audioVideoCaptureDevice = await AudioVideoCaptureDevice.OpenForVideoOnlyAsync(cameraSensorLocation ?? CameraSensorLocation.Back, new Windows.Foundation.Size(CaptureViewModel.MAX_BITMAP_WIDTH, CaptureViewModel.MAX_BITMAP_HEIGHT));
-                        await _audioVideoCaptureDevice.SetPreviewResolutionAsync(new Windows.Foundation.Size(CaptureViewModel.MAX_BITMAP_WIDTH, CaptureViewModel.MAX_BITMAP_HEIGHT));
+                        // both use the CaptureViewModel maximum bitmap size. The open goes on off the
+                        // UI thread, so a release waiting there for the lock does not block it.
+                        _audioVideoCaptureDevice = await AudioVideoCaptureDevice.OpenForVideoOnlyAsync(cameraSensorLocation ?? CameraSensorLocation.Back, new Windows.Foundation.Size(CaptureViewModel.MAX_BITMAP_WIDTH, CaptureViewModel.MAX_BITMAP_HEIGHT)).AsTask().ConfigureAwait(false);
+                        await _audioVideoCaptureDevice.SetPreviewResolutionAsync(new Windows.Foundation.Size(CaptureViewModel.MAX_BITMAP_WIDTH, CaptureViewModel.MAX_BITMAP_HEIGHT)).AsTask().ConfigureAwait(false);
                     }
                     catch (Exception ex)
                     { }
@@ -110,7 +112,7 @@ namespace syterex
             }
             finally
             {
-                Monitor.Exit(lockObject);
+                lockObject.Release();
             }
 
             // If opening fails, the field stays null, so callers must handle a null result.
@@ -123,7 +125,7 @@ namespace syterex
         /// </summary>
         public static void ReleaseAudioVideoCaptureDevice()
         {
-            Monitor.Enter(lockObject);
+            lockObject.Wait();
 
             if (_audioVideoCaptureDevice != null)
             {
@@ -131,7 +133,7 @@ namespace syterex
                 _audioVideoCaptureDevice = null;
             }
 
-            Monitor.Exit(lockObject);
+            lockObject.Release();
         }
 
         #endregion Singleton Hardware Camera Device

@@ -938,8 +938,9 @@ namespace syterex.View_Models
                     timestamp = Environment.TickCount;
                     App.XLAudioVideoCaptureDevice.GetPreviewBufferYCbCr(_videoFrame);
                     // Every frame reuses the same buffer and the file is read back in frame order,
-                    // so the file order must match the order in _captureData.Frames.
-                    _videoStream.WriteAsync(_videoFrame, 0, _videoFrame.Length);
+                    // so the file order must match the order in _captureData.Frames. The write
+                    // ends before the next frame refills the buffer.
+                    _videoStream.Write(_videoFrame, 0, _videoFrame.Length);
                 }
                 else
                 {
@@ -1250,7 +1251,10 @@ namespace syterex.View_Models
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format(AppResources.EncoderError, ex.HResult), VineConstants.APP_NAME, MessageBoxButton.OK);
+                _dispatcher.BeginInvoke(() =>
+                {
+                    MessageBox.Show(string.Format(AppResources.EncoderError, ex.HResult), VineConstants.APP_NAME, MessageBoxButton.OK);
+                });
                 return false;
             }
             return true;
@@ -1306,6 +1310,9 @@ namespace syterex.View_Models
 
             if (success)
             {
+                // Cleared here too, as on failure: a release on the UI thread waits for this flag
+                // and would block the queued OnEncodingCompleted.
+                _performingEncode = false;
                 _dispatcher.BeginInvoke(OnEncodingCompleted);
             }
             else
@@ -1700,6 +1707,10 @@ namespace syterex.View_Models
         private void OnEncodingCompleted()
         {
             PerformingEncode = false;
+            // A release that tore the capture down (the encoder is gone) leaves nothing to show
+            // or upload.
+            if (_arcEncoder == null)
+                return;
             string videoPath = ApplicationData.Current.LocalFolder.Path + "\\" + VideoDataManager.Instance.CurrentJob.VideoFilename;
             PreviewSourceUri = new Uri(videoPath);
             _videoPreview.Source = PreviewSourceUri;
