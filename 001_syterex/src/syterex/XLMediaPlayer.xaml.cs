@@ -395,6 +395,8 @@ namespace syterex
                 // from the start.
                 player.MediaElement.Stop();
 
+                // Only the current player may start by itself again, so one video plays.
+                player._autoStart = player._autoStart && player._isCurrent;
                 if (player.Source == null && player._source != null)
                     player.Source = player._source;
             }

@@ -70,8 +70,8 @@ namespace syterex.Managers
         }
         public Task GetMediaPlayer(Panel containerForVideo, VineTimelineRecord record, bool start)
         {
-            // The returned task is never started, so awaiting it would not complete.
-            if (record == null) return new Task(() => { });
+            // Without a record there is nothing to load: the returned task is already complete.
+            if (record == null) return Task.FromResult(0);
             // High quality is used whenever no low-quality URL exists, whatever the bandwidth
             // setting.
             string youMadeItGood = (Settings.BANDWIDTH == Settings.Bandwidth.High || record.VideoLowURL == null) ? record.VideoURL : record.VideoLowURL;
@@ -88,12 +88,16 @@ namespace syterex.Managers
             }
         }
 
-        public void PrefetchMedia(string uriString)
+        public async void PrefetchMedia(string uriString)
         {
             var cachedUri = UriForCachedFile(uriString);
-            if (cachedUri == null)
+            // Listed like a player's download, so neither starts a second one over the same file.
+            if (cachedUri == null && !_downloadInProgress.ContainsKey(uriString))
             {
-                Task.Run(async () => await DownloadMedia(uriString));
+                var task = Task.Run(async () => await DownloadMedia(uriString));
+                _downloadInProgress[uriString] = task;
+                await task;
+                _downloadInProgress.Remove(uriString);
             }
         }
 
@@ -102,10 +106,7 @@ namespace syterex.Managers
             var cachedUri = UriForCachedFile(uriString);
             if (cachedUri == null)
             {
-                Task.Run(async () => 
-                {
-                    await DownloadMedia(uriString);
-                });
+                PrefetchMedia(uriString);
                 // On a cache miss the remote URI is returned at once while the download fills the
                 // cache for later calls.
                 return new Uri(uriString, UriKind.RelativeOrAbsolute);
@@ -151,13 +152,12 @@ namespace syterex.Managers
                     // Only fresh downloads feed the bandwidth estimate; cached and shared loads do
                     // not measure the network.
                     AdjustVideoBandwidth(videoLoadStartTime);
+                    // Removed whether or not the player was reused meanwhile, so later loads read
+                    // the file or download again after a failure.
+                    _downloadInProgress.Remove(uriString);
                     if (player.Key == playerKey)
                     {
                         player.Source = task.Result;
-                        // The entry is only removed when the player key still matches, so after a
-                        // reuse it stays listed and later lookups keep awaiting the finished task
-                        // instead of reading the file.
-                        _downloadInProgress.Remove(uriString);
                     }
                 }
             }
