@@ -80,7 +80,7 @@ namespace syterex
             // Get the RichXamlTextBlock object, which is the object that changed
             RichXamlTextBlock richTextBlock = (RichXamlTextBlock)d;
 
-            String newValue = (e.NewValue).ToString();
+            String newValue = (e.NewValue as string) ?? "";
 
             // We will be updating the new value string (if it has entities)
             // However, we need to make sure that when doing string operations,

@@ -294,7 +294,7 @@ namespace syterex
 
             VineBaseServerResponse<VineTimelineData> response = await VineNetworkController.GetChannelTimeline<VineTimelineData>(_channel, false, 1, args.ForceRefresh);
 
-            if (response != null && response.Success == true)
+            if (response != null && response.Success == true && response.Data != null)
             {
                 if (response.Data != null && response.Data.Records == null)
                     response.Data.Records = new System.Collections.ObjectModel.ObservableCollection<VineTimelineRecord>();

@@ -168,6 +168,7 @@ namespace syterex
             this.UpdateUIWhilePerformingRequest(true);
             ViewModel.IsBusy = true; 
 
+            bool accountCreated = false;
             try
             {
 
@@ -199,6 +200,7 @@ namespace syterex
                     // Auth data is saved before the avatar upload, which presumably needs the new
                     // session.
                     VineAuthData.SaveAuthData();
+                    accountCreated = true;
 
                     using (IsolatedStorageFile isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication())
                     {
@@ -228,9 +230,17 @@ namespace syterex
             }
             catch (Exception)
             {
-                // Any exception, including one from the avatar upload after the account was
-                // created, is swallowed with no message, and the page stays open.
+                // Once the account exists a failed avatar upload still goes on to the main page,
+                // so a retry does not create the account again; before that the failure is shown.
                 Overlay.Visibility = Visibility.Collapsed;  
+                if (accountCreated)
+                {
+                    this.NavigationService.Navigate(new Uri(VineConstants.URL_VINE_MAIN_PAGE, UriKind.Relative));
+                }
+                else
+                {
+                    MessageBox.Show(DeviceNetworkInformation.IsNetworkAvailable ? AppResources.NoResponseFromServerError : AppResources.NoNetworkConnection, VineConstants.APP_NAME, MessageBoxButton.OK);
+                }
             }        
             finally
             {
