@@ -107,8 +107,7 @@ namespace windows_phone.Social
                 httpClient.Timeout = new TimeSpan(0, 0, 0, 10); //10 seconds
                 using (var response = await httpClient.GetAsync(url))
                 {
-                    var post_data = await response.Content.ReadAsStringAsync();
-                    return post_data;
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
         }

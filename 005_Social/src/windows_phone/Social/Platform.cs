@@ -16,7 +16,7 @@ using System.Net.Http;
 namespace windows_phone.Social
 {
 	//	Delegates
-	public delegate void NoPerimissionsPrompt();
+	public delegate void NoPermissionsPrompt();
 	/// <summary>
 	/// The user is passed as dynamic, so member names are resolved only at run time.
 	/// </summary>

@@ -11,8 +11,8 @@ namespace windows_phone.Social
     internal class PlatformFb : Platform
     {
 
-        public PlatformFb(SocialMediaPlatform platform, Grid layoutRoot, string consumenrKey, string consumenrKeySecret)
-        :base(platform, layoutRoot, consumenrKey, consumenrKeySecret)
+        public PlatformFb(SocialMediaPlatform platform, Grid layoutRoot, string consumerKey, string consumerKeySecret)
+        :base(platform, layoutRoot, consumerKey, consumerKeySecret)
 		{
 
         }

@@ -11,8 +11,8 @@ namespace windows_phone.Social
     internal class PlatformTwitter : Platform
     {
 
-	public PlatformTwitter(SocialMediaPlatform platform, Grid layoutRoot, string consumenrKey, string consumenrKeySecret)
-        :base(platform, layoutRoot, consumenrKey, consumenrKeySecret)
+	public PlatformTwitter(SocialMediaPlatform platform, Grid layoutRoot, string consumerKey, string consumerKeySecret)
+        :base(platform, layoutRoot, consumerKey, consumerKeySecret)
 		{
 
         }
