@@ -44,9 +44,8 @@ namespace syterex_scheduler
 
 		protected override async void OnInvoke(ScheduledTask task)
 		{
-			// This is compared with elapsed milliseconds, not memory, so 25000 stops new tile work
-			// after 25 seconds.
-			const long MEMORY_SPARE = 25000L;
+			// New tile work stops after 25 seconds.
+			const long TIME_LIMIT_MILLISECONDS = 25000L;
 
 			var stopWatch = new Stopwatch();
 			stopWatch.Start();
@@ -68,16 +67,16 @@ namespace syterex_scheduler
 				// The one with NO navigationUri should be the scheduled tile (the first one)
 				// We skip it Skip(1) but relalize we can delete the scheduled tile from the agent. 
 				// This could be useful
-				var navUrlsIds = ShellTile
+				var navigationUris = ShellTile
 								  .ActiveTiles
 								  .Skip(1) // The one with absolutely no navigation uri should be the App or the live tile
 								  .Select(t => t.NavigationUri);
 
-				var userChannelsTags = new Dictionary<string, string>(); // user id
+				var usersTags = new Dictionary<string, string>(); // user id
 				var channelsTags = new Dictionary<string, string>(); // channel id
 				var tagsTags = new Dictionary<string, string>(); // tag without hash
 				var searchTagsTags = new Dictionary<string, string>(); // tag without hash from search
-				var searchPeoTags = new Dictionary<string, string>(); // people search
+				var searchPeopleTags = new Dictionary<string, string>(); // people search
 
 				var response = await VineNetworkController.GetGraph<TileTimelineData>(1, VineConstants.PAGE_DEFAULT, true);
 
@@ -100,7 +99,7 @@ namespace syterex_scheduler
 				System.GC.Collect();
 
 				// loop over secondary tiles
-				foreach (var navUri in navUrlsIds)
+				foreach (var navUri in navigationUris)
 				{
 					// Added it in order to be able to parse the QueryString
 					var completeNavUri = new Uri(new Uri("http://localhost"), navUri);
@@ -112,7 +111,7 @@ namespace syterex_scheduler
 					{
 						// Dictionary.Add throws on a duplicate key. Two pinned tiles with the same
 						// id would abort the rest of the run through the outer catch.
-						userChannelsTags.Add(queryString[VineConstants.KEY_USER_ID], navUri + "");
+						usersTags.Add(queryString[VineConstants.KEY_USER_ID], navUri + "");
 					}
 					else if (queryString.AllKeys.Contains(VineConstants.KEY_CHANNEL))
 					{
@@ -128,18 +127,18 @@ namespace syterex_scheduler
 					}
 					else if (queryString.AllKeys.Contains(VineConstants.KEY_PERSON_SEARCH))
 					{
-						searchPeoTags.Add(queryString[VineConstants.KEY_PERSON_SEARCH], navUri + "");
+						searchPeopleTags.Add(queryString[VineConstants.KEY_PERSON_SEARCH], navUri + "");
 					}
 				}
 
 				// These ids name the tile folders that are still pinned. Any other old folder is
 				// treated as stale.
 				var parsedIDs = new List<string>();
-				parsedIDs.AddRange(userChannelsTags.Keys.ToList());
+				parsedIDs.AddRange(usersTags.Keys.ToList());
 				parsedIDs.AddRange(channelsTags.Keys.ToList());
 				parsedIDs.AddRange(tagsTags.Keys.ToList());
 				parsedIDs.AddRange(searchTagsTags.Keys.ToList());
-				parsedIDs.AddRange(searchPeoTags.Keys.ToList());
+				parsedIDs.AddRange(searchPeopleTags.Keys.ToList());
 
 				try
 				{
@@ -153,37 +152,35 @@ namespace syterex_scheduler
 				}
 
 				//perform search users
-				foreach (var item in userChannelsTags)
+				foreach (var item in usersTags)
 				{
 					// Stop when less than 2,000,000 bytes of headroom remain below the memory
 					// limit, or when the time budget is spent. Any updates already started are
 					// still waited on at the end.
-					if (DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage < 2000000L || stopWatch.ElapsedMilliseconds > MEMORY_SPARE)
+					if (DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage < 2000000L || stopWatch.ElapsedMilliseconds > TIME_LIMIT_MILLISECONDS)
 					{
 						break;
 					}
 
-					var moreResponse = await VineNetworkController.GetUserTimeline<TileTimelineData>(item.Key, VineConstants.PAGE_DEFAULT, VineConstants.SCHEDULER_SIZE, true);
+					var timelineResponse = await VineNetworkController.GetUserTimeline<TileTimelineData>(item.Key, VineConstants.PAGE_DEFAULT, VineConstants.SCHEDULER_SIZE, true);
 
-					if (moreResponse == null || moreResponse.Data == null)
+					if (timelineResponse == null || timelineResponse.Data == null)
 					{
 						continue;
 					}
 
-					var extraResponse = await VineNetworkController.GetProfile<TileUserData>(item.Key, true);
+					var profileResponse = await VineNetworkController.GetProfile<TileUserData>(item.Key, true);
 
-					var extra = extraResponse;
-
-					if (extra == null || extra.Data == null)
+					if (profileResponse == null || profileResponse.Data == null)
 					{
 						continue;
 					}
 
-					var searchImageUrls = moreResponse.Data.Records.Select(p => p.ThumbnailUrl).ToArray();
+					var searchImageUrls = timelineResponse.Data.Records.Select(p => p.ThumbnailUrl).ToArray();
 
 					var handle = new EventWaitHandle(false, EventResetMode.AutoReset);
 					waitObjects.Add(handle);
-					Tile.UpdateSecondaryTile(handle, item.Key, extra.Data.AvatarUrl, searchImageUrls, extra.Data.Username, item.Value);
+					Tile.UpdateSecondaryTile(handle, item.Key, profileResponse.Data.AvatarUrl, searchImageUrls, profileResponse.Data.Username, item.Value);
 					System.GC.Collect();
 					System.GC.WaitForPendingFinalizers();
 					System.GC.Collect();
@@ -191,7 +188,7 @@ namespace syterex_scheduler
 
 				// Dropping the finished dictionary lets the following collect reclaim it before
 				// the next group runs.
-				userChannelsTags = null;
+				usersTags = null;
 
 				System.GC.Collect();
 				System.GC.WaitForPendingFinalizers();
@@ -200,33 +197,33 @@ namespace syterex_scheduler
 				//perform search channels
 				foreach (var item in channelsTags)
 				{
-					if (DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage < 2000000L || stopWatch.ElapsedMilliseconds > MEMORY_SPARE)
+					if (DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage < 2000000L || stopWatch.ElapsedMilliseconds > TIME_LIMIT_MILLISECONDS)
 					{
 						break;
 					}
 
-					var moreResponse = await VineNetworkController.GetChannelTimeline<TileTimelineData>(item.Key, true, 1, true);
+					var timelineResponse = await VineNetworkController.GetChannelTimeline<TileTimelineData>(item.Key, true, 1, true);
 
-					if (moreResponse == null || moreResponse.Data == null)
+					if (timelineResponse == null || timelineResponse.Data == null)
 					{
 						continue;
 					}
 
-					var extraResponse = await VineNetworkController.GetChannelList(false);
+					var channelListResponse = await VineNetworkController.GetChannelList(false);
 
 					// A failed channel list, or one without this id, leaves this tile as it is.
-					var extra = extraResponse == null || extraResponse.Data == null ? null : extraResponse.Data.Records.FirstOrDefault((record) => { return record.ChannelId.ToString() == item.Key; });
+					var channel = channelListResponse == null || channelListResponse.Data == null ? null : channelListResponse.Data.Records.FirstOrDefault((record) => { return record.ChannelId.ToString() == item.Key; });
 
-					if (extra == null)
+					if (channel == null)
 					{
 						continue;
 					}
 
-					var searchImageUrls = moreResponse.Data.Records.Select(p => p.ThumbnailUrl).ToArray();
+					var searchImageUrls = timelineResponse.Data.Records.Select(p => p.ThumbnailUrl).ToArray();
 
 					var handle = new EventWaitHandle(false, EventResetMode.AutoReset);
 					waitObjects.Add(handle);
-					Tile.UpdateSecondaryTile(handle, item.Key, extra.ChannelUrl, searchImageUrls, item.Key, item.Value);
+					Tile.UpdateSecondaryTile(handle, item.Key, channel.ChannelUrl, searchImageUrls, item.Key, item.Value);
 					System.GC.Collect();
 					System.GC.WaitForPendingFinalizers();
 					System.GC.Collect();
@@ -241,16 +238,16 @@ namespace syterex_scheduler
 				//TAGS
 				foreach (var item in tagsTags)
 				{
-					if (DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage < 2000000L || stopWatch.ElapsedMilliseconds > MEMORY_SPARE)
+					if (DeviceStatus.ApplicationMemoryUsageLimit - DeviceStatus.ApplicationCurrentMemoryUsage < 2000000L || stopWatch.ElapsedMilliseconds > TIME_LIMIT_MILLISECONDS)
 					{
 						break;
 					}
 
-					var moreResponse = await VineNetworkController.GetTimelineForTag<TileTimelineData>(item.Key, 1, true);
+					var timelineResponse = await VineNetworkController.GetTimelineForTag<TileTimelineData>(item.Key, 1, true);
 
-					if (moreResponse != null && moreResponse.Data != null)
+					if (timelineResponse != null && timelineResponse.Data != null)
 					{
-						var searchImageUrls = moreResponse.Data.Records.Select(p => p.ThumbnailUrl).ToArray();
+						var searchImageUrls = timelineResponse.Data.Records.Select(p => p.ThumbnailUrl).ToArray();
 
 						var handle = new EventWaitHandle(false, EventResetMode.AutoReset);
 						waitObjects.Add(handle);
@@ -269,7 +266,7 @@ namespace syterex_scheduler
 				System.GC.WaitForPendingFinalizers();
 				System.GC.Collect();
 
-				if (waitObjects.ToArray().Count() != 0)
+				if (waitObjects.Count != 0)
 				{
 					// Every tile update signals its own auto-reset handle when it finishes.
 					// Waiting for all of them here keeps NotifyComplete in the finally block from
@@ -279,10 +276,6 @@ namespace syterex_scheduler
 					waitObjects.ForEach(handle => handle.Dispose());
 				}
 
-			}
-			catch (Exception)
-			{
-				throw;
 			}
 			finally
 			{
