@@ -79,7 +79,7 @@ namespace valritec
                             // session.
                             if (parsedResponse.Code != null && parsedResponse.Code == 103)
                             {
-                                ErrorHandling.RaiseInvalidSessionKEyEvent();
+                                ErrorHandling.RaiseInvalidSessionKeyEvent();
                                 return null;
                             }
                             AddTimeFromHeaderToResponse(webex.Response.Headers, parsedResponse);
@@ -113,8 +113,8 @@ namespace valritec
         public static void AddTimeFromHeaderToResponse<T>(WebHeaderCollection headers, VineBaseServerResponse<T> parsedResponse)
         {
             DateTimeOffset offset;
-            if (!String.IsNullOrEmpty((string)headers["Date"]) &&
-                DateTimeOffset.TryParse((string)headers["Date"], out offset))
+            if (!String.IsNullOrEmpty(headers["Date"]) &&
+                DateTimeOffset.TryParse(headers["Date"], out offset))
             {
                 parsedResponse.Timestamp = offset;
             }
@@ -169,9 +169,9 @@ namespace valritec
             }
 
             if (lastException is WebException)
-                CheckIfUnauthorized(lastException as WebException, url.ToString());
-            else if (lastException as Exception != null)
-                LogException(lastException, url.ToString(), null);
+                CheckIfUnauthorized(lastException as WebException, url);
+            else if (lastException != null)
+                LogException(lastException, url, null);
 
             return result;
         }
@@ -252,10 +252,9 @@ namespace valritec
             // can see the server's error code instead of getting null.
             if (lastException is WebException)
             {
-                var response = await CheckIfUnauthorizedAndParseResponse<T>(lastException as WebException, url.ToString());
-                result = response;
+                result = await CheckIfUnauthorizedAndParseResponse<T>(lastException as WebException, url.ToString());
             }
-            else if (lastException as Exception != null)
+            else if (lastException != null)
                 LogException(lastException, url.ToString(), null);
  
             return result;
@@ -350,8 +349,7 @@ namespace valritec
                 // logging.
                 if (parsedResponse == null && webException != null)
                 {
-                    var response = await CheckIfUnauthorizedAndParseResponse<T>(webException, url);
-                    parsedResponse = response;
+                    parsedResponse = await CheckIfUnauthorizedAndParseResponse<T>(webException, url);
                 }
             }
             return parsedResponse;
@@ -503,7 +501,7 @@ namespace valritec
             // GetExceptionData is not affected.
             _exceptions = new List<string>();
 
-            ((DependencyObject)Deployment.Current).Dispatcher.BeginInvoke(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 VineNetworkController.ViewModel.NetworkErrorAvailable = HasExceptions();
             });

@@ -88,7 +88,7 @@ namespace syterex_scheduler
 
 						var handle = new EventWaitHandle(false, EventResetMode.AutoReset);
 						waitObjects.Add(handle);
-						Tile.UpateMainTile(handle, item.ThumbnailUrl, item.Description, item.Username, -1);
+						Tile.UpdateMainTile(handle, item.ThumbnailUrl, item.Description, item.Username, -1);
 					}
 				}
 

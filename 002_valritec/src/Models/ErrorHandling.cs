@@ -13,7 +13,7 @@ namespace valritec.Models
         /// Copies the delegate first so a handler removed on another thread between the check and
         /// the call cannot cause a null invocation. Sender and args are both null.
         /// </summary>
-        public static void RaiseInvalidSessionKEyEvent()
+        public static void RaiseInvalidSessionKeyEvent()
         {
             var handler = InvalidSession;
             if (handler != null)

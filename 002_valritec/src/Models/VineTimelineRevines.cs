@@ -15,7 +15,7 @@ namespace valritec.Models
     public class VineTimelineRevines : VineTimelineCollectionModel
     {
         [JsonProperty("records")]
-        public ObservableCollection<VineTimelineRevine> Like { get; set; }
+        public ObservableCollection<VineTimelineRevine> Records { get; set; }
 
         /// <summary>
         /// Zero gives an empty string. Other counts read as a number followed by the singular or

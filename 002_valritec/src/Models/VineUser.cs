@@ -135,12 +135,11 @@ namespace valritec.Models
         {
             get
             {
-                // Despite its name, IsMyUserData is true for other users, so this means "someone
-                // else, not yet followed".
-                return IsMyUserData && IsFollowing == false;
+                // Someone else, not yet followed.
+                return IsOtherUser && IsFollowing == false;
             }
         }
-        public bool IsMyUserData
+        public bool IsOtherUser
         {
             get
             {

@@ -141,12 +141,11 @@ namespace valritec.Models
         {
             get
             {
-                // IsMyUserData is true for other users, so the follow button shows only for
-                // someone else who is not already followed.
-                return IsMyUserData && IsFollowing == false;
+                // The follow button shows only for someone else who is not already followed.
+                return IsOtherUser && IsFollowing == false;
             }
         }
-        public bool IsMyUserData
+        public bool IsOtherUser
         {
             get
             {

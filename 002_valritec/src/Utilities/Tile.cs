@@ -63,7 +63,7 @@ namespace valritec.Utilities
         }
 
 
-        public static void UpdateSecondaryTile(EventWaitHandle thread, string id, string bgImageUrl, IList<string> cycleImageUrls,
+        public static void UpdateSecondaryTile(EventWaitHandle threadFinishEvent, string id, string bgImageUrl, IList<string> cycleImageUrls,
             string title, string navSource)
         {
             var liveTile = ShellTile.ActiveTiles.FirstOrDefault(o => HttpUtility.UrlDecode(o.NavigationUri.ToString()).Contains(HttpUtility.UrlDecode(navSource)));
@@ -77,7 +77,7 @@ namespace valritec.Utilities
             }
             // Signalled whether or not a tile matched, so a caller waiting on the handle is always
             // released.
-            thread.Set();
+            threadFinishEvent.Set();
         }
 
 
@@ -87,7 +87,7 @@ namespace valritec.Utilities
         /// <param name="backImageUrl"></param>
         /// <param name="description"></param>
         /// <param name="waitTimeout"></param>
-        public static void UpateMainTile(EventWaitHandle thread, string backImageUrl, string description, string title, int waitTimeout = -1)
+        public static void UpdateMainTile(EventWaitHandle threadFinishEvent, string backImageUrl, string description, string title, int waitTimeout = -1)
         {
             title = "Vine - " + title;
             // The first active tile is taken as the main tile; First throws if there is none.
@@ -112,7 +112,7 @@ namespace valritec.Utilities
                 liveTile.Update(tileData);
             }
 
-            thread.Set();
+            threadFinishEvent.Set();
         }
 
         /// <summary>
@@ -147,11 +147,9 @@ namespace valritec.Utilities
                         Colors.White, dictionary);
                 }
 
-                string saveFilename = imageFileSpec;
+                await SaveTileImage(wBitmap, imageFileSpec);
 
-                await SaveTileImage(wBitmap, saveFilename);
-
-                tcs.TrySetResult(saveFilename);
+                tcs.TrySetResult(imageFileSpec);
             };
             return tcs.Task;
         }
@@ -256,12 +254,12 @@ namespace valritec.Utilities
             {
                 // Only the first file is compared; if it does not match the new URL's hashed name,
                 // the directory is cleared and the image downloaded again.
-                var directories = isoStore.GetFileNames(string.Format(directory, id) + "*");
-                if (directories.Length == 0)
+                var fileNames = isoStore.GetFileNames(string.Format(directory, id) + "*");
+                if (fileNames.Length == 0)
                     DownloadImage(downloadBgUrl, id, threadFinishEvent, directory);
-                else if (directories[0] != GetFileName(downloadBgUrl))
+                else if (fileNames[0] != GetFileName(downloadBgUrl))
                 {
-                    directories.ToList().ForEach((string filename) =>
+                    fileNames.ToList().ForEach((string filename) =>
                         isoStore.DeleteFile(string.Format(directory, id) + filename));
                     DownloadImage(downloadBgUrl, id, threadFinishEvent, directory);
                 }
@@ -380,18 +378,18 @@ namespace valritec.Utilities
             }
         }
 
-        private static void DeleteOldImages(string path, IList<string> downloadURls)
+        private static void DeleteOldImages(string path, IList<string> downloadUrls)
         {
             using (var cached = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                var avatars = cached.GetFileNames(path + "*");
-                for (var i = 0; i < avatars.Length; i++)
+                var fileNames = cached.GetFileNames(path + "*");
+                for (var i = 0; i < fileNames.Length; i++)
                 {
-                    var fileName = avatars[i];
+                    var fileName = fileNames[i];
 
 					// A file is kept if its name equals the hashed name of any current URL.
 					bool _exists = false;
-					downloadURls.ToList().ForEach (f => {
+					downloadUrls.ToList().ForEach (f => {
 						if (GetFileName(f) == fileName)
 							_exists = true;
 					});
@@ -437,7 +435,7 @@ namespace valritec.Utilities
         {
             var algorithm = new SHA1Managed();
             var encoding = new UTF8Encoding();
-            algorithm.ComputeHash(encoding.GetBytes(inputString.ToCharArray()));
+            algorithm.ComputeHash(encoding.GetBytes(inputString));
             // Gives 40 uppercase hex characters, as the dashes are removed.
             return BitConverter.ToString(algorithm.Hash).Replace("-", "");
         }
@@ -463,7 +461,7 @@ namespace valritec.Utilities
 
 
             }
-            #endregion
         }
+        #endregion
     }
 }

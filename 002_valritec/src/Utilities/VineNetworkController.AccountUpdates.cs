@@ -31,14 +31,14 @@ namespace valritec.Utilities
         public async static Task<VineBaseServerResponse<ObservableCollection<VineUser>>> UploadContactsAndGetContactList()
         {
             //Get a json string containing the user's phone numbers and email addresses
-            var AddressBookJson = await GetUserContactsAsJson();
+            var addressBookJson = await GetUserContactsAsJson();
 
             //Upload the user's Address Book information to the server and return the resulting list of contacts
             var postParams = new MultipartFormDataContent();
             var encoding = new UTF8Encoding();
             // Both parts are sent as raw UTF-8 bytes, not as string content, with the part names
             // from the parameter constants.
-            postParams.Add(new ByteArrayContent(encoding.GetBytes(AddressBookJson)), VineNetworkController.PARAM_ADDRESS_BOOK);
+            postParams.Add(new ByteArrayContent(encoding.GetBytes(addressBookJson)), VineNetworkController.PARAM_ADDRESS_BOOK);
             // The locale sent is the two-letter region code of the phone's current region, for
             // example "US".
             postParams.Add(new ByteArrayContent(encoding.GetBytes(System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName)), VineNetworkController.PARAM_LOCALE);

@@ -73,9 +73,9 @@ namespace valritec.Utilities
 
             // The thumbnail is uploaded before the post is created; if that upload yields null, or
             // videoUrl is null, nothing is posted and null is returned.
-            var thumbnailFilename = await UploadMediaFromStream(UPLOAD_THUMBS_URL, "1.3.4.mp4.jpg", thumbnail, VALUE_IMG_JPEG, null);
+            var thumbnailUrl = await UploadMediaFromStream(UPLOAD_THUMBS_URL, "1.3.4.mp4.jpg", thumbnail, VALUE_IMG_JPEG, null);
 
-            if (thumbnailFilename != null && videoUrl != null)
+            if (thumbnailUrl != null && videoUrl != null)
             {
                 // The cached graph is reset only once both URLs are available, so a failed
                 // thumbnail upload leaves it intact.
@@ -83,7 +83,7 @@ namespace valritec.Utilities
 
                 var createRequest = new VineUploadRequest();
                 createRequest.VideoUrl = videoUrl;
-                createRequest.ThumbnailUrl = thumbnailFilename.ToString();
+                createRequest.ThumbnailUrl = thumbnailUrl;
                 createRequest.ChannelId = string.Format("{0}", channelId);
                 createRequest.Description = description;
 

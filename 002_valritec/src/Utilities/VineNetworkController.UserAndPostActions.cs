@@ -46,7 +46,7 @@ namespace valritec.Utilities
             return await IssuePostRequest<VineResponseData>(BASE_URL + POSTS_URL + postId + REPOST_URL, repostForm);
         }
 
-        public async Task<VineBaseServerResponse<VineResponseData>> RevineRepostedPost(string postId, string repostID)
+        public async Task<VineBaseServerResponse<VineResponseData>> UnrepostPost(string postId, string repostID)
         {
             // Removing a repost changes the same graph as reposting, so the cache is reset here
             // too.
@@ -69,9 +69,9 @@ namespace valritec.Utilities
             List<KeyValuePair<string, string>> values = new List<KeyValuePair<string, string>>();
             values.Add(new KeyValuePair<string, string>(KEY_MESSAGE, message));
 
-            FormUrlEncodedContent repostForm = new FormUrlEncodedContent(values);
+            FormUrlEncodedContent shareForm = new FormUrlEncodedContent(values);
 
-            return await IssuePostRequest<object>(BASE_URL + POSTS_URL + postId + SHARE_URL + TWITTER_URL, repostForm);
+            return await IssuePostRequest<object>(BASE_URL + POSTS_URL + postId + SHARE_URL + TWITTER_URL, shareForm);
         }
 
         public async Task<VineBaseServerResponse<object>> PostToFacebook(string postId, string message)
@@ -89,9 +89,9 @@ namespace valritec.Utilities
                     values.Add(new KeyValuePair<string, string>(KEY_MESSAGE, message));
                 }
 
-                FormUrlEncodedContent repostForm = new FormUrlEncodedContent(values);
+                FormUrlEncodedContent shareForm = new FormUrlEncodedContent(values);
 
-                return await IssuePostRequest<object>(BASE_URL + POSTS_URL + postId + SHARE_URL + FACEBOOK_URL, repostForm);
+                return await IssuePostRequest<object>(BASE_URL + POSTS_URL + postId + SHARE_URL + FACEBOOK_URL, shareForm);
             }
             else
             {

@@ -77,8 +77,8 @@ namespace valritec.Utilities
                 size = 10
             };
 
-            var likersResponse = await VineNetworkController.GetFromVineServer<VineUserListData>(url, parameters);
-            return likersResponse;
+            var revinersResponse = await VineNetworkController.GetFromVineServer<VineUserListData>(url, parameters);
+            return revinersResponse;
         }
 
         // Get the users that follow a given userId

@@ -33,7 +33,7 @@ namespace valritec.Utilities
             // login, is only passed as the logging body and carries the X-Vine-Logging-Copy header
             // so it can be told apart from the real request.
             return await IssuePostRequest<VineAuthData>(
-                 "/users/authenticate", new ObjectContent<VineLogin>(res, new JsonMediaTypeFormatter()), "application/json", new ObjectContent<VineLogin>((VineLogin)(sender.deepCopyCloneable(res)), new JsonMediaTypeFormatter()){Headers={{"X-Vine-Logging-Copy","true"}}});
+                 "/users/authenticate", new ObjectContent<VineLogin>(res, new JsonMediaTypeFormatter()), "application/json", new ObjectContent<VineLogin>((VineLogin)DeepCopier.DeepCopy(res), new JsonMediaTypeFormatter()){Headers={{"X-Vine-Logging-Copy","true"}}});
         }
 
         public static async Task<VineBaseServerResponse<VineAuthData>> TwitterAuthenticate(string twitterOauthToken, string twitterOauthSecret, string twitterID)
@@ -41,7 +41,7 @@ namespace valritec.Utilities
             // The JSON body is built by plain concatenation, so token, secret and id go in
             // unescaped; a quote or backslash in any of them yields malformed JSON.
             return await IssuePostRequest<VineAuthData>(
-                 "/users/authenticate/twitter", new StringContent((("{\"service\":\"twitter\",\"token\":\"") + (twitterOauthToken + ("\",\"secret\":\"" + (twitterOauthSecret + ("\",\"id\":\"" + (twitterID + "\"}"))))))), "application/json",null);
+                 "/users/authenticate/twitter", new StringContent("{\"service\":\"twitter\",\"token\":\"" + twitterOauthToken + "\",\"secret\":\"" + twitterOauthSecret + "\",\"id\":\"" + twitterID + "\"}"), "application/json",null);
         }
 
         public static async Task<VineBaseServerResponse<VineAuthData>> CreateAccount(string username, string email, string password, string phone = "", string description = "", string location = "")
@@ -55,7 +55,7 @@ namespace valritec.Utilities
             res.phoneNumber = phone;
 
             return await IssuePostRequest<VineAuthData>(
-                 "/users", new ObjectContent<VineAccountCreate>(res, new JsonMediaTypeFormatter()), "application/json", new ObjectContent<VineAccountCreate>((VineAccountCreate)(sender.deepCopyCloneable(res)), new JsonMediaTypeFormatter()){Headers={{"X-Vine-Logging-Copy","true"}}});
+                 "/users", new ObjectContent<VineAccountCreate>(res, new JsonMediaTypeFormatter()), "application/json", new ObjectContent<VineAccountCreate>((VineAccountCreate)DeepCopier.DeepCopy(res), new JsonMediaTypeFormatter()){Headers={{"X-Vine-Logging-Copy","true"}}});
         }
 
         public static async Task<VineBaseServerResponse<VineAuthData>> CreateAccountWithTwitterCreds(string username, string twitterId, string twitterOauthToken, string twitterOauthSecret)
