@@ -202,7 +202,7 @@ namespace syterex_scheduler
 						break;
 					}
 
-					var timelineResponse = await VineNetworkController.GetChannelTimeline<TileTimelineData>(item.Key, true, 1, true);
+					var timelineResponse = await VineNetworkController.GetChannelTimeline<TileTimelineData>(item.Key, true, VineConstants.PAGE_DEFAULT, true);
 
 					if (timelineResponse == null || timelineResponse.Data == null)
 					{
@@ -243,7 +243,7 @@ namespace syterex_scheduler
 						break;
 					}
 
-					var timelineResponse = await VineNetworkController.GetTimelineForTag<TileTimelineData>(item.Key, 1, true);
+					var timelineResponse = await VineNetworkController.GetTimelineForTag<TileTimelineData>(item.Key, VineConstants.PAGE_DEFAULT, true);
 
 					if (timelineResponse != null && timelineResponse.Data != null)
 					{
