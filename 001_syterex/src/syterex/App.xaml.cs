@@ -164,7 +164,7 @@ namespace syterex
 
             // Writes the avatar only once. On later starts the file already exists and the method
             // returns early.
-            InitializeDefaultAvatarImage(); ;
+            InitializeDefaultAvatarImage();
 
             // Show graphics profiling information while debugging.
             if (Debugger.IsAttached)
@@ -309,9 +309,7 @@ namespace syterex
         // Code to execute on Unhandled Exceptions
         private async void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
         {
-            bool handled = await HandleExceptionAsync(e.ExceptionObject);
-
-            e.Handled = handled;
+            e.Handled = await HandleExceptionAsync(e.ExceptionObject);
 
             if (Debugger.IsAttached)
             {
@@ -415,7 +413,7 @@ namespace syterex
             {
                 foreach (var ent in frame.BackStack)
                 {
-                    if ((ent).Source.ToString().Contains(url))
+                    if (ent.Source.ToString().Contains(url))
                         return true;
                 }
             }
@@ -433,7 +431,7 @@ namespace syterex
             // directly beneath the page just shown. This assumes the main page is in the back
             // stack, which RootFrame_Navigating checked through BackstackHasPage before arming
             // this handler.
-            while (!(RootFrame.BackStack.ElementAt(0) as JournalEntry).Source.ToString().Contains(VineConstants.URL_VINE_MAIN_PAGE))
+            while (!RootFrame.BackStack.ElementAt(0).Source.ToString().Contains(VineConstants.URL_VINE_MAIN_PAGE))
                 RootFrame.RemoveBackEntry();
         }
 

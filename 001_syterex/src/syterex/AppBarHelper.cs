@@ -32,8 +32,7 @@ namespace syterex
             // The toggle runs first so the player and the menu caption below both read the new
             // mute state.
             Settings.ToggleMuteState();
-            bool s = Settings.MUTE_STATE;
-            XLMediaPlayer.IsMuted = s;
+            XLMediaPlayer.IsMuted = Settings.MUTE_STATE;
             SetMenuText(XLMediaPlayer.IsMuted, AppResources.Unmute, AppResources.Mute);
         }
 

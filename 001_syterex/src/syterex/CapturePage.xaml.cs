@@ -31,7 +31,7 @@ namespace syterex
         private bool _isBusyWithDraft;
         private bool _isFocusing;
         private bool _doneClicked;
-        private Uri uri = new Uri(VineConstants.URL_VINE_CAPTURE_PAGE, UriKind.RelativeOrAbsolute);
+        private Uri _captureUri = new Uri(VineConstants.URL_VINE_CAPTURE_PAGE, UriKind.RelativeOrAbsolute);
 
         public CapturePage()
         {
@@ -308,32 +308,32 @@ namespace syterex
                     // The tap is clamped to a 480x480 viewfinder area. Points outside it, which
                     // can occur when the pointer is captured, map to the nearest edge.
                     var upper = new Point(480, 480);
-                    var mouseUp = e.GetPosition(ViewfinderPanel);
-                    if (mouseUp.X < 0)
+                    var tapPosition = e.GetPosition(ViewfinderPanel);
+                    if (tapPosition.X < 0)
                     {
-                        mouseUp.X = 0;
+                        tapPosition.X = 0;
                     }
-                    if (mouseUp.X > upper.X)
+                    if (tapPosition.X > upper.X)
                     {
-                        mouseUp.X = upper.X;
+                        tapPosition.X = upper.X;
                     }
 
-                    if (mouseUp.Y < 0)
+                    if (tapPosition.Y < 0)
                     {
-                        mouseUp.Y = 0;
+                        tapPosition.Y = 0;
                     }
-                    if (mouseUp.Y > upper.Y)
+                    if (tapPosition.Y > upper.Y)
                     {
-                        mouseUp.Y = upper.Y;
+                        tapPosition.Y = upper.Y;
                     }
 
                     // The circle's margin is offset by twice the tap position minus the panel
                     // size. For example, a tap at (240, 240) gives a margin of (0, 0), and a tap
                     // at (480, 0) gives (480, -480).
-                    FocusCircle.Margin = new Thickness(mouseUp.X * 2 - upper.X, mouseUp.Y * 2 - upper.Y, 0, 0);
+                    FocusCircle.Margin = new Thickness(tapPosition.X * 2 - upper.X, tapPosition.Y * 2 - upper.Y, 0, 0);
                     FocusCircle.Opacity = 100;
                     FocusCircle.Visibility = Visibility.Visible;
-                    await viewModel.SetFocusArea(mouseUp);
+                    await viewModel.SetFocusArea(tapPosition);
 
                     FocusAnimation.Begin();
                 }
@@ -626,7 +626,7 @@ namespace syterex
         {
             // The pin button toggles the tile: it creates a flip tile for the capture page when
             // none exists, and deletes the existing one otherwise.
-            ShellTile pinTile = LiveTileHelper.GetTile(uri);
+            ShellTile pinTile = LiveTileHelper.GetTile(_captureUri);
 
             if (pinTile == null)
             {
@@ -636,7 +636,7 @@ namespace syterex
                                        BackgroundImage = new Uri(VineConstants.VINE_CAPTURE_ICONIC_TILE_MEDIUM, UriKind.RelativeOrAbsolute)
                                    };
 
-                LiveTileHelper.CreateOrUpdateTile(tileData, uri, isTransient: false);
+                LiveTileHelper.CreateOrUpdateTile(tileData, _captureUri, isTransient: false);
             }
             else
             {

@@ -20,7 +20,7 @@ using valritec.Utilities;
 using syterex.View_Models;
 using jallevo.View_Models;
 using jallevo;
-using Split = jallevo.Utilities.ProfileManager;
+using jallevo.Utilities;
 using jallevo.Resources;
 using windows_phone.Social;
 using Microsoft.Phone.Tasks;
@@ -121,7 +121,7 @@ namespace syterex
                 _toggleTwitterAfterAuthAttempt = false;
                 Dispatcher.BeginInvoke(async () =>
                 {
-                    TwitterToggleSwitch.IsChecked = await Split.Instance.IsTwitterConnected();
+                    TwitterToggleSwitch.IsChecked = await ProfileManager.Instance.IsTwitterConnected();
                 });
             }
         }
@@ -380,7 +380,7 @@ namespace syterex
             {
                 if (TwitterToggleSwitch.IsChecked == true)
                 {
-                    bool isTwitterConnected = await Split.Instance.IsTwitterConnected();
+                    bool isTwitterConnected = await ProfileManager.Instance.IsTwitterConnected();
                     if (!isTwitterConnected)
                     {
                         _toggleTwitterAfterAuthAttempt = true;
@@ -432,11 +432,10 @@ namespace syterex
                         DisableUI();
 
                         
-                        bool isTwitterConnected = await Split.Instance.IsFacebookConnected();
-                        // The name is misleading: this holds the Facebook connection state.
+                        bool isFacebookConnected = await ProfileManager.Instance.IsFacebookConnected();
                         // Sign-in also starts when the page is leaving, but AttemptFacebookLogin
                         // then does nothing.
-                        if (!isTwitterConnected || _navigatingAway)
+                        if (!isFacebookConnected || _navigatingAway)
                         {
                             AttemptFacebookLogin();
                         }
@@ -478,8 +477,7 @@ namespace syterex
         {
             // Pushes each keystroke to the view model right away instead of waiting for the box to
             // lose focus.
-            BindingExpression bindingExpr = Description.GetBindingExpression(TextBox.TextProperty);
-            bindingExpr.UpdateSource();
+            Description.GetBindingExpression(TextBox.TextProperty).UpdateSource();
         }
 
         private void UpdateChannel()

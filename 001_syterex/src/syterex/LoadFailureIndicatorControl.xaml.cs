@@ -21,10 +21,10 @@ namespace syterex
             this.Dispatcher.BeginInvoke(() => RefreshAction());
         }
 
-        public void ShowButton(bool aBool)
+        public void ShowButton(bool show)
         {
             // Collapsed also frees the button's layout space.
-            buttonTryAgain.Visibility = aBool ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            buttonTryAgain.Visibility = show ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         public void SetErrorText(String text)

@@ -47,8 +47,7 @@ namespace syterex
         public LoginPage()
         {
             InitializeComponent();
-            LoginPageViewModel loginPageViewModel = new LoginPageViewModel();
-            DataContext = loginPageViewModel;
+            DataContext = new LoginPageViewModel();
         }
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
@@ -157,8 +156,7 @@ namespace syterex
 
             // The PasswordBox is pushed to the view model on every change, so ViewModel.Password
             // is current when sign-in is checked.
-            BindingExpression bindingExpression = Password.GetBindingExpression(PasswordBox.PasswordProperty);
-            bindingExpression.UpdateSource();
+            Password.GetBindingExpression(PasswordBox.PasswordProperty).UpdateSource();
         }
 
         private void Tap_EmailHintText(object sender, System.Windows.Input.GestureEventArgs e)
@@ -170,8 +168,7 @@ namespace syterex
         {
             // Same immediate push for the email text. A TextBox would otherwise update its source
             // only on losing focus, which Enter-to-submit would skip.
-            BindingExpression bindingExpression = Email.GetBindingExpression(TextBox.TextProperty);
-            bindingExpression.UpdateSource();
+            Email.GetBindingExpression(TextBox.TextProperty).UpdateSource();
         }
 
         private void Click_AppBarCheckButton(object sender, EventArgs e)

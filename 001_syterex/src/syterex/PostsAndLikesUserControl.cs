@@ -206,9 +206,8 @@ namespace syterex
             try
             {
                 ListOfVines.IsBusy = true;
-                var result = await VineNetworkController.GetUserTimeline<VineTimelineData>(_userId, 1, args.ForceRefresh);
                 // Only the posts response is kept in the field. Likes responses are not stored.
-                timelineResponse = result;
+                timelineResponse = await VineNetworkController.GetUserTimeline<VineTimelineData>(_userId, 1, args.ForceRefresh);
                 RefreshVineList(timelineResponse);
             }
             finally
@@ -223,8 +222,7 @@ namespace syterex
             try
             {
                 ListOfVines.IsBusy = true;
-                var likesResult = await VineNetworkController.GetUserLikes(_userId, 1, args.ForceRefresh);
-                VineBaseServerResponse<VineTimelineData> response = likesResult;
+                var response = await VineNetworkController.GetUserLikes(_userId, 1, args.ForceRefresh);
                 RefreshVineList(response);
             }
             finally

@@ -69,12 +69,12 @@ namespace syterex
             IVineRecordWithEntities contextObj = (d as FrameworkElement).DataContext as IVineRecordWithEntities;
 
             // If this object is a comment, we want to prepend the username (with link) before the rich text comment
-            String usernameHref = "";
+            String usernameHyperlink = "";
             if (contextObj is VineTimelineComment)
             {
                 var comment = contextObj as VineTimelineComment;
                 // The username is escaped because it is placed as element text inside the markup.
-                usernameHref = "<Hyperlink Foreground=\"#FF15CC9D\" NavigateUri=\"" + VineConstants.URL_PROFILE_PAGE + "?" + VineConstants.KEY_USER_ID + "=" + comment.UserId + "\" TextDecorations=\"None\"  FontWeight=\"SemiBold\" MouseOverTextDecorations=\"None\" MouseOverForeground=\"#333333\">" + comment.Username.EscapeString() + "</Hyperlink> ";
+                usernameHyperlink = "<Hyperlink Foreground=\"#FF15CC9D\" NavigateUri=\"" + VineConstants.URL_PROFILE_PAGE + "?" + VineConstants.KEY_USER_ID + "=" + comment.UserId + "\" TextDecorations=\"None\"  FontWeight=\"SemiBold\" MouseOverTextDecorations=\"None\" MouseOverForeground=\"#333333\">" + comment.Username.EscapeString() + "</Hyperlink> ";
             }
 
             // Get the RichXamlTextBlock object, which is the object that changed
@@ -174,7 +174,7 @@ namespace syterex
             {
                 // If the markup fails to parse, the exception is caught here and does not reach
                 // the binding; the box is emptied rather than keeping the previous item's text.
-                richTextBlock.Xaml = String.Format("{0}{1}{2}", _xamlStart, usernameHref + newValue, _xamlEnd);
+                richTextBlock.Xaml = String.Format("{0}{1}{2}", _xamlStart, usernameHyperlink + newValue, _xamlEnd);
             }
             catch (Exception)
             {

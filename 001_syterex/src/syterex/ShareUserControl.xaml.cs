@@ -77,9 +77,9 @@ namespace syterex
         {
             // A true result means the text is acceptable: the warning is hidden and Share enabled.
             // False shows the warning and disables Share.
-            bool bTooLong = objPlatform.PostTextValidity(Description.Text);
-			TweetTooLong.Visibility = bTooLong ? Visibility.Collapsed : Visibility.Visible;
-			Share.IsEnabled = bTooLong;
+            bool isTextValid = objPlatform.PostTextValidity(Description.Text);
+			TweetTooLong.Visibility = isTextValid ? Visibility.Collapsed : Visibility.Visible;
+			Share.IsEnabled = isTextValid;
         }
 
     }

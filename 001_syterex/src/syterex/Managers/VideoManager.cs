@@ -74,9 +74,9 @@ namespace syterex.Managers
             if (record == null) return Task.FromResult(0);
             // High quality is used whenever no low-quality URL exists, whatever the bandwidth
             // setting.
-            string youMadeItGood = (Settings.BANDWIDTH == Settings.Bandwidth.High || record.VideoLowURL == null) ? record.VideoURL : record.VideoLowURL;
-            var xlPlayer = XLMediaPlayer.GetPreparedPlayer(containerForVideo, youMadeItGood, start, record);
-            return Instance.MediaElementForRemoteURI(youMadeItGood, record.ThumbnailUrl, xlPlayer);
+            string videoUrl = (Settings.BANDWIDTH == Settings.Bandwidth.High || record.VideoLowURL == null) ? record.VideoURL : record.VideoLowURL;
+            var xlPlayer = XLMediaPlayer.GetPreparedPlayer(containerForVideo, videoUrl, start, record);
+            return Instance.MediaElementForRemoteURI(videoUrl, record.ThumbnailUrl, xlPlayer);
         }
 
         public async void PrefetchThumbnail(string uriString)
@@ -223,7 +223,7 @@ namespace syterex.Managers
             request.Method = "GET";
             // The client id header and authentication header are set before the request is sent,
             // since headers cannot change once it starts.
-            request.Headers[VineNetworkController.KEY_VINE_CLIENT_ID] = "winphone/1.1";
+            request.Headers[VineNetworkController.KEY_VINE_CLIENT_ID] = VineNetworkControllerBase.VALUE_VINE_CLIENT_ID;
             VineNetworkControllerBase.AddAuthenticationHeader(request);
             try
             {
@@ -279,7 +279,7 @@ namespace syterex.Managers
                 if (store.FileExists("Media\\" + localFilename) && !_downloadInProgress.ContainsKey(uriString))
                 {
                     var path = MediaFolderPath + "\\" + localFilename;
-                    return new Uri(@path);
+                    return new Uri(path);
                 }
                 return null;
             }
@@ -297,13 +297,12 @@ namespace syterex.Managers
             return null;
         }
 
-        public async Task DeleteCachedMedia(string p)
+        public async Task DeleteCachedMedia(string uriString)
         {
             try
             {
                 var mediaFolder = await GetMediaFolder();
-                var file = await mediaFolder.GetFileAsync(DetermineLocalFilename(p));
-                var path = file.Path;
+                var file = await mediaFolder.GetFileAsync(DetermineLocalFilename(uriString));
                 await file.DeleteAsync();
             }
             catch (Exception)

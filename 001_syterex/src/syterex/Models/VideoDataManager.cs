@@ -230,10 +230,9 @@ namespace syterex.Models
 
         public void CheckForFailedUpload()
         {
-            var pendingJobs = _pendingJobs;
             var uploadFailed = false;
             // Empty queue gives false; one failed job is enough to set true.
-            foreach (var job in pendingJobs)
+            foreach (var job in _pendingJobs)
                 uploadFailed |= job.Failed;
             UploadHasFailed = uploadFailed;
         }
@@ -246,10 +245,10 @@ namespace syterex.Models
 
         public void RestoreJobQueue()
         {
-            object requests;
-            if (IsolatedStorageSettings.ApplicationSettings.TryGetValue("PendingJobs", out requests))
+            object storedJobs;
+            if (IsolatedStorageSettings.ApplicationSettings.TryGetValue("PendingJobs", out storedJobs))
             {
-                var jobs = requests as ObservableCollection<VideoUploadJob>;
+                var jobs = storedJobs as ObservableCollection<VideoUploadJob>;
                 if (jobs != null)
                 {
                     foreach (var job in jobs)

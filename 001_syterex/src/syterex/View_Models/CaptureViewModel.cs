@@ -96,9 +96,9 @@ namespace syterex.View_Models
         /// Draft the finished clip came from, kept after _captureData is cleared so
         /// RemoveAssociatedDraft can still delete it.
         /// </summary>
-        private int _draftIndexForCompletedVine = jallevo.View_Models.DraftsManager.NO_DRAFT_SELECTED;
+        private int _draftIndexForCompletedVine = DraftsManager.NO_DRAFT_SELECTED;
 
-        private readonly BackgroundWorker _archiveWorker = new BackgroundWorker();
+        private readonly BackgroundWorker _encodeWorker = new BackgroundWorker();
 
         private CapturePage _page;
         private VineCaptureData _captureData;
@@ -510,8 +510,8 @@ namespace syterex.View_Models
             _page = page;
             _dispatcher = _page.Dispatcher;
             _videoPreview = videoPreview;
-            _archiveWorker.DoWork += archiveWorker_DoWork;
-            InitialCommands();
+            _encodeWorker.DoWork += encodeWorker_DoWork;
+            InitializeCommands();
             // Reads torch support for the back camera before any device is opened, so the UI knows
             // whether a flash exists at all.
             PhoneHasFlash = UpdateSupportsFlash(CameraSensorLocation.Back);
@@ -700,7 +700,7 @@ namespace syterex.View_Models
             }
         }
 
-        public void InitialCommands()
+        public void InitializeCommands()
         {
             StartRecordingCommand = new RelayCommand(() =>
             {
@@ -903,7 +903,7 @@ namespace syterex.View_Models
                 {
                     _dispatcher.BeginInvoke(() =>
                     {
-                        WriteableBitmap thumbnail = new WriteableBitmap(640, 480);
+                        WriteableBitmap thumbnail = new WriteableBitmap(MAX_BITMAP_WIDTH, MAX_BITMAP_HEIGHT);
                         App.XLAudioVideoCaptureDevice.GetPreviewBufferArgb(thumbnail.Pixels);
                         _captureData.ThumbnailImage = new VideoFrame
                         {
@@ -918,7 +918,7 @@ namespace syterex.View_Models
                 {
                     _dispatcher.BeginInvoke(() =>
                     {
-                        WriteableBitmap lastBitmap = new WriteableBitmap(640, 480);
+                        WriteableBitmap lastBitmap = new WriteableBitmap(MAX_BITMAP_WIDTH, MAX_BITMAP_HEIGHT);
                         App.XLAudioVideoCaptureDevice.GetPreviewBufferArgb(lastBitmap.Pixels);
                         _captureData.LastCapturedBitmap = new VideoFrame
                         {
@@ -1037,7 +1037,7 @@ namespace syterex.View_Models
         public void StopRecording(bool cancel)
         {
             // A torch that is on during recording is turned off when recording stops.
-            if (_flashState == 1)
+            if (_flashState == CameraFlash.Torch)
             {
                 ToggleFlash();
             }
@@ -1111,7 +1111,7 @@ namespace syterex.View_Models
                 _videoStream = null;
             }
 
-            _archiveWorker.RunWorkerAsync(frames);
+            _encodeWorker.RunWorkerAsync(frames);
         }
 
         /// <summary>
@@ -1289,7 +1289,7 @@ namespace syterex.View_Models
         /// Audio is encoded before video. The result is sent to the UI thread. The draft index is
         /// saved before _captureData is cleared for the next capture.
         /// </summary>
-        private async void archiveWorker_DoWork(object sender, DoWorkEventArgs args)
+        private async void encodeWorker_DoWork(object sender, DoWorkEventArgs args)
         {
             List<VideoFrame> frameList = args.Argument as List<VideoFrame>;
 
@@ -1525,7 +1525,7 @@ namespace syterex.View_Models
                 if (torchMode == VideoTorchMode.Off)
                 {
                     device.SetProperty(KnownCameraAudioVideoProperties.VideoTorchMode, VideoTorchMode.On);
-                    FlashState = 1;
+                    FlashState = CameraFlash.Torch;
                 }
                 else
                 {

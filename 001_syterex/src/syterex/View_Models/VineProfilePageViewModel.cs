@@ -249,7 +249,7 @@ namespace syterex.View_Models
         {
             get
             {
-                return ProfileData.FollowRequested == 1 ? true : false;
+                return ProfileData.FollowRequested == 1;
             }
 
             set
@@ -264,7 +264,7 @@ namespace syterex.View_Models
         {
             get
             {
-                return ProfileData.FollowApprovalPending == 1 ? true : false;
+                return ProfileData.FollowApprovalPending == 1;
             }
 
             set
@@ -279,7 +279,7 @@ namespace syterex.View_Models
         {
             get
             {
-                return ProfileData.Blocking == 1 ? true : false;
+                return ProfileData.Blocking == 1;
             }
 
             set
@@ -294,7 +294,7 @@ namespace syterex.View_Models
         {
             get
             {
-                return ProfileData.ExplicitContent == 1 ? true : false;
+                return ProfileData.ExplicitContent == 1;
             }
 
             set
@@ -309,7 +309,7 @@ namespace syterex.View_Models
         {
             get
             {
-                return ProfileData.Private == 1 ? true : false;
+                return ProfileData.Private == 1;
             }
 
             set
@@ -377,7 +377,7 @@ namespace syterex.View_Models
         {
             get
             {
-                return ProfileData.Following == 1 ? true : false;
+                return ProfileData.Following == 1;
             }
 
             set
@@ -447,7 +447,7 @@ namespace syterex.View_Models
         {
             get
             {
-                return ProfileData.Verified == 1 ? true : false;
+                return ProfileData.Verified == 1;
             }
 
             set
