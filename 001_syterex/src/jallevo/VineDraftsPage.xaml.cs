@@ -21,7 +21,7 @@ namespace jallevo
             ListOfDrafts.DataContext = DraftsManager.Instance;
             // -1 means no draft chosen yet, so returning from this page without a tap picks
             // nothing.
-            DraftsManager.Instance.SelectedDraft = -1;
+            DraftsManager.Instance.SelectedDraft = DraftsManager.NO_DRAFT_SELECTED;
         }
 
         void Drafts_Tap(object sender, GestureEventArgs e)

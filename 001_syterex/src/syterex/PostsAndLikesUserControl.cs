@@ -42,11 +42,11 @@ namespace syterex
         private void ListOfVines_FetchNextPage(object sender, VineListUserControl.FetchNextPageEventArgs args)
         {
             // Result is given the request task without awaiting it, so the caller awaits it. Page
-            // numbers come from PagesLoaded, while full refreshes always ask for page 1.
+            // numbers come from PageNumber, while full refreshes always ask for page 1.
             if (CurrentTab == Tab.Posts)
-                args.Result = VineNetworkController.GetUserTimeline<VineTimelineData>(_userId, args.PagesLoaded, true);
+                args.Result = VineNetworkController.GetUserTimeline<VineTimelineData>(_userId, args.PageNumber, true);
             else
-                args.Result = VineNetworkController.GetUserLikes(_userId, args.PagesLoaded, true);
+                args.Result = VineNetworkController.GetUserLikes(_userId, args.PageNumber, true);
         }
 
         private void ListOfVines_RefreshPosts(object sender, EventArgs e)

@@ -206,7 +206,9 @@ namespace syterex
         {
             return "<Hyperlink Foreground=\"#FF15CC9D\" NavigateUri=\""
                 + VineConstants.URL_TAGS_TIMELINE_PAGE
-                + "?tag="
+                + "?"
+                + VineConstants.KEY_TAG
+                + "="
                 + tag
                 + "\" TextDecorations=\"None\"  MouseOverTextDecorations=\"None\" MouseOverForeground=\"#333333\">#" + tag + "</Hyperlink>";
         }

@@ -126,7 +126,7 @@ namespace syterex
             // This fetches fresh data but never writes the stored fetch time, so only
             // PopulateActivityUserControl marks activity as seen.
             var activityData = await SetupActivityData(userId, true);
-            return checkForNewActivity(activityData, IsolatedStorageSettings.ApplicationSettings);
+            return hasNewerActivity(activityData, IsolatedStorageSettings.ApplicationSettings);
         }
 
         private async Task<VineActivityData> SetupActivityData(string userId, bool forceRefresh = false)
@@ -167,7 +167,7 @@ namespace syterex
             return new ObservableCollection<VineActivityRecord>();
         }
 
-        private Boolean checkForNewActivity(VineActivityData activityData, IsolatedStorageSettings setting)
+        private Boolean hasNewerActivity(VineActivityData activityData, IsolatedStorageSettings setting)
         {
             if (activityData == null)
                 return false;
@@ -198,10 +198,6 @@ namespace syterex
             try
             {
                 await PopulateActivityUserControl(this._userId, this._mainPageViewModel, true);
-            }
-            catch (Exception)
-            {
-                throw;
             }
             finally
             {

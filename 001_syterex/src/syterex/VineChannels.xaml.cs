@@ -39,9 +39,7 @@ namespace syterex
 
         private async Task LoadData()
         {
-            var responsePayload = await VineNetworkController.GetChannelList(false);
-
-            VineBaseServerResponse<VineChannelData> response = responsePayload as VineBaseServerResponse<VineChannelData>;
+            VineBaseServerResponse<VineChannelData> response = await VineNetworkController.GetChannelList(false);
 
             if (response != null && response.Success != null && response.Success.Value == true)
             {
@@ -65,8 +63,6 @@ namespace syterex
 
         private void ListOfChannels_ItemRealized(object sender, ItemRealizationEventArgs e)
         {
-            FrameworkElement p = sender as FrameworkElement;
-            var channelIcon = p.FindName("channelIcon");
         }
 
         private void Tap_Channel(object sender, GestureEventArgs e)

@@ -32,7 +32,7 @@ namespace syterex
         private int _rgbNav = 0;
         private string _channel = null;
         public string Channel { get { return _channel; } set { _channel = value; } }
-        public string Name { get; set; }
+        public string ChannelName { get; set; }
         public string BgImagePath { get; set; }
 
         public VineExplorePage()
@@ -92,29 +92,29 @@ namespace syterex
 
         void ListOfRecent_FetchNextPage(object sender, VineListUserControl.FetchNextPageEventArgs e)
         {
-            // The false flag selects the recent timeline; PagesLoaded tells the controller which
+            // The false flag selects the recent timeline; PageNumber tells the controller which
             // page comes next.
-            e.Result = VineNetworkController.GetChannelTimeline<VineTimelineData>(_channel, false, e.PagesLoaded, true);
+            e.Result = VineNetworkController.GetChannelTimeline<VineTimelineData>(_channel, false, e.PageNumber, true);
         }
 
         void ListOfPopular_FetchNextPage(object sender, VineListUserControl.FetchNextPageEventArgs e)
         {
-            e.Result = VineNetworkController.GetChannelTimeline<VineTimelineData>(_channel, true, e.PagesLoaded, true);
+            e.Result = VineNetworkController.GetChannelTimeline<VineTimelineData>(_channel, true, e.PageNumber, true);
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             // The indexer throws if any of these query keys is absent, so every navigation to this
             // page must pass channel, name, navRGB, titleRGB and icon.
-            Channel = this.NavigationContext.QueryString["channel"];
-            Name = this.NavigationContext.QueryString["name"];
+            Channel = this.NavigationContext.QueryString[VineConstants.KEY_CHANNEL];
+            ChannelName = this.NavigationContext.QueryString["name"];
 
             string rgbNavBar = this.NavigationContext.QueryString["navRGB"];
             string rgbTitle = this.NavigationContext.QueryString["titleRGB"];
 
             
 
-            ExploreTitle.Text = Name;
+            ExploreTitle.Text = ChannelName;
             // Colours arrive as hex RRGGBB without alpha, e.g. "1A2B3C" gives 0x1A2B3C, shifted
             // into R=0x1A, G=0x2B, B=0x3C; alpha is always forced to 255.
             _rgbNav = int.Parse(rgbNavBar, System.Globalization.NumberStyles.HexNumber);
@@ -352,7 +352,7 @@ namespace syterex
         {
             // true marks this as a channel tile; the nav colour and icon path come from the last
             // OnNavigatedTo.
-            AppBarHelper.Tap_Pin(this, Channel, Name, true, BgImagePath, _rgbNav);
+            AppBarHelper.Tap_Pin(this, Channel, ChannelName, true, BgImagePath, _rgbNav);
         }
 
         private void FindPeople_Click(object sender, System.EventArgs e)

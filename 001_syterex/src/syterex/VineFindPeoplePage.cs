@@ -151,13 +151,6 @@ namespace syterex
         /// </summary>
         private void Pivot_Changed(object sender, SelectionChangedEventArgs e)
         {
-            var selectedIndex = PivotPanel.SelectedIndex;
-            
-            var grayColor = Application.Current.Resources["VineGrayBrush"];
-            var findMailTabAppColor = Application.Current.Resources["VineFindPeoplePageAppButtonColor"];
-            var findTwitterTabAppColor = Application.Current.Resources["VineFindViaTwitterPageAppButtonColor"];
-            var findSearchTabAppColor = Application.Current.Resources["VineFindViaSearchPageAppButtonColor"];
-            
             // Switching tabs re-applies visibility, so a load that started on another tab shows
             // its progress bar once that tab is selected.
             UpdateLoadingIndicator();
@@ -384,10 +377,6 @@ namespace syterex
                     }
                 }
                 ConnectToContactsButton.IsEnabled = true;
-            }
-            catch
-            {
-                throw;
             }
             finally
             {

@@ -25,7 +25,7 @@ namespace syterex
             /// <summary>
             /// The number of the page to fetch: the pages loaded so far plus one.
             /// </summary>
-            public int PagesLoaded { get; set; }
+            public int PageNumber { get; set; }
 
             public Task<VineBaseServerResponse<VineTimelineData>> Result { get; set; }
         }
@@ -143,7 +143,7 @@ namespace syterex
             if (data.NextPage == null)
                 return;
 
-            var args = new FetchNextPageEventArgs { PagesLoaded = _pagesLoaded + 1 };
+            var args = new FetchNextPageEventArgs { PageNumber = _pagesLoaded + 1 };
             FetchNextPage(this, args);
             if (args.Result == null)
                 return;

@@ -190,7 +190,7 @@ namespace syterex
 
         private void ListOfHome_FetchNextPage(object sender, VineListUserControl.FetchNextPageEventArgs e)
         {
-            e.Result = VineNetworkController.GetGraph<VineTimelineData>(VineConstants.GLOBAL_SIZE, e.PagesLoaded, true);
+            e.Result = VineNetworkController.GetGraph<VineTimelineData>(VineConstants.GLOBAL_SIZE, e.PageNumber, true);
         }
 
         #endregion
@@ -244,7 +244,7 @@ namespace syterex
             // The explore page reads its colours as hex RRGGBB and its icon as a path under the
             // service's base URL.
             NavigationService.Navigate(new Uri(VineConstants.URL_EXPLORE_PAGE
-                + "?channel=" + channel.ChannelId
+                + "?" + VineConstants.KEY_CHANNEL + "=" + channel.ChannelId
                 + "&name=" + VineExplorePage.UrlEncode(channel.Channel)
                 + "&navRGB=" + ToRgb(channel.BackgroundColor)
                 + "&titleRGB=" + ToRgb(channel.FontColor)

@@ -328,7 +328,7 @@ namespace syterex
                 switch (e1.Result)
                 {
                     case CustomMessageBoxResult.LeftButton:
-                        await reportPost();
+                        await reportUser();
                         break;
                     case CustomMessageBoxResult.RightButton:
                         messageBox.Dismiss();
@@ -340,7 +340,7 @@ namespace syterex
             messageBox.Show();
         }
 
-        private async Task reportPost()
+        private async Task reportUser()
         {
             var vauth = await VineNetworkController.ReportUser(_userID);
             if(vauth != null && vauth.Success == true)

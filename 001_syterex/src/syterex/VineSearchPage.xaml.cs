@@ -176,8 +176,8 @@ namespace syterex
                     ListOfUsers.DataContext = searchResult.Data;
 
                     // Set up scroll not to overlap with X button
-                    var sv = ((FrameworkElement)VisualTreeHelper.GetChild(ListOfUsers, 0)).FindName("VerticalScrollBar") as ScrollBar;
-                    sv.Margin = new Thickness(-10, 0, 0, 0);
+                    var scrollBar = ((FrameworkElement)VisualTreeHelper.GetChild(ListOfUsers, 0)).FindName("VerticalScrollBar") as ScrollBar;
+                    scrollBar.Margin = new Thickness(-10, 0, 0, 0);
                 }
             }
             else
@@ -295,11 +295,11 @@ namespace syterex
                             pinData.BackgroundImage = new Uri("isostore:/" + imageFileSpec, UriKind.RelativeOrAbsolute);
 
                             // Update small flip tile
-                            String imageFileSpec2 = await Tile.BuildTileImage(Application.Current.Resources,
+                            String smallImageFileSpec = await Tile.BuildTileImage(Application.Current.Resources,
                                 (SearchPivot.SelectedIndex == 0 ? "" : "#") + SearchText.Text,
                                 GetImageFileSpecFromQuery(SearchText.Text, SearchPivot.SelectedIndex, true),
                                 SearchPivot.SelectedIndex == 0 ? VineConstants.VINE_SEARCH_PEOPLE_ICONIC_TILE_SMALL : VineConstants.VINE_SEARCH_TAGS_ICONIC_TILE_SMALL, true);
-                            pinData.SmallBackgroundImage = new Uri("isostore:/" + imageFileSpec2, UriKind.RelativeOrAbsolute);
+                            pinData.SmallBackgroundImage = new Uri("isostore:/" + smallImageFileSpec, UriKind.RelativeOrAbsolute);
 
                             // Create the pinned Tile
                             ShellTile.Create(uri, pinData, false);
@@ -340,8 +340,7 @@ namespace syterex
             string format = formats[pivotIndex];
             // The query fills the {0} slot of the chosen format, so each query and pivot pair gets
             // its own image file name.
-            string retVal = String.Format(format, query);
-            return retVal;
+            return String.Format(format, query);
         }
 
         private Uri GetPinImageUri()

@@ -232,7 +232,6 @@ namespace syterex
             // manifest.
             var version = XElement.Load("WMAppManifest.xml")
                     .Descendants("App")
-                    .Select(manifest => manifest)
                     .SingleOrDefault()
                     .Attribute("Version").Value;
 
@@ -263,7 +262,7 @@ namespace syterex
         {
             // Only a completed pick with a photo stream is used; a cancelled chooser changes
             // nothing.
-            if (e.TaskResult == TaskResult.OK && e.TaskResult == TaskResult.OK && e.ChosenPhoto != null)
+            if (e.TaskResult == TaskResult.OK && e.ChosenPhoto != null)
             {
                 var writableBmp = PictureDecoder.DecodeJpeg(e.ChosenPhoto);
                 // The preview is shown before the upload; a failed upload puts the old image back
@@ -340,9 +339,9 @@ namespace syterex
         {
             var viewModel = (DataContext as VineProfilePageViewModel);
             ViewModel.IsBusy = true;
-            VineBaseServerResponse<VineAuthData> profileResponse = await VineNetworkController.ResetPassword(viewModel.Email);
+            VineBaseServerResponse<VineAuthData> resetResponse = await VineNetworkController.ResetPassword(viewModel.Email);
             ViewModel.IsBusy = false;
-            if (profileResponse == null || profileResponse.Success != true)
+            if (resetResponse == null || resetResponse.Success != true)
             {
                 MessageBox.Show(AppResources.NoResponseFromServerError, VineConstants.APP_NAME, MessageBoxButton.OK);
             }
@@ -512,8 +511,8 @@ namespace syterex
             PhotoChooserTask photoChooserTask = new PhotoChooserTask();
             photoChooserTask.Completed += new EventHandler<PhotoResult>(photoChooserTask_Completed);
             photoChooserTask.ShowCamera = true;
-            photoChooserTask.PixelHeight = 400;
-            photoChooserTask.PixelWidth = 400;
+            photoChooserTask.PixelHeight = VineConstants.DEFAULT_AVATAR_PHOTO_HEIGHT;
+            photoChooserTask.PixelWidth = VineConstants.DEFAULT_AVATAR_PHOTO_HEIGHT;
             photoChooserTask.Show();
         }
 
@@ -623,7 +622,7 @@ namespace syterex
                             if (updateResponse != null && updateResponse.Success == true)
                             {
                                 ViewModel.ProfileData.FacebookConnected = await ProfileManager.Instance.IsFacebookConnected();
-                                resultTextBlock.Text = AppResources.NotConnected; ;
+                                resultTextBlock.Text = AppResources.NotConnected;
                             }
                             else if (updateResponse != null)
                             {
@@ -642,7 +641,7 @@ namespace syterex
                             if (updateResponse != null && updateResponse.Success == true)
                             {
                                 ViewModel.ProfileData.TwitterConnected = await ProfileManager.Instance.IsTwitterConnected();
-                                resultTextBlock.Text = AppResources.NotConnected; ;
+                                resultTextBlock.Text = AppResources.NotConnected;
                             }
                             else if (updateResponse != null && updateResponse.Code == 203)
                             {
@@ -671,24 +670,23 @@ namespace syterex
 
         void Button_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Button buttonComponent = sender as Button;
         }
 
         void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var buttonComponent = sender as TextBlock;
-            if (buttonComponent != null)
+            var textBlock = sender as TextBlock;
+            if (textBlock != null)
             {
-                buttonComponent.TextDecorations = TextDecorations.Underline;
+                textBlock.TextDecorations = TextDecorations.Underline;
             }
         }
 
         void TextBlock_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var buttonComponent = sender as TextBlock;
-            if (buttonComponent != null)
+            var textBlock = sender as TextBlock;
+            if (textBlock != null)
             {
-                buttonComponent.TextDecorations = null;
+                textBlock.TextDecorations = null;
             }
         }
 

@@ -79,7 +79,7 @@ namespace syterex
                 {
                     // InvokeScript throws if the page has no head element or scripting fails; the
                     // failure is swallowed so the progress bar is still hidden.
-                    object o = SettingsWebView.InvokeScript("eval", script);
+                    SettingsWebView.InvokeScript("eval", script);
                 }
                 catch (Exception)
                 {

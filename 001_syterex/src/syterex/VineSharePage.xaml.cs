@@ -65,7 +65,7 @@ namespace syterex
 			else
 			{
 				// Enum.Parse throws if the query value is not a SocialMediaPlatform name.
-				Platform = (SocialMediaPlatform)Enum.Parse (typeof(SocialMediaPlatform), NavigationContext.QueryString [VineConstants.KEY_PLATFORM].ToString ());
+				Platform = (SocialMediaPlatform)Enum.Parse (typeof(SocialMediaPlatform), NavigationContext.QueryString [VineConstants.KEY_PLATFORM]);
 
 				switch(Platform)
 				{
@@ -199,11 +199,11 @@ namespace syterex
 
 
 					case SocialMediaPlatform.Facebook:
-					VineBaseServerResponse<object> countFacebook = await VineNetworkController.ShareOnFacebook (vine.PostId.ToString (), Description.Text);
+					VineBaseServerResponse<object> facebookResponse = await VineNetworkController.ShareOnFacebook (vine.PostId.ToString (), Description.Text);
 
                     // For Facebook a null response and a failed share both show the same message,
                     // without the separate no-response error used for Twitter.
-                    if ((countFacebook != null) && countFacebook.Success.HasValue && countFacebook.Success.Value)
+                    if ((facebookResponse != null) && facebookResponse.Success.HasValue && facebookResponse.Success.Value)
                     {
                         NavigationService.GoBack();
                     }

@@ -22,7 +22,7 @@ namespace syterex
         /// start a second request.
         /// </summary>
         private bool _requestInProgress = false;
-        private string UserName = string.Empty;
+        private string _userName = string.Empty;
         /// <summary>
         /// Second sign-up step. Reads the username from the query string, collects e-mail, password
         /// and phone, creates the account, then uploads the photo saved by the first step.
@@ -86,13 +86,13 @@ namespace syterex
         {
             // The account cannot be created without a username, so this page goes back at once
             // when the query string lacks one or it is empty.
-            if (!NavigationContext.QueryString.Keys.Contains("username") || string.IsNullOrEmpty(NavigationContext.QueryString["username"]))
+            if (!NavigationContext.QueryString.Keys.Contains(VineConstants.KEY_VINEAUTHDATA_USERNAME) || string.IsNullOrEmpty(NavigationContext.QueryString[VineConstants.KEY_VINEAUTHDATA_USERNAME]))
             {
                 NavigationService.GoBack();
             }
             else
             {
-                UserName = NavigationContext.QueryString["username"];
+                _userName = NavigationContext.QueryString[VineConstants.KEY_VINEAUTHDATA_USERNAME];
             }
 
             PerformLocalizationAdjustments();
@@ -172,7 +172,7 @@ namespace syterex
             try
             {
 
-                VineBaseServerResponse<VineAuthData> serverResponse = await VineNetworkController.CreateAccount(UserName, Email.Text, Password.Password, Phone.Text,"","");
+                VineBaseServerResponse<VineAuthData> serverResponse = await VineNetworkController.CreateAccount(_userName, Email.Text, Password.Password, Phone.Text,"","");
 
                 // A missing response and a missing or false Success flag all count as failure.
                 if (serverResponse == null || !serverResponse.Success.HasValue || !serverResponse.Success.Value)

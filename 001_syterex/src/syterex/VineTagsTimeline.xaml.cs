@@ -46,11 +46,9 @@ namespace syterex
 
         private void AddAppBarMenuItems()
         {
-            var applicationBar = ApplicationBar;
-
             // Menu order is Pin, Find people, Mute, Settings. The mute item's text is chosen from
             // the current mute state.
-            AppBarHelper.AddMenuItem(AppBarHelper.AddMenuItem(AppBarHelper.AddMenuItem(AppBarHelper.AddMenuItem(applicationBar, AppResources.Pin, Pin_Click), AppResources.FindPeople, FindPeople_Click),
+            AppBarHelper.AddMenuItem(AppBarHelper.AddMenuItem(AppBarHelper.AddMenuItem(AppBarHelper.AddMenuItem(ApplicationBar, AppResources.Pin, Pin_Click), AppResources.FindPeople, FindPeople_Click),
             XLMediaPlayer.IsMuted, AppResources.Unmute, AppResources.Mute, Mute_Click), AppResources.Settings, Settings_Click);
         }
 
@@ -158,9 +156,9 @@ namespace syterex
                 title = NavigationContext.QueryString["title"];
             }
 
-            if (NavigationContext.QueryString.ContainsKey("tag"))
+            if (NavigationContext.QueryString.ContainsKey(VineConstants.KEY_TAG))
             {
-                tag = NavigationContext.QueryString["tag"];
+                tag = NavigationContext.QueryString[VineConstants.KEY_TAG];
             }
 
             // A tag wins over type, and then the title is ignored. If neither is present, the
@@ -226,9 +224,8 @@ namespace syterex
 
         private void ListOVines_FetchNextPage(object sender, VineListUserControl.FetchNextPageEventArgs e)
         {
-            // Later pages always bypass the cache. The control's pages-loaded count is passed
-            // straight through as the page number.
-            e.Result = FetchAppropriateFeed(e.PagesLoaded, true);
+            // Later pages always bypass the cache.
+            e.Result = FetchAppropriateFeed(e.PageNumber, true);
         }
 
         private void FindPeople_Click(object sender, EventArgs e)
@@ -301,8 +298,7 @@ namespace syterex
             string filespec = small ? VineConstants.TILE_TAGSSMALL_FORMAT : VineConstants.TILE_TAGS_FORMAT;
             // The same tag always gives the same file name, so pinning again overwrites the
             // earlier image instead of adding files.
-            string imageFileSpec = string.Format(filespec, tag);
-            return imageFileSpec;
+            return string.Format(filespec, tag);
         }
 
         private void SetPinMenuItem()

@@ -72,7 +72,7 @@ namespace syterex
         /// Replaces the slot that is not current, or slot 0 when neither is, so the playing video
         /// is never torn down.
         /// </summary>
-        static XLMediaPlayer DestoryNonCurrentAndCreateNew()
+        static XLMediaPlayer DestroyNonCurrentAndCreateNew()
         {
             var index = players[0]._isCurrent ? 1 : 0;
             players[index] = new XLMediaPlayer();
@@ -328,7 +328,7 @@ namespace syterex
                 // would stay in the tree.
                 player.RemovePlayerFromVisualTree();
 
-                player = DestoryNonCurrentAndCreateNew();
+                player = DestroyNonCurrentAndCreateNew();
 
                 // Player's Img
                 player.FindPoster(playerContainer);
@@ -350,20 +350,20 @@ namespace syterex
 
         public static bool PlayerForRecordIsReady(VineTimelineRecord timelineRecord, bool play)
         {
-            int player = -1;
+            int index = -1;
 
             if (players[0].Record == timelineRecord)
-                player = 0;
+                index = 0;
             else if (players[1].Record == timelineRecord)
-                player = 1;
+                index = 1;
 
-            if (player != -1)
+            if (index != -1)
             {
                 // An already current player is left alone so a user pause is not overridden.
-                if (play && !players[player]._isCurrent)
+                if (play && !players[index]._isCurrent)
                 {
-                    players[player]._autoStart = true;
-                    players[player].MakeCurrent();
+                    players[index]._autoStart = true;
+                    players[index].MakeCurrent();
                 }
                 return true;
             }

@@ -215,8 +215,7 @@ namespace VineAppBar.Controls
         {
             // The toggle comes first so the player and the label read the new state.
             Settings.ToggleMuteState();
-            bool s = Settings.MUTE_STATE;
-            XLMediaPlayer.IsMuted = s;
+            XLMediaPlayer.IsMuted = Settings.MUTE_STATE;
             SetMuteButtonLabel();
             CloseAppBar();
         }

@@ -278,9 +278,9 @@ namespace jallevo.View_Models
             
             // Copies the local "frames.bin" file into the slot. LoadRawVideo copies it back.
             using (Stream stream = await file.OpenStreamForWriteAsync())
-            using (Stream vfpStream = await ApplicationData.Current.LocalFolder.OpenStreamForReadAsync("frames.bin"))
+            using (Stream framesStream = await ApplicationData.Current.LocalFolder.OpenStreamForReadAsync(syterex.View_Models.CaptureViewModel.VIDEO_FRAMES_FILENAME))
             {
-                await vfpStream.CopyToAsync(stream);
+                await framesStream.CopyToAsync(stream);
             }
         }
 
@@ -378,8 +378,7 @@ namespace jallevo.View_Models
             }
             catch (Exception)
             {
-                captureData = new VineCaptureData();
-                return captureData;
+                return new VineCaptureData();
             }
             
             return captureData;
@@ -388,7 +387,7 @@ namespace jallevo.View_Models
         private async Task LoadRawVideo(VineCaptureData captureData)
         {
             // Overwrites the current "frames.bin" with the draft's copy.
-            using (Stream stream = await ApplicationData.Current.LocalFolder.OpenStreamForWriteAsync("frames.bin", CreationCollisionOption.ReplaceExisting))
+            using (Stream stream = await ApplicationData.Current.LocalFolder.OpenStreamForWriteAsync(syterex.View_Models.CaptureViewModel.VIDEO_FRAMES_FILENAME, CreationCollisionOption.ReplaceExisting))
             using (Stream fileStream = await ApplicationData.Current.LocalFolder.OpenStreamForReadAsync(GetFilename(DraftFileType.RawVideoFrames, captureData.DraftIndex)))
             {
                 await fileStream.CopyToAsync(stream);
@@ -469,10 +468,10 @@ namespace jallevo.View_Models
             try
             {
                 var local = Windows.Storage.ApplicationData.Current.LocalFolder;
-                Windows.Storage.StorageFile sampleFile = await local.GetFileAsync(filename);
-                if (sampleFile != null)
+                Windows.Storage.StorageFile file = await local.GetFileAsync(filename);
+                if (file != null)
                 {
-                    await sampleFile.DeleteAsync();
+                    await file.DeleteAsync();
                 }
             }
             catch (Exception)

@@ -321,11 +321,9 @@ namespace jallevo.View_Models
             if (Channel != null)
                 channelId = Channel.ChannelId;
 
-            var requestResponse = await VineNetworkController.SubmitVine(VideoUrl, ThumbnailUrl, Description,
+            var response = await VineNetworkController.SubmitVine(VideoUrl, ThumbnailUrl, Description,
                 channelId, PostToTwitter, PostToFacebook);
 
-            VineBaseServerResponse<VineMediaResponse> response =
-                requestResponse as VineBaseServerResponse<VineMediaResponse>;
             if (response != null && State != VideoUploadState.Cancelled)
             {
                 // Success is nullable, so a missing value counts as a failure.

@@ -38,7 +38,7 @@ namespace syterex.Controls
 
             // Type 13 entries are left to Tap_Cell, which opens the profile. Entries with no post
             // id (0 or less) are not handled here, so their tap bubbles up too.
-            if (val != null && val.NotificationTypeId != 13)
+            if (val != null && val.NotificationTypeId != VineConstants.NotificationTypes.FOLLOW_REQUEST)
             {
                 if (val.PostId > 0)
                 {
@@ -58,7 +58,7 @@ namespace syterex.Controls
         {
             VineActivityRecord val = (sender as FrameworkElement).DataContext as VineActivityRecord;
 
-            if (val != null && val.NotificationTypeId == 13)
+            if (val != null && val.NotificationTypeId == VineConstants.NotificationTypes.FOLLOW_REQUEST)
             {
                 Page parentPage = PageUtilities.GetDependencyObjectFromVisualTree(this, typeof(Page)) as Page;
                 parentPage.NavigationService.Navigate(new Uri(val.UserProfileUrl, UriKind.Relative));

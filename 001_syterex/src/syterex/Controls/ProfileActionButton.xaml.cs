@@ -45,8 +45,8 @@ namespace syterex.Controls
                 // This reads the state from the DataContext view model, not from the FollowState
                 // property. The two can differ if they are bound to different sources; without
                 // such a view model the property's own state is used.
-                var usr = (c.DataContext as VineProfilePageViewModel);
-                SetFollowButtonAppearance(c, usr != null ? usr.FollowState : c.FollowState);
+                var viewModel = c.DataContext as VineProfilePageViewModel;
+                SetFollowButtonAppearance(c, viewModel != null ? viewModel.FollowState : c.FollowState);
             }
         }
 

@@ -51,8 +51,8 @@ namespace syterex.Controls
         /// </summary>
         void ShowComments(object sender, bool showKeyboard)
         {
-            var viewModel = sender as FrameworkElement;
-            var model = viewModel.DataContext as VineTimelineRecord;
+            var element = sender as FrameworkElement;
+            var model = element.DataContext as VineTimelineRecord;
 
             var page = PageUtilities.GetDependencyObjectFromVisualTree(this, typeof(Page)) as Page;
             page.NavigationService.Navigate(VineConstants.URL_VINE_COMMENT_PAGE + "?" + VineConstants.KEY_SHOW_KEYBOARD + "=" + showKeyboard,

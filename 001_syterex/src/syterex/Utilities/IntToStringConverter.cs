@@ -31,9 +31,9 @@ namespace syterex.Utilities
                     if(s.Contains("|"))
                     {
                         // Only the first two parts are used. Text with no "|" keeps the defaults.
-                        var s2 = s.Split('|');
-                        oneKey = s2[0];
-                        moreKey = s2[1];
+                        var keys = s.Split('|');
+                        oneKey = keys[0];
+                        moreKey = keys[1];
                     }
                 }
             }

@@ -14,7 +14,7 @@ namespace syterex.Utilities {
             string val = value as string;
             bool show = false;
 
-            if (val == null || val != null && val.Length == 0) {
+            if (val == null || val.Length == 0) {
                 show = false;
             }
             else {

@@ -44,20 +44,20 @@ namespace syterex.Utilities
                     // The directory constants are format strings filled with id. Only the cycle
                     // image follows scale; the small image always uses the unscaled avatar
                     // directory.
-                    var bgCycleImageUri1 = new Uri(string.Format("isostore:/" + (scale
+                    var cycleImageUri = new Uri(string.Format("isostore:/" + (scale
                             ? VineConstants.TILE_USER_SCALEDAVATAR_DIRECTORY
                             : VineConstants.TILE_USER_AVATAR_DIRECTORY) + Tile.GetFileName(bgImageUrl, false), id),
                         UriKind.RelativeOrAbsolute);
                     //Small avatar placeholder (Initial background image that's displayed on start)
-                    var bgCycleImageUri2 = new Uri(string.Format("isostore:/" + VineConstants.TILE_USER_AVATAR_DIRECTORY + Tile.GetFileName(bgImageUrl, false), id),
+                    var smallImageUri = new Uri(string.Format("isostore:/" + VineConstants.TILE_USER_AVATAR_DIRECTORY + Tile.GetFileName(bgImageUrl, false), id),
                              UriKind.RelativeOrAbsolute);
                     var cycleTileData = new CycleTileData
                     {
                         Title = title,
-                        SmallBackgroundImage = bgCycleImageUri2,
+                        SmallBackgroundImage = smallImageUri,
                         CycleImages = new List<Uri>
                         {
-                            bgCycleImageUri1
+                            cycleImageUri
                         }
                     };
                     // The final true lets the tile be resized to wide.

@@ -49,8 +49,8 @@ namespace syterex.Utilities
         public static async void SendFeedback()
         {
             // The URI to launch
-            const string uriTitle = "feedback";
-            var uri = new Uri("mailto:" + uriTitle + "@company.example?subject=" + AppResources.Feedback);
+            const string mailbox = "feedback";
+            var uri = new Uri("mailto:" + mailbox + "@company.example?subject=" + AppResources.Feedback);
             
             // Launch the URI
             await Launcher.LaunchUriAsync(uri);

@@ -42,7 +42,7 @@ namespace syterex.Utilities
         {
             // Both Loaded and the timer call this, so the flag keeps the handlers from being
             // attached twice. Attaching twice would run each swipe twice and skip two items.
-            if (_manipulationEventsAdded || _browser.Descendants<Border>().Count() <= 0)
+            if (_manipulationEventsAdded || !_browser.Descendants<Border>().Any())
             {
                 return;
             }
